@@ -1,0 +1,6 @@
+namespace OrgChartFeature
+{
+    class CommonFunctions
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using Microsoft.SharePoint.WebControls;
+
+namespace BraleTo.SharePoint.CysaVik
+{
+    public class MenuTemplate : ToolBarMenuButton
+    {
+
+    }
+}

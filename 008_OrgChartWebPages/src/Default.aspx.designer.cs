@@ -1,0 +1,7 @@
+namespace OrgChart_WebPages
+{
+    public partial class _Default
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}
