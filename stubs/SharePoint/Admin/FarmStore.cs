@@ -1,0 +1,75 @@
+// Stand-in for SharePoint's configuration database: what the administration object model
+// changes (solution store, farm and web-application property bags, web.config modifications,
+// activated features) is written back into the farm data file, so a later process (the stsadm
+// stand-in, a second installer run) sees it. Only those elements are rewritten; everything else
+// the code changes stays in memory for its process.
+namespace Microsoft.SharePoint.Administration
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Xml.Linq;
+
+    public static partial class FarmData
+    {
+        /// <summary>Folders holding feature folders (each with its feature.xml), separated by the path separator.</summary>
+        public const string FeaturesVariable = "SHAREPOINT_FEATURES_PATH";
+
+        /// <summary>Extra folders where feature receiver assemblies are looked for.</summary>
+        public const string AssembliesVariable = "SHAREPOINT_ASSEMBLY_PATH";
+
+        private static readonly bool administrationHooked = HookAdministration();
+
+        private static bool HookAdministration()
+        {
+            SPFarm.LoadedHandlers.Add(f => f.LoadAdministration());
+            return true;
+        }
+
+        /// <summary>The FEATURES folders: SHAREPOINT_FEATURES_PATH, else the FEATURES folder beside the stand-in.</summary>
+        public static IList<string> FeatureFolders
+        {
+            get { return Folders(FeaturesVariable, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FEATURES")); }
+        }
+
+        internal static IList<string> AssemblyFolders
+        {
+            get { return Folders(AssembliesVariable, AppDomain.CurrentDomain.BaseDirectory); }
+        }
+
+        private static IList<string> Folders(string variable, string fallback)
+        {
+            string value = Environment.GetEnvironmentVariable(variable);
+            if (String.IsNullOrEmpty(value)) return new[] { fallback };
+            return value.Split(new[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(p => Path.GetFullPath(p)).ToList();
+        }
+
+        /// <summary>
+        /// Writes the children named <paramref name="childName"/> of a live element into the data
+        /// file on disk, in place of the file's own, leaving the rest of the file as it is there.
+        /// </summary>
+        internal static void Persist(XElement live, string childName)
+        {
+            lock (sync)
+            {
+                var steps = new List<KeyValuePair<XName, int>>();
+                for (XElement e = live; e.Parent != null; e = e.Parent)
+                {
+                    steps.Insert(0, new KeyValuePair<XName, int>(e.Name, e.ElementsBeforeSelf(e.Name).Count()));
+                }
+                XDocument file = XDocument.Load(FilePath);
+                XElement target = file.Root;
+                foreach (var step in steps)
+                {
+                    target = target.Elements(step.Key).ElementAtOrDefault(step.Value);
+                    if (target == null) return;
+                }
+                target.Elements(childName).Remove();
+                target.Add(live.Elements(childName).Select(c => new XElement(c)));
+                file.Save(FilePath);
+            }
+        }
+    }
+}
