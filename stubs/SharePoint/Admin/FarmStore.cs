@@ -27,21 +27,34 @@ namespace Microsoft.SharePoint.Administration
             return true;
         }
 
-        /// <summary>The FEATURES folders: SHAREPOINT_FEATURES_PATH, else the FEATURES folder beside the stand-in.</summary>
+        /// <summary>
+        /// The FEATURES folders: those listed in SHAREPOINT_FEATURES_PATH (the products' own, e.g.
+        /// 006's src/_12/TEMPLATE/FEATURES), then TEMPLATE/FEATURES in the setup folder.
+        /// </summary>
         public static IList<string> FeatureFolders
         {
-            get { return Folders(FeaturesVariable, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FEATURES")); }
+            get
+            {
+                var folders = Folders(FeaturesVariable);
+                folders.Add(Path.Combine(Path.Combine(SetupPath, "TEMPLATE"), "FEATURES"));
+                return folders;
+            }
         }
 
+        /// <summary>SHAREPOINT_ASSEMBLY_PATH's folders, then the stand-in's own folder.</summary>
         internal static IList<string> AssemblyFolders
         {
-            get { return Folders(AssembliesVariable, AppDomain.CurrentDomain.BaseDirectory); }
+            get
+            {
+                var folders = Folders(AssembliesVariable);
+                folders.Add(AppDomain.CurrentDomain.BaseDirectory);
+                return folders;
+            }
         }
 
-        private static IList<string> Folders(string variable, string fallback)
+        private static List<string> Folders(string variable)
         {
-            string value = Environment.GetEnvironmentVariable(variable);
-            if (String.IsNullOrEmpty(value)) return new[] { fallback };
+            string value = Environment.GetEnvironmentVariable(variable) ?? "";
             return value.Split(new[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(p => Path.GetFullPath(p)).ToList();
         }

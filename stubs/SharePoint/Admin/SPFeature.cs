@@ -1,12 +1,12 @@
 // Stand-in for SharePoint features. A feature definition is a folder holding feature.xml
 // (<Feature Id Title Scope ReceiverAssembly ReceiverClass>) inside one of the FEATURES folders
-// (FarmData.FeatureFolders: the folders listed in SHAREPOINT_FEATURES_PATH, else FEATURES beside
-// the stand-in); its DisplayName is the folder name, and its SolutionId that of the solution in
+// (FarmData.FeatureFolders: the folders listed in SHAREPOINT_FEATURES_PATH, then
+// TEMPLATE/FEATURES in the setup folder); its DisplayName is the folder name, and its SolutionId that of the solution in
 // the store whose package lists the folder. Activating a feature (SPFeatureCollection.Add, the
 // stsadm stand-in, or a <Feature Id="..."/> listed under a <Site> or the <Farm> of the data file,
 // activated when the farm loads) records it and calls FeatureActivated on the receiver class,
 // loaded by reflection from ReceiverAssembly (by its full name, else by its simple name from the
-// loaded assemblies, the stand-in's folder or the folders listed in SHAREPOINT_ASSEMBLY_PATH).
+// loaded assemblies, the folders listed in SHAREPOINT_ASSEMBLY_PATH or the stand-in's folder).
 namespace Microsoft.SharePoint
 {
     using System;
@@ -127,7 +127,7 @@ namespace Microsoft.SharePoint
         {
             Assembly loaded = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name);
             if (loaded != null) return loaded;
-            foreach (string folder in FarmData.AssemblyFolders.Concat(new[] { AppDomain.CurrentDomain.BaseDirectory }))
+            foreach (string folder in FarmData.AssemblyFolders)
             {
                 string file = Path.Combine(folder, name + ".dll");
                 if (File.Exists(file)) return Assembly.LoadFrom(file);
