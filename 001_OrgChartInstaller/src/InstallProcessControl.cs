@@ -1036,6 +1036,7 @@ namespace OrgChartInstaller {
             DateTime startTime;
             bool Bservicerestarted;
             private bool first = true;
+            private bool rollbackStarted;
 
             internal WaitForJobCompletionCommand(InstallProcessControl parent, string description, bool excuteTillTimeOut)
                 : base(parent, excuteTillTimeOut) {
@@ -1098,9 +1099,13 @@ namespace OrgChartInstaller {
             protected internal override bool Rollback() {
                 SPSolution solution = SPFarm.Local.Solutions[InstallConfiguration.ProductSolutionId];
                 if (solution != null) {
+                    // The deadline counts from the first rollback poll. Rollback keeps polling
+                    // until the job created by the preceding rollback step is gone.
+                    if (!rollbackStarted) {
+                        rollbackStarted = true;
+                        startTime = DateTime.Now;
+                    }
                     if (solution.JobExists) {
-                        // Uses the startTime set in Execute. Rollback keeps polling until the job
-                        // created by the preceding rollback step is gone.
                         if (DateTime.Now > startTime.Add(JobTimeout)) {
                             throw new InstallException("Timeout error");
                         }
@@ -1594,7 +1599,7 @@ namespace OrgChartInstaller {
                     this.executeCommands.Add(new WaitForJobCompletionCommand(this, "Waiting (max. 15 minutes) for solution deploy job to complete. Press Abort to stop.", true));
                     this.executeCommands.Add(new ActivateFeatureCommand(this));
                     this.executeCommands.Add(new UpdateConfig(this, options));                    
-                    this.executeCommands.Add(new ActivateTimerFeatureCommand(this, false));
+                    this.executeCommands.Add(new ActivateTimerFeatureCommand(this, applications));
                     this.executeCommands.Add(new RegisterVersionNumberCommand(this));
                     this.executeCommands.Add(new UpdateLicenseCommand(this, options));
                     break;
@@ -1704,10 +1709,11 @@ namespace OrgChartInstaller {
                                 bFirst = true;
                                 CommandStartTime = DateTime.Now;
                             }
-                        }
-                        if (DateTime.Now > CommandStartTime.AddMinutes(5))
-                        {
-                            this.descriptionLabel.Text = "The installation is taking longer than expected. It may be that the timer service could not be restarted on one or more servers. Please manually restart the Windows SharePoint Timer Service on any additional servers to enable the installation wizard to complete.";
+                            if (DateTime.Now > CommandStartTime.AddMinutes(5))
+                            {
+                                this.descriptionLabel.Text = "The installation is taking longer than expected. It may be that the timer service could not be restarted on one or more servers. Please manually restart the Windows SharePoint Timer Service on any additional servers to enable the installation wizard to complete.";
+                                this.ServiceresetMessage.Visible = true;
+                            }
                         }
                     }
 

@@ -81,6 +81,11 @@ namespace ElmeDex
         private static bool LicenseManagerOperation(Constants.InstallerOperation operation)
         {
             LogInformation.WriteLog("Operation :" + operation.ToString(), "LicenseManagerOperation");
+            // Each call is a run of its own: the shared lists and counters start empty.
+            executeCommands.Clear();
+            rollbackCommands.Clear();
+            nextCommand = 0;
+            retryCount = 0;
             switch (operation)
             {
                 case Constants.InstallerOperation.Install:
@@ -98,8 +103,10 @@ namespace ElmeDex
                         rollbackCommands.Add(executeCommands[5]);
                         rollbackCommands.Add(executeCommands[4]);
                         rollbackCommands.Add(executeCommands[3]);
-                        rollbackCommands.Add(executeCommands[2]);
+                        // The deployment command [1] comes before the wait [2] so the wait polls
+                        // the retraction job that [1] has just created.
                         rollbackCommands.Add(executeCommands[1]);
+                        rollbackCommands.Add(executeCommands[2]);
                         rollbackCommands.Add(executeCommands[6]);
                         rollbackCommands.Add(executeCommands[0]);
                         break;
@@ -171,7 +178,8 @@ namespace ElmeDex
                 }
                 else
                 {                  
-                    if (Constants.SolutionVersion.Major > Constants.InstalledVersion.Major)
+                    // No recorded version counts as an older one.
+                    if (Constants.InstalledVersion == null || Constants.SolutionVersion.Major > Constants.InstalledVersion.Major)
                     {
                        return Constants.InstallerOperation.Upgrade;
                     }
@@ -310,7 +318,7 @@ namespace ElmeDex
                 RegistryKey objRegistryKey = Registry.LocalMachine.OpenSubKey(Constants.CentralAdminRegistryKey);
                 if (objRegistryKey != null)
                 {
-                    string strCentralAdministrationURL = objRegistryKey.GetValue("CentralAdministrationURL").ToString();
+                    string strCentralAdministrationURL = Convert.ToString(objRegistryKey.GetValue("CentralAdministrationURL"));
                     if (string.IsNullOrEmpty(strCentralAdministrationURL))
                     {
                         return "";

@@ -14,6 +14,7 @@ namespace ElmeDex
         private TimeSpan JobTimeout = TimeSpan.FromMinutes(15);
         private bool Bservicerestarted = false;
         private bool first = true;
+        private bool rollbackStarted;
 
         internal WaitForJobCompletionCommand(bool excuteTillTimeOut)
             : base(excuteTillTimeOut)
@@ -80,12 +81,16 @@ namespace ElmeDex
         }
 
         /// <summary>
-        /// Keeps the rollback loop polling while the job still exists. Past the same deadline it
-        /// throws and the loop moves on. If Execute never saw a job, startTime keeps its default
-        /// and the deadline has already passed.
+        /// Keeps the rollback loop polling while the job still exists. Past the same deadline,
+        /// counted from the first rollback poll, it throws and the loop moves on.
         /// </summary>
         internal override bool Rollback()
         {
+            if (!rollbackStarted)
+            {
+                rollbackStarted = true;
+                startTime = DateTime.Now;
+            }
             SPSolution solution = SPFarm.Local.Solutions[Constants.SolutionId];
             if (solution != null && solution.JobExists)
             {

@@ -52,6 +52,11 @@ namespace Microsoft.SharePoint.Administration
             return IisSettings.TryGetValue(zone, out settings) ? settings : IisSettings[SPUrlZone.Default];
         }
 
+        public Uri GetResponseUri(SPUrlZone zone)
+        {
+            return new Uri(Url);
+        }
+
         public SPJobDefinitionCollection JobDefinitions
         {
             get { return new SPJobDefinitionCollection(Farm, j => j.WebApplication == this); }
