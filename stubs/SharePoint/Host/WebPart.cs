@@ -151,7 +151,7 @@ namespace Microsoft.SharePoint.WebPartPages
 
     /// <summary>
     /// The tool pane: in edit mode (ToolPaneView=2) it shows the tool parts of the web part whose
-    /// ID its WebPartID names, and on "Apply" calls their ApplyChanges.
+    /// ID its WebPartID (or the request's WebPartID parameter) names, and on "Apply" calls their ApplyChanges.
     /// </summary>
     public partial class ToolPane : Panel, INamingContainer
     {
@@ -168,9 +168,10 @@ namespace Microsoft.SharePoint.WebPartPages
         protected override void CreateChildControls()
         {
             base.CreateChildControls();
-            if (SelectedWebPart == null && !String.IsNullOrEmpty(WebPartID) && Page != null)
+            string id = WebPartID ?? (Page == null ? null : Page.Request.QueryString["WebPartID"]);
+            if (SelectedWebPart == null && !String.IsNullOrEmpty(id) && Page != null)
             {
-                SelectedWebPart = FindIn(Page, WebPartID);
+                SelectedWebPart = FindIn(Page, id);
             }
             if (SelectedWebPart == null || SelectedWebPart.WebPartManager.DisplayMode != WebPartControl.WebPartManager.EditDisplayMode) return;
             toolParts = SelectedWebPart.GetToolParts() ?? new ToolPart[0];

@@ -1,0 +1,21 @@
+<%@ Page Language="C#" %>
+<%-- The host's page: it places the products' web parts, as a SharePoint web part page would.
+     To add a part: add its Register directive here and the part inside the form (an ID is needed;
+     ?ToolPaneView=2&WebPartID=<ID> shows its tool parts in the tool pane). --%>
+<%@ Register TagPrefix="WebPartPages" Namespace="Microsoft.SharePoint.WebPartPages" Assembly="Microsoft.SharePoint" %>
+<!DOCTYPE html>
+<html>
+<head runat="server">
+  <title><%= Microsoft.SharePoint.SPContext.Current.Web.Title %></title>
+</head>
+<body>
+  <form id="aspnetForm" runat="server">
+    <h1 id="siteTitle"><%= Microsoft.SharePoint.SPContext.Current.Web.Title %></h1>
+    <p>Site <%= Microsoft.SharePoint.SPContext.Current.Site.Url %>, web <%= Microsoft.SharePoint.SPContext.Current.Web.Url %></p>
+    <div id="webParts">
+      <%-- web parts go here --%>
+    </div>
+    <WebPartPages:ToolPane ID="ToolPane" runat="server" />
+  </form>
+</body>
+</html>
