@@ -24,7 +24,7 @@ namespace BraleTo.SharePoint.CysaVik.Solution
         {
             // The log file sits inside the CysaVik feature folder on each server. If the LogFiles
             // folder is missing, every write fails silently.
-            get { return FeatureFolderPath + "\\CysaVik\\LogFiles\\FeatureLog.txt"; }
+            get { return FeatureFolderPath + "/CysaVik/LogFiles/FeatureLog.txt"; }
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace BraleTo.SharePoint.CysaVik.Solution
             LogException.WriteLog("Enter FeatureActivated", "FeatureActivated");
 
             //Create definition file path. DependentFeatures.xml in our case.
-            String dependencyXmlFilePath = String.Format("{0}\\FEATURES\\{1}\\DependentFeatures.xml",
+            String dependencyXmlFilePath = String.Format("{0}/FEATURES/{1}/DependentFeatures.xml",
                                     SPUtility.GetGenericSetupPath("Template"),
                                     properties.Definition.DisplayName);
 
@@ -64,7 +64,7 @@ namespace BraleTo.SharePoint.CysaVik.Solution
             LogException.WriteLog("Enter FeatureDeactivating", "FeatureDeactivating");
 
             //Get the site to which the feature installed belongs.
-            SPSite site = (SPSite)properties.Feature.Parent;
+            SPSite site = properties.Feature.Parent as SPSite;
 
             // Module files are removed only when the feature's parent is a site collection. They
             // are taken from the root web that OpenWeb returns, and this happens before the
@@ -77,7 +77,7 @@ namespace BraleTo.SharePoint.CysaVik.Solution
                 // Elements.xml is read from this feature's folder in the setup hive. The folder
                 // name is taken from the definition's DisplayName, so it must match the folder
                 // name on disk.
-                String elementsPath = string.Format("{0}\\FEATURES\\{1}\\Elements.xml",
+                String elementsPath = string.Format("{0}/FEATURES/{1}/Elements.xml",
                     SPUtility.GetGenericSetupPath("Template"),
                     properties.Definition.DisplayName);
 
@@ -86,7 +86,7 @@ namespace BraleTo.SharePoint.CysaVik.Solution
             }
 
             //Create process feature elements file path.
-            String dependencyXmlFilePath = String.Format("{0}\\FEATURES\\{1}\\DependentFeatures.xml",
+            String dependencyXmlFilePath = String.Format("{0}/FEATURES/{1}/DependentFeatures.xml",
                     SPUtility.GetGenericSetupPath("Template"),
                     properties.Definition.DisplayName);
 
@@ -139,7 +139,7 @@ namespace BraleTo.SharePoint.CysaVik.Solution
                                                    });
                 
                 //Get the current site using the properties.
-                SPSite currentSite = (SPSite)properties.Feature.Parent;
+                SPSite currentSite = properties.Feature.Parent as SPSite;
 
                 // The dependencies are applied only when this feature's own solution is deployed
                 // to the site's web application. Otherwise the method throws.

@@ -23,7 +23,7 @@ namespace BraleTo.SharePoint.CysaVik.Solution
             try
             {
                 //Get the site and currnet ID
-                SPSite currentSite = (SPSite)properties.Feature.Parent;
+                SPSite currentSite = properties.Feature.Parent as SPSite;
 
                 Guid solutionId = properties.Definition.SolutionId;
 
@@ -120,8 +120,9 @@ namespace BraleTo.SharePoint.CysaVik.Solution
                     foreach (SPJobDefinition job in WebApplication.JobDefinitions)
                     {
                         // Any earlier update job with the same name is removed first, so a new job
-                        // with that name can be registered.
-                        if (job.Name == Constants.TimerJobUpdateName)
+                        // with that name can be registered; a pending delete job too, so it cannot
+                        // run after this update.
+                        if (job.Name == Constants.TimerJobUpdateName || job.Name == Constants.TimerJobDeleteName)
                         {
                             job.Delete();
                         }

@@ -120,7 +120,7 @@ namespace BraleTo.SharePoint.CysaVik.Solution
                     LogException.WriteLog(" Entred CopyFolder Method for UrlZone : " + WebApplication.IisSettings[urlZone].Path.ToString(), "CopyFolder");
                     // Example: for a zone path of C:\inetpub\wss\80, the target is
                     // C:\inetpub\wss\80\App_GlobalResources\CysaVik.
-                    string strPath = WebApplication.IisSettings[urlZone].Path.ToString() + "\\App_GlobalResources\\CysaVik";
+                    string strPath = WebApplication.IisSettings[urlZone].Path.ToString() + "/App_GlobalResources/CysaVik";
 
                     //Create the folder if it does not exist.
                     if (!Directory.Exists(strPath))
@@ -130,7 +130,7 @@ namespace BraleTo.SharePoint.CysaVik.Solution
                     // The source is the AppResources\CysaVik folder of the CysaVikFarmInstaller
                     // feature. Only top-level .resx files are copied, not subfolders. A missing
                     // source folder throws, and that ends the loop over zones.
-                    string[] files = Directory.GetFiles(Microsoft.SharePoint.Utilities.SPUtility.GetGenericSetupPath("template\\features") + "\\CysaVikFarmInstaller\\AppResources\\CysaVik", "*.resx");
+                    string[] files = Directory.GetFiles(Microsoft.SharePoint.Utilities.SPUtility.GetGenericSetupPath("template\\features") + "/CysaVikFarmInstaller/AppResources/CysaVik", "*.resx");
 
                     foreach (string fileName in files)
                     {

@@ -866,7 +866,7 @@ namespace OrgChartFeature
 
                     // Resource files go into a 1OrgChart subfolder, which DeleteFolder can remove
                     // on its own without touching other resources.
-                    string AppGResourcesFolderPath = WebApplication.IisSettings[urlZone].Path.ToString() + "\\App_GlobalResources\\1OrgChart";
+                    string AppGResourcesFolderPath = WebApplication.IisSettings[urlZone].Path.ToString() + "/App_GlobalResources/1OrgChart";
 
                     if (!System.IO.Directory.Exists(AppGResourcesFolderPath))
                     {
@@ -876,7 +876,7 @@ namespace OrgChartFeature
                     // The source is the feature's AppResources folder under the SharePoint setup
                     // path. GetFiles throws if that folder is missing.
                     string SourcePath_AppGlobalResources = SPUtility.GetGenericSetupPath("template\\features")
-                               + "\\1OrgChartFarmInstaller\\AppResources\\1OrgChart";
+                               + "/1OrgChartFarmInstaller/AppResources/1OrgChart";
 
                     // Only .resx files are copied, and subfolders of the source are ignored.
                     string[] xmlResxFiles = Directory.GetFiles(SourcePath_AppGlobalResources, "*.resx");
@@ -907,12 +907,11 @@ namespace OrgChartFeature
         {
             foreach (SPUrlZone urlZone in WebApplication.IisSettings.Keys)
             {
-                // This checks the whole collection, not the zone entry, so a null entry for a zone
-                // throws here.
-                if ((WebApplication.IisSettings != null) && (!string.IsNullOrEmpty(WebApplication.IisSettings[urlZone].Path.ToString())))
+                // A zone without an entry is skipped, as in CopyFolder.
+                if ((WebApplication.IisSettings[urlZone] != null) && (!string.IsNullOrEmpty(WebApplication.IisSettings[urlZone].Path.ToString())))
                 {
                     LogException.WriteLog(" Entred DeleteFolder Method for UrlZone : " + WebApplication.IisSettings[urlZone].Path.ToString(), "DeleteFolder");
-                    string AppGResourcesFolderPath = WebApplication.IisSettings[urlZone].Path.ToString() + "\\App_GlobalResources\\1OrgChart";
+                    string AppGResourcesFolderPath = WebApplication.IisSettings[urlZone].Path.ToString() + "/App_GlobalResources/1OrgChart";
                     if (System.IO.Directory.Exists(AppGResourcesFolderPath))
                     {
                         // A recursive delete removes the 1OrgChart folder and everything in it,

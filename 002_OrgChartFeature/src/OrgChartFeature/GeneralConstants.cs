@@ -224,7 +224,7 @@ namespace OrgChartFeature
         {
             get
             {
-                return StrFeatureFolderPath + @"\" + StrCustomAppResourceFolderName + @"\LogFiles\FeatureLog.txt";
+                return StrFeatureFolderPath + @"/" + StrCustomAppResourceFolderName + @"/LogFiles/FeatureLog.txt";
             }
         }
 
@@ -235,7 +235,7 @@ namespace OrgChartFeature
         {
             get
             {
-                return StrFeatureFolderPath + @"\" + StrCustomAppResourceFolderName + @"\AppResources\" + StrCustomAppResourceFolderName;
+                return StrFeatureFolderPath + @"/" + StrCustomAppResourceFolderName + @"/AppResources/" + StrCustomAppResourceFolderName;
             }
         }
 

@@ -798,7 +798,7 @@ namespace OrgChartFeature
                             // This runs for every web. One failure inside it is rethrown and stops
                             // the walk over the remaining webs.
                             DeleteList(ref TopLevelSite, GeneralConstants.StrChartViewListTitleSuffix, GeneralConstants.StrChartHiddenUserListTitleSuffix,
-                                        GeneralConstants.StrChartHiddenUserListNameForSpList, GeneralConstants.StrChartUserInfoListName);
+                                        GeneralConstants.StrChartHiddenUserListTitleSuffixForSpList, GeneralConstants.StrChartUserInfoListName);
                             LogException.WriteLog("Out DeleteList", "FeatureDeactivating");
                         }
                     }

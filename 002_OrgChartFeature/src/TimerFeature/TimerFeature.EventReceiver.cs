@@ -127,15 +127,15 @@ namespace TimerFeature
                     //Loop to get all the running jobs from webApplication context
                     foreach (SPJobDefinition job in WebApplication.JobDefinitions)
                     {
-                        //if job exists
-                        if (job.Name == GeneralConstants.TimerJobUpdateName)
+                        //if job exists (a pending reset job too, so it cannot run after this update)
+                        if (job.Name == GeneralConstants.TimerJobUpdateName || job.Name == GeneralConstants.TimerJobResetName)
                         {
                             //Delete the job
                             job.Delete();
                         }
                     }
-                    // The old update job has been removed at this point, so only one job with this
-                    // name exists after the Update call below.
+                    // The old update and reset jobs have been removed at this point, so only one job
+                    // with this name exists after the Update call below.
                     LogException.WriteLog("Before Creating timer job", "FeatureActivated");
                     //Creating local varible of type timer job update to create a local timer job
                     //Passing global timer job variables such as web application, and global timer job name

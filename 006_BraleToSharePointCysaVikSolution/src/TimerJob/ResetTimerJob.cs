@@ -87,12 +87,11 @@ namespace BraleTo.SharePoint.CysaVik.Solution.TimerJob
         {
             foreach (SPUrlZone urlZone in WebApplication.IisSettings.Keys)
             {
-                // This check tests the IisSettings collection itself, not the entry for the zone.
-                // A zone whose entry is null still throws here.
-                if (WebApplication.IisSettings != null && !String.IsNullOrEmpty(WebApplication.IisSettings[urlZone].Path.ToString()))
+                // A zone without an entry is skipped, as in CopyFolder.
+                if (WebApplication.IisSettings[urlZone] != null && !String.IsNullOrEmpty(WebApplication.IisSettings[urlZone].Path.ToString()))
                 {
                     LogException.WriteLog(" Entred DeleteFolder Method for UrlZone : " + WebApplication.IisSettings[urlZone].Path.ToString(), "DeleteFolder");
-                    string strPath = WebApplication.IisSettings[urlZone].Path.ToString() + "\\App_GlobalResources\\CysaVik";
+                    string strPath = WebApplication.IisSettings[urlZone].Path.ToString() + "/App_GlobalResources/CysaVik";
                     // A folder that does not exist is skipped, so running the job again does no
                     // harm.
                     if (Directory.Exists(strPath))

@@ -25,8 +25,8 @@ namespace BraleTo.SharePoint.CysaVik.Solution._12.TEMPLATE.FEATURES.CysaVikFarmI
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("BraleTo.SharePoint.CysaVik.Solution._12.TEMPLATE.FEATURES.VELRETIA" +
-                            "OrgChartFarmInstaller.AppResources.CysaVik.CysaVik", typeof(CysaVik).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("BraleTo.SharePoint.CysaVik.Solution._12.TEMPLATE.FEATURES." +
+                            "CysaVikFarmInstaller.AppResources.CysaVik.CysaVik", typeof(CysaVik).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
