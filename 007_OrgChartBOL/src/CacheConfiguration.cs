@@ -60,7 +60,7 @@ namespace OrgChart_BOL
             // Defaults: caching off, all views eligible, time unit of hours.
             _bIsCachingRequired = false;
             _bIsCacheOnlyDefaultView = false;
-            _enumCacheTimeUnit = CacheTimeUnit.Hours;
+            _enumCacheTimeUnit = CacheTimeUnit.Hourly;
         }
         /// <summary>
         /// Another constructor which initializes the member variables for the class

@@ -625,6 +625,7 @@ namespace OrgChart_BOL
                     ReturnProductStatusInfo.ErrorMessage = OrgChart_DAL.Localization.GetValue(OrgChart_DAL.LocalizationKeys.LicenceFileNotFound_Message);
                     ReturnProductStatusInfo.VerifiedTime = DateTime.Now;
                     Logger.Instance.LogComment(ex.ToString());                                        
+                    return ReturnProductStatusInfo;
                 }
                 catch (Exception ex)
                 {

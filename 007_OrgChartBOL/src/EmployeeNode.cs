@@ -314,6 +314,11 @@ namespace OrgChart_BOL
             {
                 _propertyValues.Add(OrgChart_DAL.Constants.ProfilePropertiesConstants.WorkEmail, string.Empty);
             }
+
+            if (!_propertyValues.ContainsKey(OrgChart_DAL.Constants.ProfilePropertiesConstants.Path))
+            {
+                _propertyValues.Add(OrgChart_DAL.Constants.ProfilePropertiesConstants.Path, string.Empty);
+            }
         }
 
         /// <summary>

@@ -279,7 +279,7 @@ namespace OrgChart_BOL
                     // px minimum. For example, a name and two fields give 15 + 3 * 13 = 54.
                     minPCHeight += lineHeight;
                 }
-                foreach (OrgChart_DAL.Field UPItemProperty in _ChartView.UserProfileItems)
+                foreach (Field UPItemProperty in _ChartView.UserProfileItems)
                 {
                     // This records that the preferred name was configured, even if it was not
                     // rendered above. That stops the stand-alone presence row from being inserted.
@@ -505,7 +505,7 @@ namespace OrgChart_BOL
                     {
                         // The title is prefixed with the field's display name so the tooltip shows
                         // what the value is.
-                        OrgChart_DAL.Field fItem = _ChartView.UserProfileItems.GetFieldByName(eItem);
+                        Field fItem = _ChartView.UserProfileItems.GetFieldByName(eItem);
                         outputHtml = @"<span " + strItemIdCode + @" title=""" + HttpUtility.HtmlEncode(fItem.DisplayName + ": " + _Node.PropertyValues[eItem]) + @""" style=""white-space:nowrap; " + strWidthStyle + @""">" + HttpUtility.HtmlEncode(_Node.PropertyValues[eItem]) + "</span>";
                     }
                     else
@@ -538,7 +538,7 @@ namespace OrgChart_BOL
             if (_ChartView != null && _ChartView.UserProfileItems != null && _ChartView.UserProfileItems.Count > 0)
             {
                 // Loop through the selected items and display them in the order the farm administrators put them in.
-                foreach (OrgChart_DAL.Field profileItem in _ChartView.UserProfileItems)
+                foreach (Field profileItem in _ChartView.UserProfileItems)
                 {
                     if (!String.IsNullOrEmpty(_Node.PropertyValues[profileItem.Name]))
                     {

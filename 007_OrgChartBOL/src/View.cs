@@ -229,10 +229,13 @@ namespace OrgChart_BOL
         {
             get
             {
-                // This getter does not use the stored _ignoreFields. Each read rebuilds the
-                // collection from localized resources for the current data source, so the result
-                // follows the view's source.
-                return GetIgnoreFields(_DataSource);
+                // Built once per view from the localized resources for the view's data source; an
+                // empty collection when there are none.
+                if (_ignoreFields == null)
+                {
+                    _ignoreFields = GetIgnoreFields(_DataSource) ?? new FieldCollection();
+                }
+                return _ignoreFields;
             }
         }
 

@@ -112,6 +112,7 @@ namespace OrgChart_BOL.ImportExport
             this._webPartId = webPartId;
             this._viewListName = Utils.Get1OrgChartViewListName(this._webPartId);
             this._parentWeb = parentWeb;
+            _audienceType = AudienceType.INVALID_AUDIENCE_TYPE;
         }
         #endregion
 

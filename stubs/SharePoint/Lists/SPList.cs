@@ -227,6 +227,9 @@ namespace Microsoft.SharePoint
 
         public bool AllowUnsafeUpdates { get; set; }
 
+        /// <summary>False once the web has been deleted from the farm.</summary>
+        public bool Exists { get { return Xml.Parent != null; } }
+
         /// <summary>The templates this web can make lists from: the site's list template gallery.</summary>
         public SPListTemplateCollection ListTemplates
         {

@@ -82,8 +82,6 @@ namespace Microsoft.SharePoint
                 xml = new XElement("Item", new XAttribute("ID", list.NextId()));
                 list.Xml.Add(xml);
                 pending["Created"] = DateTime.Now;
-                SPUser user = Web.CurrentUser;
-                if (user != null) pending["Author"] = user.LoginName;
             }
             pending["Modified"] = DateTime.Now;
             foreach (KeyValuePair<string, object> change in pending)

@@ -5,9 +5,8 @@
 // [Permissions="ViewListItems, AddListItems"]/> elements inside its <Site>, and its groups are
 // <Group Name=".." [Permissions=".."]><User LoginName=".."/></Group> elements there. Permissions
 // are SPBasePermissions names (or FullMask); a user without any has read rights, a site
-// administrator has them all. The current user is the request's authenticated user, else the
-// login in the environment variable SHAREPOINT_CURRENT_USER, else the CurrentUser attribute of
-// the data file's <Farm> element.
+// administrator has them all. The current user is the host's (SPContext.CurrentUserLoginName); a
+// login the site does not list is a user with read rights.
 namespace Microsoft.SharePoint
 {
     using System;
@@ -218,8 +217,6 @@ namespace Microsoft.SharePoint
 
     public partial class SPWeb
     {
-        public const string CurrentUserVariable = "SHAREPOINT_CURRENT_USER";
-
         public SPUserCollection AllUsers { get { return new SPUserCollection(Site, null); } }
 
         public SPUserCollection SiteUsers { get { return new SPUserCollection(Site, null); } }
@@ -230,30 +227,21 @@ namespace Microsoft.SharePoint
 
         public SPGroupCollection SiteGroups { get { return Groups; } }
 
-        /// <summary>The login of the user the code runs for, or null when there is none.</summary>
-        internal static string CurrentLoginName
-        {
-            get
-            {
-                System.Web.HttpContext context = System.Web.HttpContext.Current;
-                if (context != null && context.User != null && context.User.Identity != null
-                    && context.User.Identity.IsAuthenticated && !String.IsNullOrEmpty(context.User.Identity.Name))
-                {
-                    return context.User.Identity.Name;
-                }
-                string login = Environment.GetEnvironmentVariable(CurrentUserVariable);
-                if (!String.IsNullOrEmpty(login)) return login;
-                login = FarmData.Attr(FarmData.Farm.Xml, "CurrentUser");
-                return String.IsNullOrEmpty(login) ? null : login;
-            }
-        }
-
         public SPUser CurrentUser
         {
             get
             {
-                string login = CurrentLoginName;
-                if (login == null) return null;
+                string login;
+                try
+                {
+                    login = SPContext.CurrentUserLoginName;
+                }
+                catch (NullReferenceException)
+                {
+                    // the web configuration cannot be read outside a hosted application (tests)
+                    login = Environment.GetEnvironmentVariable(SPContext.CurrentUserSetting);
+                }
+                if (String.IsNullOrEmpty(login)) return null;
                 return SPUserCollection.Find(Site, login) ?? new SPUser(Site, null, login);
             }
         }
