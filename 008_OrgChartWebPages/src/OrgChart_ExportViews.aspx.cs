@@ -12,6 +12,7 @@ using System.Web.UI;
 using System.Xml.Schema;
 using Microsoft.SharePoint.Administration;
 using OrgChart_DAL;
+using Logger = OrgChart_BOL.Logger;
 
 namespace OrgChart_WebPages
 {
@@ -196,7 +197,7 @@ namespace OrgChart_WebPages
 
                 if (!string.IsNullOrEmpty(xml))
                 {
-                    byte[] fileBuffer = Encoding.ASCII.GetBytes(xml);
+                    byte[] fileBuffer = Encoding.UTF8.GetBytes(xml);
 
                     //let the user download the xml file
                     context.Response.Clear();

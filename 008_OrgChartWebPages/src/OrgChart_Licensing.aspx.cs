@@ -83,6 +83,10 @@ namespace OrgChart_WebPages
 
             try
             {
+                if (!IsPostBack)
+                {
+                    FillProductNameDDList();
+                }
                 SetAttributes();
             }
             catch (WebException Ex)

@@ -6,6 +6,7 @@ using OrgChart_BOL;
 using System.Data;
 using System.Web.UI;
 using OrgChart_DAL;
+using Logger = OrgChart_BOL.Logger;
 using OrgChart_DAL.Enumeration;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
@@ -292,6 +293,12 @@ namespace OrgChart_WebPages
 
             if (objChartView != null)
             {
+                // Every view of the web part leaves out the hidden users, so the cached charts of
+                // all its views are dropped, not only the current one.
+                foreach (SPListItem viewItem in OrgChart_BOL.View.GetAllViews(ViewListName))
+                {
+                    ChartCacheVariables.RemoveItemFromCache(viewItem.ID, WpId);
+                }
                 ChartCacheVariables.RemoveItemFromCache(objChartView.ViewId, WpId);
                 ObjChart = Chart.GetChart(objChartView, HiddenUserListName, WpId, ObjCacheConfiguration, CurrentContextUrl);
 
