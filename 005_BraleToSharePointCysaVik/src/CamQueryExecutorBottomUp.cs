@@ -305,7 +305,7 @@ namespace BraleTo.SharePoint.CysaVik
                     }
                 }
 
-                string nodeId = Utilities.ReplaceSpecialCharacters(fieldValues["AccountName"], replaceWith: "_");
+                string nodeId = Utilities.ReplaceSpecialCharacters(fieldValues["AccountName"], "_");
                 if (_view.ShowOnlinePrsnTree)
                 {
                     string workEmail = fieldValues[Constants.PropertyNameWorkEmail];

@@ -1438,7 +1438,7 @@ namespace BraleTo.SharePoint.CysaVik
                 itemDP["ShowMySiteLink"] = true;
                 itemDP["TargetGroup"] = null;
                 itemDP["ApplicationLinkType"] = 0;
-                itemDP["ViewType"] = (int)ViewType.Visual;
+                itemDP["ViewType"] = (int)ViewType.Person;
                 itemDP.Update();
 
                 SPListItem itemDPDS = spListViews.Items.Add();
@@ -1465,7 +1465,7 @@ namespace BraleTo.SharePoint.CysaVik
                 itemDPDS["ShowMySiteLink"] = true;
                 itemDPDS["TargetGroup"] = null;
                 itemDPDS["ApplicationLinkType"] = 0;
-                itemDPDS["ViewType"] = (int)ViewType.Visual;
+                itemDPDS["ViewType"] = (int)ViewType.Person;
                 itemDPDS.Update();
             }
             catch

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text;
 using BraleTo.SharePoint.CysaVik.Common;
 using BraleTo.SharePoint.CysaVik.Data;
-using BraleTo.SharePoint.CysaVik.Entities;
-using BraleTo.SharePoint.CysaVik.Query;
 
 namespace BraleTo.SharePoint.CysaVik
 {
@@ -219,7 +217,7 @@ namespace BraleTo.SharePoint.CysaVik
                     {
                         // The profile check follows the view's data source: the user profile
                         // store, or else the user information list at the view's URL.
-                        if (_view.DataSource == DataSource.UserProfilesStore)
+                        if (_view.DataSource == UserDataSource.UserProfile)
                         {
                             if (!UserProfileData.IsProfileExists(node.Manager))
                             {
@@ -244,7 +242,7 @@ namespace BraleTo.SharePoint.CysaVik
                     // messages. Matching ignores case.
                     if (!_excludedNamesFriendlyMsg.Contains(node.AccountName, StringComparer.InvariantCultureIgnoreCase))
                     {
-                        if (_view.DataSource == DataSource.UserProfilesStore)
+                        if (_view.DataSource == UserDataSource.UserProfile)
                         {
                             if (!UserProfileData.IsProfileExists(node.Manager))
                             {

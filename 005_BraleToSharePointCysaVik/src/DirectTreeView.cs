@@ -6,7 +6,6 @@ using System;
 using System.Web.UI.WebControls;
 
 using Microsoft.SharePoint;
-using Microsoft.Office.Server.Search.Administration.Query;
 using Microsoft.Office.Server.Search.Query;
 
 #endregion

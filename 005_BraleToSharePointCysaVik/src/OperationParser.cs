@@ -4,20 +4,6 @@ using BraleTo.SharePoint.CysaVik.Common;
 namespace BraleTo.SharePoint.CysaVik
 {
     /// <summary>
-    /// Define the call back operations.
-    /// </summary>
-    public enum CallbackOperation: int
-    {
-        /// <summary>
-        /// Operations travel as their numbers in the callback string, so reordering these members
-        /// changes the meaning of arguments already built.
-        /// </summary>
-        ExpandRoot,
-        ExpandLevel,
-        Error
-    }
-
-    /// <summary>
     /// Carries one callback request as five pipe-separated fields: operation, parent level id,
     /// account name, level and last-node flag. ToString writes them in the same order the string
     /// constructor reads them.

@@ -7,7 +7,6 @@ using Microsoft.SharePoint;
 using Microsoft.Office.Server;
 using Microsoft.Office.Server.UserProfiles;
 using Microsoft.Office.Server.Search.Administration;
-using Microsoft.Office.Server.Administration;
 using Microsoft.Office.Server.Search.Query;
 using Microsoft.Office.Server.Search;
 using System.Web;

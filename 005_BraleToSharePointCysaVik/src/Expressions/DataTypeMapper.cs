@@ -14,7 +14,7 @@ namespace BraleTo.SharePoint.CysaVik.Expressions
         /// </summary>
         public static DataType Map(string propertyType, UserDataSource dataSource)
         {
-            if (dataSource != UserDataSource.UserProfiles)
+            if (dataSource != UserDataSource.UserProfile)
             {
                 SPFieldType fieldType = propertyType.ToSPFieldType();
 

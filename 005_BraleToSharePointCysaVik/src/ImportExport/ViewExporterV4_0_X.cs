@@ -234,7 +234,7 @@ namespace BraleTo.SharePoint.CysaVik.ImportExport
                 case Audience.Private:
                     return "Private";
                 case Audience.Public:
-                case Audience.Everyone:
+                case Audience.None:
                 default:
                     return "Public";
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using BraleTo.SharePoint.CysaVik.Business;
 using System.Xml;
 using BraleTo.SharePoint.CysaVik.Common;
 using Microsoft.SharePoint.Administration;

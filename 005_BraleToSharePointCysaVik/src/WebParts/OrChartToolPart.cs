@@ -165,7 +165,7 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
                 this._rblColorCode = new RadioButtonList();
                 this._rblColorCode.ID = "rblColorCode";
                 this._rblColorCode.Items.Add(new ListItem(Common.Utilities.GetLocalizedString("OrgChart_ColorCode_None"), ((int)PeopleCardComponent.None).ToString()));
-                this._rblColorCode.Items.Add(new ListItem(Common.Utilities.GetLocalizedString("OrgChart_ColorCode_NameOnly"), ((int)PeopleCardComponent.NameOnly).ToString()));
+                this._rblColorCode.Items.Add(new ListItem(Common.Utilities.GetLocalizedString("OrgChart_ColorCode_NameOnly"), ((int)PeopleCardComponent.Name).ToString()));
                 this._rblColorCode.Items.Add(new ListItem(Common.Utilities.GetLocalizedString("OrgChart_ColorCode_PeopleCard"), ((int)PeopleCardComponent.PeopleCard).ToString()));
                 this._rblColorCode.SelectedIndex = 0;
                 this.Controls.Add(this._lblColorCodeHead);

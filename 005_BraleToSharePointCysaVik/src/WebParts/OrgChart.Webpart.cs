@@ -126,7 +126,7 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
                 if (_currentView != null && _currentView.IsViewExists)
                 {
                     bool isSearching = _txtSearch != null && !string.IsNullOrEmpty(Page.Request.Form[_txtSearch.UniqueID]);
-                    return ChartDisplayMode == ChartDisplayMode.Html && !isSearching && _currentView.ShowDiagram &&
+                    return ChartDisplayMode == ChartDisplayMode.HTML && !isSearching && _currentView.ShowDiagram &&
                            (WebPartManager.DisplayMode ==
                             WebPartManager.BrowseDisplayMode);
                 }
@@ -142,7 +142,7 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
                 if (_currentView != null && _currentView.IsViewExists)
                 {
                     bool isSearching = _txtSearch != null && !string.IsNullOrEmpty(Page.Request.Form[_txtSearch.UniqueID]);
-                    return _currentView.ShowTree && (ChartDisplayMode == ChartDisplayMode.Html || isSearching) &&
+                    return _currentView.ShowTree && (ChartDisplayMode == ChartDisplayMode.HTML || isSearching) &&
                            (WebPartManager.DisplayMode ==
                             WebPartManager.BrowseDisplayMode);
                 }
@@ -1564,7 +1564,7 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
                       if (stylableColoredAttributes!= null && stylableColoredAttributes.Count > 0 &&
                         stylableColoredAttributes.ContainsKey(HtmlTextWriterStyle.Color))
                     {
-                        if (_chartSettings.StylableComponent != PeopleCardComponent.PositionTitle)
+                        if (_chartSettings.StylableComponent != PeopleCardComponent.None)
                         {
                             textWriter.AddStyleAttribute(HtmlTextWriterStyle.Color,
                                                          stylableColoredAttributes[HtmlTextWriterStyle.Color]);

@@ -10,7 +10,6 @@ using BraleTo.SharePoint.CysaVik.WebParts;
 
 using System.Web.UI.WebControls;
 using BraleTo.SharePoint.CysaVik.Data;
-using BraleTo.SharePoint.CysaVik.Color;
 using BraleTo.SharePoint.CysaVik;
 using BraleTo.SharePoint.CysaVik.Common;
 

@@ -294,7 +294,7 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
             _includeTreeForPrinting = false;
             _ShowToolBar = true;
             _EnablePrintOption = true;
-            _chartDisplayMode = CysaVik.ChartDisplayMode.HTML;
+            _chartDisplayMode = BraleTo.SharePoint.CysaVik.ChartDisplayMode.HTML;
             // Search results default to 10 per page.
             _searchResultPageSize = 10;
             // The default query length limit is the localized maximum. Convert.ToInt32 throws if
