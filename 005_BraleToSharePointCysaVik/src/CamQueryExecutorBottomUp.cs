@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 using System.Web;
 using System.Web.UI.WebControls;
@@ -86,8 +87,12 @@ namespace BraleTo.SharePoint.CysaVik
                     // returned.
                     if (!string.IsNullOrEmpty(_view.RootAccountName))
                     {
+                        // A manager met twice (a cycle, or a manager without a row) ends the walk
+                        // with an error.
+                        List<string> walkedManagers = new List<string>();
                         while (_manager != null)
                         {
+                            CheckManagerNotWalked(walkedManagers, _manager, ImmediateDirector, RootDirector);
                             // Reaching the root on the first pass, while the start is not the root
                             // itself, sets dualManager. The walk then takes one more pass so that
                             // the start's own reports appear under the root.

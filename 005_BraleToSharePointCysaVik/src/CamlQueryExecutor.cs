@@ -198,13 +198,16 @@ namespace BraleTo.SharePoint.CysaVik
 
                         // View fields are read first, so their values win over the default fields
                         // merged in below.
-                        if (_view.SelectFields != null)
+                        if (_view.SelectFields != null || _additionalSelectFields != null)
                         {
                             // Browse report through each field, adding
                             // the property and corresponding value to 
                             // our local name value collection.
                             FieldCollection selectFieldCollection = new FieldCollection();
-                            selectFieldCollection.AddRange(_view.SelectFields);
+                            if (_view.SelectFields != null)
+                            {
+                                selectFieldCollection.AddRange(_view.SelectFields);
+                            }
 
                             // Additional fields are appended only when the view does not already
                             // select them, so no name is listed twice.
@@ -212,7 +215,7 @@ namespace BraleTo.SharePoint.CysaVik
                             {
                                 foreach (Field item2 in _additionalSelectFields)
                                 {
-                                    if (!_view.SelectFields.Contains(item2.Name))
+                                    if (!selectFieldCollection.Contains(item2.Name))
                                     {
                                         selectFieldCollection.Add(item2);
                                     }
@@ -222,7 +225,7 @@ namespace BraleTo.SharePoint.CysaVik
                             foreach (Field selectField in selectFieldCollection)
                             {
                                 string selectFieldName = selectField.Name;
-                                if (item.Fields.ContainsField(selectFieldName))
+                                if (item.Fields.ContainsField(selectFieldName) || (selectFieldName.Equals(Common.Constants.PropertyNamePath, StringComparison.InvariantCultureIgnoreCase) && item.Fields.ContainsField("PublicUrl")))
                                 {
                                     string selectFieldValue;
 
@@ -287,7 +290,7 @@ namespace BraleTo.SharePoint.CysaVik
                         foreach (Field tempSelectField in Common.Constants.DefaultSelectFieldsListData)
                         {
                             string tempSelectFieldName = tempSelectField.Name;
-                            if (item.Fields.ContainsField(tempSelectFieldName))
+                            if (item.Fields.ContainsField(tempSelectFieldName) || (tempSelectFieldName.Equals(Common.Constants.PropertyNamePath, StringComparison.InvariantCultureIgnoreCase) && item.Fields.ContainsField("PublicUrl")))
                             {
                                 string tempSelectFieldValue;
                                 if (tempSelectFieldName.Equals(Common.Constants.PropertyNamePath, StringComparison.InvariantCultureIgnoreCase))
@@ -600,7 +603,7 @@ namespace BraleTo.SharePoint.CysaVik
         {
             StringBuilder tempCamlWorkQuery1 = new StringBuilder();
             StringBuilder tempCamlWorkQuery2 = new StringBuilder();
-            // If no name fits, processedRecordIndex stays at start - 1.
+            // The first name is always taken, even alone over the limit.
             processedRecordIndex = start - 1;
 
             // Room is kept for two wrapper elements of up to 15 characters each on top of the base
@@ -640,7 +643,7 @@ namespace BraleTo.SharePoint.CysaVik
                     // elements, the running totals are 190, 294, then 398; the fourth name (502)
                     // stops the batch.
                     reservedCount = reservedCount + tempCamlQuery2.Length + (i == start ? 0 : 4);
-                    if (reservedCount > _view.SearchQueryLimit)
+                    if (reservedCount > _view.SearchQueryLimit && i > start)
                     {
                         processedRecordIndex = i - 1;
                         break;

@@ -99,6 +99,7 @@ namespace BraleTo.SharePoint.CysaVik
                 while (i < managerCount)
                 {
                     string camlManagerQuery = this.GetOutOfRangeManagerQuery(distinctManagersInRange, i, out ii);
+                    int outOfRangeLast = ii;
                     SPListItemCollection accountsOutOfRange = Utilities.GetCamlQueryResult(web, userInfoList, camlManagerQuery, false);
                     if (outOfRangeManagers == null)
                     {
@@ -113,9 +114,8 @@ namespace BraleTo.SharePoint.CysaVik
                         }
                     }
 
-                    // Both query builders use the same clause text and limit, so this call yields
-                    // the same out index as the one above, and this value decides where the next
-                    // batch starts.
+                    // The two queries' base texts differ in length (Neq/Eq), so their batches can
+                    // end one manager apart; the next batch starts after the shorter one.
                     string camlManagerExistsQuery = this.GetManagerExistsQuery(distinctManagersInRange, i, out ii);
                     SPListItemCollection managerNodes = Utilities.GetCamlQueryResult(web, userInfoList, camlManagerExistsQuery, false);
                     if (managerNodeExists == null)
@@ -125,10 +125,13 @@ namespace BraleTo.SharePoint.CysaVik
                     else
                     {
                         IEnumerable<string> accounts = ParseAccountsOutOfRange(managerNodes);
-                        managerNodeExists = managerNodeExists.Concat(accounts);
+                        if (accounts != null)
+                        {
+                            managerNodeExists = managerNodeExists.Concat(accounts);
+                        }
                     }
-                    // The next batch starts right after the last manager included in this one.
-                    i = ii + 1;
+                    // The next batch starts right after the last manager included in both.
+                    i = Math.Min(outOfRangeLast, ii) + 1;
                 }
 
                 if (outOfRangeManagers != null)
@@ -142,7 +145,7 @@ namespace BraleTo.SharePoint.CysaVik
                     // Managers not returned by the in-group lookup are either listed in another
                     // group or not listed at all. Members reporting to them are added as roots
                     // below.
-                    ManagersDoesNotExists = distinctManagersInRange.Where(p => !managerNodeExists.Contains(p));
+                    ManagersDoesNotExists = distinctManagersInRange.Where(p => !managerNodeExists.Contains(p, StringComparer.OrdinalIgnoreCase));
                 }
                 else
                 {
@@ -211,7 +214,7 @@ namespace BraleTo.SharePoint.CysaVik
                 len += managerClause.Length + (i == start ? 0 : 4);
                 // When the next clause would exceed the limit, it is left for the next batch, and
                 // the out index points at the last manager that fitted.
-                if (len > _searchQueryLimit)
+                if (len > _searchQueryLimit && i > start)
                 {
                     processedManagerIndex = i - 1;
                     break;
@@ -254,7 +257,7 @@ namespace BraleTo.SharePoint.CysaVik
                 managerClause.Append("<Eq><FieldRef Name='").Append("AccountName").Append("' />")
                     .Append("<Value Type='Text'>").Append(SecurityElement.Escape(manager)).Append("</Value></Eq>");
                 len += managerClause.Length + (i == start ? 0 : 4);
-                if (len > _searchQueryLimit)
+                if (len > _searchQueryLimit && i > start)
                 {
                     processedManagerIndex = i - 1;
                     break;

@@ -31,7 +31,7 @@ namespace BraleTo.SharePoint.CysaVik
 
         internal static DataTable ReadFields(string UserInfoListUrl)
         {
-            SPList spList = Utilities.GetSPListFromUrl(UserInfoListUrl);
+            SPList spList = SPContext.Current.Site.RootWeb.Lists[Constants.FieldManagementListName];
 
             SPListItemCollection listItemCol = Utilities.GetCamlQueryResultWithSelectFields(
                 SPContext.Current.Site.RootWeb,
@@ -55,7 +55,7 @@ namespace BraleTo.SharePoint.CysaVik
                                  </Where>",
             id);
 
-            SPList spList = Utilities.GetSPListFromUrl(UserInfoListUrl);
+            SPList spList = SPContext.Current.Site.RootWeb.Lists[Constants.FieldManagementListName];
 
             SPListItemCollection listItemCol = Utilities.GetCamlQueryResultWithSelectFields(
                 SPContext.Current.Site.RootWeb,
@@ -86,7 +86,7 @@ namespace BraleTo.SharePoint.CysaVik
                   </And>
                </Where>", System.Security.SecurityElement.Escape(groupName), datasource.ToString());
 
-            SPList spList = Utilities.GetSPListFromUrl(UserInfoListUrl);
+            SPList spList = SPContext.Current.Site.RootWeb.Lists[Constants.FieldManagementListName];
 
             SPListItemCollection listItemCol = Utilities.GetCamlQueryResultWithSelectFields(
                 SPContext.Current.Site.RootWeb,
@@ -162,7 +162,7 @@ namespace BraleTo.SharePoint.CysaVik
             System.Security.SecurityElement.Escape(Id));
 
             Utilities.DeleteListItems(
-                SPContext.Current.Web,
+                SPContext.Current.Site.RootWeb,
                 Constants.FieldManagementListName,
                 queryFormat,
                 false);
@@ -173,7 +173,7 @@ namespace BraleTo.SharePoint.CysaVik
             string queryFormat = Utilities.GetQueryWithOrConditions(deleteIds, "ID");
 
             Utilities.DeleteListItems(
-                SPContext.Current.Web,
+                SPContext.Current.Site.RootWeb,
                 Constants.FieldManagementListName,
                 queryFormat,
                 false);

@@ -59,6 +59,26 @@ namespace BraleTo.SharePoint.CysaVik
             get { return _baseUniqueLevelId;}
             set { _baseUniqueLevelId = value; }
         }
+
+        /// <summary>
+        /// Records a manager of the upward walk; a manager already walked means the chain from
+        /// the selected person never reaches the root.
+        /// </summary>
+        protected static void CheckManagerNotWalked(List<string> walkedManagers, string manager, string selectedAccount, string rootAccount)
+        {
+            if (string.IsNullOrEmpty(manager))
+            {
+                return;
+            }
+
+            if (walkedManagers.Contains(manager, StringComparer.OrdinalIgnoreCase))
+            {
+                throw new SPException(string.Format("The manager chain of {0} does not reach {1}: it comes back to {2} (a reporting cycle or a manager without a profile).",
+                    selectedAccount, rootAccount, manager));
+            }
+
+            walkedManagers.Add(manager);
+        }
     }
 
     #region SqlQueryExecutor
@@ -131,12 +151,13 @@ namespace BraleTo.SharePoint.CysaVik
 
                         if (!string.IsNullOrEmpty(sRootNodeAccountName))
                         {
-                            // The walk ends only through the break at the root;
-                            // GetParentNodeWithChildNode sets the next manager to empty rather
-                            // than null at the chain's top, so a chain that never meets the root
-                            // keeps looping.
+                            // The walk ends at the root or at the chain's top (an empty manager);
+                            // a manager met twice (a cycle, or a manager without a profile, which
+                            // leaves the next manager unchanged) ends it with an error.
+                            List<string> walkedManagers = new List<string>();
                             while (immediateManager != null)
                             {
+                                CheckManagerNotWalked(walkedManagers, immediateManager, sSelectedNode, sRootNodeAccountName);
 
                                 // An empty manager means the top of the chain was reached without
                                 // meeting the configured root, so it is handled like reaching the
@@ -695,6 +716,19 @@ namespace BraleTo.SharePoint.CysaVik
                     resultFormattedText.Append(HttpUtility.HtmlEncode(fieldValue));
                     isInitial = false;
                 }
+            }
+
+            // Hidden people (the qualifier's rules) get no node, as in the list twin.
+            ProfileNode profileNode = new ProfileNode();
+            profileNode.AccountName = fieldValues["AccountName"];
+            profileNode.Manager = fieldValues[Constants.PropertyNameOrgChartManager];
+            foreach (KeyValuePair<string, string> value in fieldValues)
+            {
+                profileNode.FieldValues.Add(value.Key, value.Value);
+            }
+            if (_qualifier != null && !_qualifier.IsNodeQualified(profileNode))
+            {
+                return null;
             }
 
             // Account names are turned into a form usable in element ids, for example by replacing

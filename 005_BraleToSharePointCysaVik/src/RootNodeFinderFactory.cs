@@ -125,7 +125,7 @@ namespace BraleTo.SharePoint.CysaVik
                             case UserDataSource.UserProfile:
                                 // A set RootAccountName takes precedence over searching the whole
                                 // organisation.
-                                if (view.RootAccountName != null)
+                                if (!string.IsNullOrEmpty(view.RootAccountName))
                                 {
                                     return new SingleRootNodeFinder
                                     {
@@ -139,7 +139,7 @@ namespace BraleTo.SharePoint.CysaVik
                             case UserDataSource.SharePointList:
                                 // Same precedence as the profile source: an explicit root account
                                 // wins over scanning the user list.
-                                if (view.RootAccountName != null)
+                                if (!string.IsNullOrEmpty(view.RootAccountName))
                                 {
                                     return new SingleRootNodeFinder
                                     {

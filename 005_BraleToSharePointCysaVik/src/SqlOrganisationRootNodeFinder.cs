@@ -58,9 +58,9 @@ namespace BraleTo.SharePoint.CysaVik
             int rowLimit = itemsPerQueryInUserProfile;
             // Pages through the search results. totalRows starts one page ahead and grows by a
             // page each time a full page comes back; a short page sets it to startRow so the loop
-            // ends. Example with a page size of 500: rows 1, 501 and 1001 are requested, and if
-            // the third page holds 200 rows the loop stops there.
-            for (int startRow = 1; startRow <= totalRows; startRow += rowLimit)
+            // ends. Example with a page size of 500: rows 0, 500 and 1000 are requested (StartRow
+            // is zero-based), and if the third page holds 200 rows the loop stops there.
+            for (int startRow = 0; startRow <= totalRows; startRow += rowLimit)
             {
                 using (ResultTable results = GetResults(accountsInRangeQuery, rootSite, startRow, rowLimit))
                 {
@@ -77,11 +77,14 @@ namespace BraleTo.SharePoint.CysaVik
                         // dictionary also drops the case-insensitive comparer that
                         // ParseAccountsInOrganisation set, so later key lookups here are
                         // case-sensitive.
-                        accountsInOrganisation = accountsInOrganisation.Concat(accounts).ToDictionary(x => x.Key, x => x.Value);
+                        if (accounts != null)
+                        {
+                            accountsInOrganisation = accountsInOrganisation.Concat(accounts).ToDictionary(x => x.Key, x => x.Value);
+                        }
                     }
                     // RowCount is the number of rows on this page, not the total, so a full page
                     // means there may be more.
-                    if (results.RowCount >= rowLimit) totalRows += rowLimit;
+                    if (results != null && results.RowCount >= rowLimit) totalRows += rowLimit;
                     else totalRows = startRow;
                 }
             }

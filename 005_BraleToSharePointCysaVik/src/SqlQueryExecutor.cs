@@ -241,8 +241,8 @@ namespace BraleTo.SharePoint.CysaVik
 
             sb.Append(" AND (");
 
-            // Starts just before the first index, so if not even one name fits the limit the
-            // caller gets start - 1 back.
+            // Starts just before the first index; the first name is always taken, even alone
+            // over the limit, so every batch moves on.
             processedRecordIndex = start - 1;
             // The running length counts the select, order-by and fixed WHERE text, so the limit
             // check applies to the whole query.
@@ -269,9 +269,9 @@ namespace BraleTo.SharePoint.CysaVik
                     }
                     queryLength += temp.Length;
                     // Once the next OR term would push the query past SearchQueryLimit, the name
-                    // is left out and the loop stops; the caller resumes from processedRecordIndex
+                    // is left out (unless it is the batch's first) and the loop stops; the caller resumes from processedRecordIndex
                     // + 1.
-                    if (queryLength > _view.SearchQueryLimit)
+                    if (queryLength > _view.SearchQueryLimit && i > start)
                     {
                         processedRecordIndex = i - 1;
                         break;
@@ -400,9 +400,7 @@ namespace BraleTo.SharePoint.CysaVik
                         }
                     }
 
-                    // If a single name alone exceeded the limit, lastProcessedIndex stays at
-                    // processedRecordIndex - 1 and this assignment does not move forward, so the
-                    // loop repeats the same batch.
+                    // Each batch takes at least one name, so this always moves forward.
                     processedRecordIndex = lastProcessedIndex + 1;
                 }
             }

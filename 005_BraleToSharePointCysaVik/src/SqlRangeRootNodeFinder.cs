@@ -54,8 +54,8 @@ namespace BraleTo.SharePoint.CysaVik
        
         /// <summary>
         /// Maximum length in characters of one out-of-range query; the manager list is split into
-        /// several queries to stay under it. With the default 0, no manager fits and the first
-        /// query carries none.
+        /// several queries to stay under it. Each query carries at least one manager, so with the
+        /// default 0 every query carries exactly one.
         /// </summary>
         public int SearchQueryLimit
         {
@@ -106,11 +106,13 @@ namespace BraleTo.SharePoint.CysaVik
                         else
                         {
                             var others = ParseAccountsOutOfRange(resultTable);
-                            outOfRangeManagers = outOfRangeManagers.Concat(others);
+                            if (others != null)
+                            {
+                                outOfRangeManagers = outOfRangeManagers.Concat(others);
+                            }
                         }
                     }
-                    // If not even one manager fits, processedManagerIndex is start - 1, so
-                    // processedIndex does not advance and the loop repeats the same query.
+                    // Each query takes at least one manager, so processedIndex always advances.
                     processedIndex = processedManagerIndex + 1;
                 }
 
@@ -215,9 +217,9 @@ namespace BraleTo.SharePoint.CysaVik
 
                 // Stops before the first manager that would make the query longer than the limit;
                 // the closing parenthesis is not included in this count.
-                if(totalQueryLength > _searchQueryLimit)
+                if(totalQueryLength > _searchQueryLimit && i > start)
                 {
-                    // Index of the last manager added, or start - 1 when none fitted.
+                    // Index of the last manager added; the first one is always added.
                     processedManagerIndex = i - 1;
                     break;
                 }
@@ -276,7 +278,7 @@ namespace BraleTo.SharePoint.CysaVik
                 //Total query length including existing query and manager
                 int totalQueryLength = (startingQueryLength + managerString.Length);
 
-                if (totalQueryLength > _searchQueryLimit)
+                if (totalQueryLength > _searchQueryLimit && i > start)
                 {
                     processedManagerIndex = i - 1;
                     break;

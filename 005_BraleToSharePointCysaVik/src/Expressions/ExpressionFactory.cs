@@ -28,8 +28,8 @@ namespace BraleTo.SharePoint.CysaVik.Expressions
                 case DataType.Number:
                     if (isVariable)
                         return new IntegerExpression(realValue, _context);
-                    int intValue;
-                    if (int.TryParse(realValue, out intValue))                    
+                    double intValue;
+                    if (double.TryParse(realValue, NumberStyles.Float, CultureInfo.InvariantCulture, out intValue))                    
                         return new IntegerExpression(intValue, _context);                    
                     else
                         throw new InvalidCastException(Utilities.GetLocalizedString("Expression_Msg_CouldNotConvertToInteger"));                    
