@@ -26,6 +26,10 @@ using System.Security.Permissions;
 using System.Security;
 using System.Globalization;
 using View = OrgChart_BOL.View;
+using Logger = OrgChart_BOL.Logger;
+using PrintOperations = OrgChart_BOL.PrintOperations;
+using Enumeration = OrgChart_DAL.Enumeration;
+using Constants = OrgChart_DAL.Constants;
 using Image = System.Web.UI.WebControls.Image;
 
 [assembly: AllowPartiallyTrustedCallers]
@@ -335,6 +339,10 @@ namespace OrgChart_Webpart
         {
             get
             {
+                if (_statusInformation == null && !string.IsNullOrEmpty(_statusInformationEncrypted))
+                {
+                    _statusInformation = new ProductStatusInfo(Cryptography.Decrypt(_statusInformationEncrypted));
+                }
                 if (_statusInformation == null && string.IsNullOrEmpty(_statusInformationEncrypted))
                 {
                     _statusInformation = new ProductStatusInfo();
@@ -415,7 +423,6 @@ namespace OrgChart_Webpart
 
                 hiddenPrintImage = new HtmlInputHidden();
                 hiddenPrintImage.EnableViewState = true;
-                hiddenPrintImage.Load += new EventHandler(hiddenImageID_Load);
                 hiddenPrintImage.Value = "";
                 hiddenPrintImage.Attributes.Add("onpropertychange", "return hdnViewId_onpropertychange()");
 
@@ -554,6 +561,8 @@ namespace OrgChart_Webpart
         {
             try
             {
+                if (hiddenImageID == null || hiddenImageID.Value == "")
+                    return;
                 string App_VirTail = _strCurrentWebUrl + "/_layouts";
                 string Wfe_VirTail = GetServerUrl() + "/_layouts";
                 string _strLayouts = PrintOperations.GetLayoutsPath(SPControl.GetContextWeb(Context).Site.WebApplication.Name);
@@ -620,7 +629,8 @@ namespace OrgChart_Webpart
                     TableRow tr = new TableRow();
                     tc.Controls.Add(GetMessageForViewStatus(ex.Message, false));
                     tr.Cells.Add(tc);
-                    _tblMain.Rows.Add(tr);
+                    if (_tblMain != null)
+                        _tblMain.Rows.Add(tr);
                 }
             }
         }
@@ -664,7 +674,7 @@ namespace OrgChart_Webpart
                 {
                     _bIsSessionEnabled = false;
                     this.Controls.Add(GetMessageTable(Localization.GetValue(LocalizationKeys.CreateViewPage_SessionNotConfigured), true));
-                    throw ex;
+                    return;
                 }
                 this.Controls.Add(hiddenImageID);
                 this.Controls.Add(hiddenPrintImage);
@@ -1084,7 +1094,7 @@ namespace OrgChart_Webpart
                             ChartView = new View(iViewId, ViewListName);
 
                             // if the Current Chart's new View Id is available, now View Id of Chart changed at runtime
-                            if (_Chart.ChartView.ViewId != -1)
+                            if (ChartView.ViewId != -1)
                             {
 
                                 // If View is modified the sessions again need to recreate hence the following check and setting of session set
@@ -1099,6 +1109,8 @@ namespace OrgChart_Webpart
                             }
                             else
                             {
+                                // The chosen view is deleted: take the default view
+                                ChartView = View.GetDefaultView(ViewListName);
                                 _Chart = Chart.GetChart(ChartView, Constants.GeneralConstants.Get1OrgChartHiddenUserListName(WebPartId, ChartView.DataSource), WebPartId, objCacheConfiguration, strContextSiteUrl);
                             }
 
@@ -2117,7 +2129,7 @@ namespace OrgChart_Webpart
 
             if (IsCreate)
             {
-                String strCreateViewPath = _strCurrentWebUrl + "/_layouts/OrgChart Web Pages/OrgChart_CreateView.aspx?Source=" + this.Page.Request.Url.ToString() + "&WpId=" + WebPartId;
+                String strCreateViewPath = _strCurrentWebUrl + "/_layouts/OrgChart Web Pages/OrgChart_CreateView.aspx?Source=" + HttpUtility.UrlEncode(this.Page.Request.Url.ToString()) + "&WpId=" + WebPartId;
                 strMessage = strMessage + "<a href='" + strCreateViewPath + "' title='" + strMessage + "' >" + Localization.GetValue(LocalizationKeys.Orgchart_CreateView) + ".</a>";
             }
 
@@ -2623,17 +2635,17 @@ namespace OrgChart_Webpart
             MyToolBarMenuButton.AlignToParent = true;
             MyToolBarMenuButton.MenuAlignment = Microsoft.SharePoint.WebControls.MenuAlignment.Right;
             //Opens a View Create UI
-            String strCRFilePath = _strCurrentWebUrl + "/_layouts/OrgChart Web Pages/OrgChart_CreateView.aspx?Source=" + this.Page.Request.Url.ToString() + "&WpId=" + WebPartId + "&ICR=" + objCacheConfiguration.IsCachingRequired + "&ICD=" + objCacheConfiguration.IsCacheOnlyDefaultView + "&CTU=" + objCacheConfiguration.CacheTimeUnit;
-            MyToolBarMenuButton.AddMenuItem("LeftMenu1", Localization.GetValue(LocalizationKeys.Orgchart_LeftMenu_Item1), "/_layouts/OrgChart Web Pages/images/Create View.png", "" + MyToolBarMenuButton.Controls[0].ToString() + MyToolBarMenuButton.Controls.Count, strCRFilePath, "");
+            String strCRFilePath = _strCurrentWebUrl + "/_layouts/OrgChart Web Pages/OrgChart_CreateView.aspx?Source=" + HttpUtility.UrlEncode(this.Page.Request.Url.ToString()) + "&WpId=" + WebPartId + "&ICR=" + objCacheConfiguration.IsCachingRequired + "&ICD=" + objCacheConfiguration.IsCacheOnlyDefaultView + "&CTU=" + objCacheConfiguration.CacheTimeUnit;
+            MyToolBarMenuButton.AddMenuItem("LeftMenu1", Localization.GetValue(LocalizationKeys.Orgchart_LeftMenu_Item1), "/_layouts/OrgChart Web Pages/images/Create View.png", "", strCRFilePath, "");
             //Opens a View Edit UI
             if (_Chart != null && _Chart.ChartView.ViewId != -1)
             {
-                strCRFilePath = _strCurrentWebUrl + "/_layouts/OrgChart Web Pages/OrgChart_CreateView.aspx?EditViewId=" + _Chart.ChartView.ViewId + "&Source=" + this.Page.Request.Url.ToString() + "&WpId=" + WebPartId + "&ICR=" + objCacheConfiguration.IsCachingRequired + "&ICD=" + objCacheConfiguration.IsCacheOnlyDefaultView + "&CTU=" + objCacheConfiguration.CacheTimeUnit;
+                strCRFilePath = _strCurrentWebUrl + "/_layouts/OrgChart Web Pages/OrgChart_CreateView.aspx?EditViewId=" + _Chart.ChartView.ViewId + "&Source=" + HttpUtility.UrlEncode(this.Page.Request.Url.ToString()) + "&WpId=" + WebPartId + "&ICR=" + objCacheConfiguration.IsCachingRequired + "&ICD=" + objCacheConfiguration.IsCacheOnlyDefaultView + "&CTU=" + objCacheConfiguration.CacheTimeUnit;
                 if (_Chart.ChartView.AudienceType == OrgChart_DAL.Enumeration.AudienceType.Public)
                     //Modify Button next to Create Button
-                    MyToolBarMenuButton.AddMenuItem("LeftMenu2", Localization.GetValue(LocalizationKeys.Orgchart_LeftMenu_Item2), "/_layouts/OrgChart Web Pages/images/Modify this View.png", "" + MyToolBarMenuButton.Controls[0].ToString() + MyToolBarMenuButton.Controls.Count, strCRFilePath, "");
+                    MyToolBarMenuButton.AddMenuItem("LeftMenu2", Localization.GetValue(LocalizationKeys.Orgchart_LeftMenu_Item2), "/_layouts/OrgChart Web Pages/images/Modify this View.png", "", strCRFilePath, "");
                 else if (_Chart.ChartView.AudienceType == OrgChart_DAL.Enumeration.AudienceType.Private && _Chart.ChartView.ViewCreator == WindowsIdentity.GetCurrent().Name)
-                    MyToolBarMenuButton.AddMenuItem("LeftMenu2", Localization.GetValue(LocalizationKeys.Orgchart_LeftMenu_Item2), "/_layouts/OrgChart Web Pages/images/Modify this View.png", "" + MyToolBarMenuButton.Controls[0].ToString() + MyToolBarMenuButton.Controls.Count, strCRFilePath, "");
+                    MyToolBarMenuButton.AddMenuItem("LeftMenu2", Localization.GetValue(LocalizationKeys.Orgchart_LeftMenu_Item2), "/_layouts/OrgChart Web Pages/images/Modify this View.png", "", strCRFilePath, "");
             }
             //Add Seper
             MyToolBarMenuButton.AddMenuItemSeparator();
@@ -2642,8 +2654,8 @@ namespace OrgChart_Webpart
 
             if (SPContext.Current.Web.CurrentUser != null && !string.IsNullOrEmpty(SPContext.Current.Web.CurrentUser.LoginName) && EmployeeNode.IsCurrentUserInGroup(strContextWebUrl, SPContext.Current.Web.CurrentUser.LoginName, _strManagePeople))
             {
-                strCRFilePath = _strCurrentWebUrl + "/_layouts/OrgChart Web Pages/OrgChart_ManagePeople.aspx?Source=" + this.Page.Request.Url.ToString() + "&WpId=" + WebPartId + "&ICR=" + objCacheConfiguration.IsCachingRequired + "&ICD=" + objCacheConfiguration.IsCacheOnlyDefaultView + "&CTU=" + objCacheConfiguration.CacheTimeUnit;
-                MyToolBarMenuButton.AddMenuItem("LeftMenu3", Localization.GetValue(LocalizationKeys.Orgchart_LeftMenu_Item3), "/_layouts/OrgChart Web Pages/images/Manage People.png", "" + MyToolBarMenuButton.Controls[0].ToString() + MyToolBarMenuButton.Controls.Count, strCRFilePath, "");
+                strCRFilePath = _strCurrentWebUrl + "/_layouts/OrgChart Web Pages/OrgChart_ManagePeople.aspx?Source=" + HttpUtility.UrlEncode(this.Page.Request.Url.ToString()) + "&WpId=" + WebPartId + "&ICR=" + objCacheConfiguration.IsCachingRequired + "&ICD=" + objCacheConfiguration.IsCacheOnlyDefaultView + "&CTU=" + objCacheConfiguration.CacheTimeUnit;
+                MyToolBarMenuButton.AddMenuItem("LeftMenu3", Localization.GetValue(LocalizationKeys.Orgchart_LeftMenu_Item3), "/_layouts/OrgChart Web Pages/images/Manage People.png", "", strCRFilePath, "");
             }
             //End of Adding Manage People Button
             //Add Seper
@@ -2653,12 +2665,12 @@ namespace OrgChart_Webpart
             if (EmployeeNode.IsAdministrator)
             {
                 //Opens Export UI 
-                strCRFilePath = _strCurrentWebUrl + "/_layouts/OrgChart Web Pages/OrgChart_ExportViews.aspx?Source=" + this.Page.Request.Url.ToString() + "&WpId=" + WebPartId;
-                MyToolBarMenuButton.AddMenuItem("LeftMenu6", Localization.GetValue(LocalizationKeys.Orgchart_LeftMenu_Export), "/_layouts/OrgChart Web Pages/images/EXPTITEM.GIF", "" + MyToolBarMenuButton.Controls[0].ToString() + MyToolBarMenuButton.Controls.Count, strCRFilePath, "");
+                strCRFilePath = _strCurrentWebUrl + "/_layouts/OrgChart Web Pages/OrgChart_ExportViews.aspx?Source=" + HttpUtility.UrlEncode(this.Page.Request.Url.ToString()) + "&WpId=" + WebPartId;
+                MyToolBarMenuButton.AddMenuItem("LeftMenu6", Localization.GetValue(LocalizationKeys.Orgchart_LeftMenu_Export), "/_layouts/OrgChart Web Pages/images/EXPTITEM.GIF", "", strCRFilePath, "");
 
                 //Opens Import UI
-                strCRFilePath = _strCurrentWebUrl + "/_layouts/OrgChart Web Pages/OrgChart_ImportViews.aspx?Source=" + this.Page.Request.Url.ToString() + "&WpId=" + WebPartId;
-                MyToolBarMenuButton.AddMenuItem("LeftMenu7", Localization.GetValue(LocalizationKeys.Orgchart_LeftMenu_Import), "/_layouts/OrgChart Web Pages/images/IMPITEM.GIF", "" + MyToolBarMenuButton.Controls[0].ToString() + MyToolBarMenuButton.Controls.Count, strCRFilePath, "");
+                strCRFilePath = _strCurrentWebUrl + "/_layouts/OrgChart Web Pages/OrgChart_ImportViews.aspx?Source=" + HttpUtility.UrlEncode(this.Page.Request.Url.ToString()) + "&WpId=" + WebPartId;
+                MyToolBarMenuButton.AddMenuItem("LeftMenu7", Localization.GetValue(LocalizationKeys.Orgchart_LeftMenu_Import), "/_layouts/OrgChart Web Pages/images/IMPITEM.GIF", "", strCRFilePath, "");
             }
 
             //Add Seper
@@ -2669,7 +2681,7 @@ namespace OrgChart_Webpart
             {
                 if (RegistryOperations.IsRequiredIEVersion() == true)
                 {
-                    MyToolBarMenuButton.AddMenuItem("LeftMenu4", Localization.GetValue(LocalizationKeys.Orgchart_LeftMenu_Item4), "/_layouts/OrgChart Web Pages/images/Print Image.png", "" + MyToolBarMenuButton.Controls[0].ToString() + MyToolBarMenuButton.Controls.Count, "javascript:ImageConvertWebPart('" + tcChart.ClientID + "','" + hiddenImageID.ClientID + "')", "");
+                    MyToolBarMenuButton.AddMenuItem("LeftMenu4", Localization.GetValue(LocalizationKeys.Orgchart_LeftMenu_Item4), "/_layouts/OrgChart Web Pages/images/Print Image.png", "", "javascript:ImageConvertWebPart('" + tcChart.ClientID + "','" + hiddenImageID.ClientID + "')", "");
                 }
                 else
                 {
@@ -2678,7 +2690,7 @@ namespace OrgChart_Webpart
             }
 
             //Print to Printer
-            MyToolBarMenuButton.AddMenuItem("LeftMenu5", Localization.GetValue(LocalizationKeys.Orgchart_LeftMenu_Item5), "/_layouts/OrgChart Web Pages/images/Print to Printer.png", "" + MyToolBarMenuButton.Controls[0].ToString() + MyToolBarMenuButton.Controls.Count, "javascript:PrintToPrinter('" + tcChart.ClientID + "','" + hiddenPrintImage.ClientID + "')", "");
+            MyToolBarMenuButton.AddMenuItem("LeftMenu5", Localization.GetValue(LocalizationKeys.Orgchart_LeftMenu_Item5), "/_layouts/OrgChart Web Pages/images/Print to Printer.png", "", "javascript:PrintToPrinter('" + tcChart.ClientID + "','" + hiddenPrintImage.ClientID + "')", "");
 
             return MyToolBarMenuButton;
         }
@@ -2713,17 +2725,17 @@ namespace OrgChart_Webpart
                 {
                     if (ViewArr[i] != null)
                     {
-                        MyToolBarMenuButton.AddMenuItem("RightMenu" + ctr++, ViewArr[i].ViewName, "/_layouts/OrgChart Web Pages/images/BLANK.GIF", "" + MyToolBarMenuButton.Controls[0].ToString() + MyToolBarMenuButton.Controls.Count, "javascript:View_Click('" + hdnViewId.ClientID + "', '" + hdnMenuAction.ClientID + "', '" + ViewArr[i].ViewId + "')", "");
+                        MyToolBarMenuButton.AddMenuItem("RightMenu" + ctr++, ViewArr[i].ViewName, "/_layouts/OrgChart Web Pages/images/BLANK.GIF", "", "javascript:View_Click('" + hdnViewId.ClientID + "', '" + hdnMenuAction.ClientID + "', '" + ViewArr[i].ViewId + "')", "");
                     }
                 }
             }
 
-            String m_strOnClick = _strCurrentWebUrl + "/_layouts/OrgChart Web Pages/OrgChart_CreateView.aspx?Source=" + this.Page.Request.Url.ToString() + "&WpId=" + WebPartId + "&ICR=" + objCacheConfiguration.IsCachingRequired + "&ICD=" + objCacheConfiguration.IsCacheOnlyDefaultView + "&CTU=" + objCacheConfiguration.CacheTimeUnit;
-            MyToolBarMenuButton.AddMenuItem("RightMenu" + ctr++, Localization.GetValue(LocalizationKeys.Orgchart_RightMenu_Item1), "/_layouts/OrgChart Web Pages/images/Create View.png", "" + MyToolBarMenuButton.Controls[0].ToString() + MyToolBarMenuButton.Controls.Count, m_strOnClick, "");
+            String m_strOnClick = _strCurrentWebUrl + "/_layouts/OrgChart Web Pages/OrgChart_CreateView.aspx?Source=" + HttpUtility.UrlEncode(this.Page.Request.Url.ToString()) + "&WpId=" + WebPartId + "&ICR=" + objCacheConfiguration.IsCachingRequired + "&ICD=" + objCacheConfiguration.IsCacheOnlyDefaultView + "&CTU=" + objCacheConfiguration.CacheTimeUnit;
+            MyToolBarMenuButton.AddMenuItem("RightMenu" + ctr++, Localization.GetValue(LocalizationKeys.Orgchart_RightMenu_Item1), "/_layouts/OrgChart Web Pages/images/Create View.png", "", m_strOnClick, "");
             if (_Chart != null && _Chart.ChartView.ViewId != -1)
             {
-                m_strOnClick = _strCurrentWebUrl + "/_layouts/OrgChart Web Pages/OrgChart_CreateView.aspx?EditViewId=" + _Chart.ChartView.ViewId + "&Source=" + this.Page.Request.Url.ToString() + "&WpId=" + WebPartId + "&ICR=" + objCacheConfiguration.IsCachingRequired + "&ICD=" + objCacheConfiguration.IsCacheOnlyDefaultView + "&CTU=" + objCacheConfiguration.CacheTimeUnit;
-                MyToolBarMenuButton.AddMenuItem("RightMenu" + ctr++, Localization.GetValue(LocalizationKeys.Orgchart_RightMenu_Item2), "/_layouts/OrgChart Web Pages/images/Modify this View.png", "" + MyToolBarMenuButton.Controls[0].ToString() + MyToolBarMenuButton.Controls.Count, m_strOnClick, "");
+                m_strOnClick = _strCurrentWebUrl + "/_layouts/OrgChart Web Pages/OrgChart_CreateView.aspx?EditViewId=" + _Chart.ChartView.ViewId + "&Source=" + HttpUtility.UrlEncode(this.Page.Request.Url.ToString()) + "&WpId=" + WebPartId + "&ICR=" + objCacheConfiguration.IsCachingRequired + "&ICD=" + objCacheConfiguration.IsCacheOnlyDefaultView + "&CTU=" + objCacheConfiguration.CacheTimeUnit;
+                MyToolBarMenuButton.AddMenuItem("RightMenu" + ctr++, Localization.GetValue(LocalizationKeys.Orgchart_RightMenu_Item2), "/_layouts/OrgChart Web Pages/images/Modify this View.png", "", m_strOnClick, "");
             }
 
             return MyToolBarMenuButton;

@@ -6,7 +6,7 @@ namespace OrgChart_Webpart
     /// <summary>
     /// Utility methods
     /// </summary>
-    public class Utils
+    public class Utils : OrgChart_BOL.Utils
     {
         #region Methods
         /// <summary>

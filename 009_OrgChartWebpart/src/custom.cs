@@ -8,6 +8,7 @@ using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Xml.Serialization;
+using Menu = Microsoft.SharePoint.WebControls.Menu;
 
 namespace OrgChart_Webpart
 {
