@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text.RegularExpressions;
 using System.Web.Configuration;
 using System.Web.UI.WebControls;
@@ -34,7 +35,9 @@ namespace OrgChart_Webpart
                 return;
             }
 
-            string folder = PrintOperations.GetLayoutsPath(SPContext.Current.Site.WebApplication.Name) + "\\OrgChart Web Pages\\OrgChartTempHTML\\";
+            // The web part saves the HTML under a path written with backslashes; the converter is
+            // another program, so it gets the path in this system's own form.
+            string folder = (PrintOperations.GetLayoutsPath(SPContext.Current.Site.WebApplication.Name) + "\\OrgChart Web Pages\\OrgChartTempHTML\\").Replace('\\', Path.DirectorySeparatorChar);
             string converter = WebConfigurationManager.AppSettings["OrgChartImageConverter"];
             PrintOperations.ConvertToImage(string.IsNullOrEmpty(converter) ? DefaultImageConverter : converter, folder + fileName, folder + imgName);
 
