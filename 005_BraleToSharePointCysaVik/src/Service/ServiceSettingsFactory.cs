@@ -12,6 +12,15 @@ namespace BraleTo.SharePoint.CysaVik.Service
     public class ServiceSettingsFactory : ServiceHostFactory
     {
         /// <summary>
+        /// The .svc activation calls this overload with the Service attribute's type name; Mono's
+        /// base class does not implement it, so it resolves the type and builds the host below.
+        /// </summary>
+        public override ServiceHostBase CreateServiceHost(string constructorString, Uri[] baseAddresses)
+        {
+            return CreateServiceHost(Type.GetType(constructorString, true), baseAddresses);
+        }
+
+        /// <summary>
         /// Builds the host by hand so the service gets one basic HTTP endpoint plus a metadata
         /// endpoint.
         /// </summary>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="BraleTo.SharePoint.CysaVik.Pages.ExportCsvViewsHandler, BraleTo.SharePoint.CysaVik" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="BraleTo.SharePoint.CysaVik.Pages.ExportViewsHandler, BraleTo.SharePoint.CysaVik" %>

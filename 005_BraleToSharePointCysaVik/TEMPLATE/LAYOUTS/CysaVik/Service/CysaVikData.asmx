@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="BraleTo.SharePoint.CysaVik.Service.CysaVikData, BraleTo.SharePoint.CysaVik" %>
