@@ -259,9 +259,8 @@ namespace BraleTo.SharePoint.CysaVik
         {
             using (SPSite spSite = new SPSite(SPContext.Current.Site.Url))
             {
-                // The root web from the current context is disposed at the end of this block even
-                // though it belongs to the context.
-                using (SPWeb spWeb = SPContext.Current.Site.RootWeb)
+                // The root web of the site opened here, so the context's own root web stays open.
+                using (SPWeb spWeb = spSite.OpenWeb(SPContext.Current.Site.RootWeb.ID))
                 {
                     SPList spList = null;
                     try

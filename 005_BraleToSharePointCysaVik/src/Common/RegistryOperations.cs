@@ -18,6 +18,8 @@ namespace BraleTo.SharePoint.CysaVik.Common
         {
             string _StrIEVersion = ReadRegistry(StrIEregistryPath, StrVersion);
             int _IIeversion = 0;
+            if (string.IsNullOrEmpty(_StrIEVersion))
+            { return false; }
             Int32.TryParse(_StrIEVersion.Substring(0, 1), out _IIeversion);
             if (_IIeversion >= 7)
             { return true; }

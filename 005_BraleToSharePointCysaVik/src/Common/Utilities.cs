@@ -1008,9 +1008,9 @@ namespace BraleTo.SharePoint.CysaVik.Common
         {
             List<string> ExcludeNameList = new List<string>();
 
-            // Entries are not trimmed and empty ones are kept. "a, b," gives "a", " b" and "".
-            // Null input throws.
-            string[] arrayUserToBeExcluded = strUserNames.Split(',');
+            // Entries are trimmed and empty ones dropped: "a, b," gives "a" and "b". Null input
+            // throws.
+            string[] arrayUserToBeExcluded = Array.ConvertAll(strUserNames.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries), name => name.Trim());
 
             ExcludeNameList = new List<string>(arrayUserToBeExcluded.Length);
             ExcludeNameList.AddRange(arrayUserToBeExcluded);

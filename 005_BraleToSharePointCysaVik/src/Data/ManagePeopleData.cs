@@ -46,12 +46,13 @@ namespace BraleTo.SharePoint.CysaVik.Data
                             SPListItemCollection collListItem = objList.GetItems(query); 
                             foreach (SPListItem objMpItem in collListItem)
                             {
-                                // The match is case-insensitive, but the removal below uses the
-                                // lower-cased name. An entry passed in with upper-case letters
-                                // therefore stays in the list and is added a second time.
+                                // The account and its expression are removed together, so the
+                                // remaining accounts keep their own expressions.
                                 if (listItemElements.Contains(objMpItem["AccountDisplayName"].ToString(), StringComparer.InvariantCultureIgnoreCase) && string.Compare(objMpItem["DataSource"].ToString(), dataSource.ToString()) ==0)
                                 {
-                                    listItemElements.Remove(objMpItem["AccountDisplayName"].ToString().ToLowerInvariant());
+                                    int index = listItemElements.FindIndex(a => a.Equals(objMpItem["AccountDisplayName"].ToString(), StringComparison.InvariantCultureIgnoreCase));
+                                    listItemElements.RemoveAt(index);
+                                    expression.RemoveAt(index);
                                 }
                             }
                             // Failure of one item is logged and skipped, so the remaining accounts
@@ -103,12 +104,15 @@ namespace BraleTo.SharePoint.CysaVik.Data
                     SPListItemCollection collListItem = objList.GetItems(query);
                     foreach (SPListItem objMpItem in collListItem)
                     {
-                        // Matches are only taken out of the local list, and the add below does not
-                        // check it. A condition already present is therefore stored again.
+                        // A condition already stored for this data source is not stored again.
                         if (listOfPolishCond.Contains(objMpItem["PolishCondition"].ToString(), StringComparer.InvariantCultureIgnoreCase) && (objMpItem["DataSource"]).ToString().Equals(dataSource.ToString(), StringComparison.OrdinalIgnoreCase))
                         {
-                            listOfPolishCond.Remove(objMpItem["PolishCondition"].ToString().ToLowerInvariant());
+                            listOfPolishCond.Clear();
                         }
+                    }
+                    if (listOfPolishCond.Count == 0)
+                    {
+                        return;
                     }
                     SPListItem objItem = objList.Items.Add();
                     objItem["PolishCondition"] = polishCondition;

@@ -43,9 +43,7 @@ namespace BraleTo.SharePoint.CysaVik.Licensing
                 }
                 catch (System.IO.FileNotFoundException ex)
                 {
-                    // Unlike the general catch below, this one does not return. It drops through
-                    // with a null licence to the corrupted-licence result at the end, which
-                    // overwrites this message.
+                    // A missing licence file is reported as such.
                     productStatusInformation.IsError = true;
                     productStatusInformation.ErrorMessage = Utilities.GetLocalizedString("CysaVikLicensing", "msg_LicenceFileNotFound");
                     productStatusInformation.VerifiedTime = DateTime.Now;
@@ -53,6 +51,7 @@ namespace BraleTo.SharePoint.CysaVik.Licensing
                     BraleTo.SharePoint.CysaVik.Common.TraceProvider.RegisterTraceProvider();
                     BraleTo.SharePoint.CysaVik.Common.TraceProvider.WriteTrace(ex, typeof(LicensingHelper));
                     BraleTo.SharePoint.CysaVik.Common.TraceProvider.UnregisterTraceProvider();
+                    return productStatusInformation;
                 }
                 catch (Exception ex)
                 {

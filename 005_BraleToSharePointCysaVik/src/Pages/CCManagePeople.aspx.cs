@@ -230,9 +230,9 @@ namespace BraleTo.SharePoint.CysaVik.Pages
                 foreach (GridViewRow gridViewRow in gvManagePeople.Rows)
                 {
                     CheckBox chkColumn = (CheckBox)(gridViewRow.FindControl("chkColumn"));
-                    if ((chkColumn != null) && !string.IsNullOrEmpty(Page.Request.Form[chkColumn.UniqueID]) && Page.Request.Form[chkColumn.UniqueID].Equals("on", StringComparison.OrdinalIgnoreCase) && gridViewRow.RowType == DataControlRowType.DataRow && gvManagePeople.DataKeys[gridViewRow.DataItemIndex] != null && gvManagePeople.DataKeys[gridViewRow.DataItemIndex].Value != null)
+                    if ((chkColumn != null) && !string.IsNullOrEmpty(Page.Request.Form[chkColumn.UniqueID]) && Page.Request.Form[chkColumn.UniqueID].Equals("on", StringComparison.OrdinalIgnoreCase) && gridViewRow.RowType == DataControlRowType.DataRow && gvManagePeople.DataKeys[gridViewRow.RowIndex] != null && gvManagePeople.DataKeys[gridViewRow.RowIndex].Value != null)
                     {
-                        string element = gvManagePeople.DataKeys[gridViewRow.DataItemIndex].Value.ToString();
+                        string element = gvManagePeople.DataKeys[gridViewRow.RowIndex].Value.ToString();
                         int itemId = Utilities.ConvertStringToInt(element);
                         idCollection.Add(itemId);
                     }

@@ -113,7 +113,7 @@ namespace BraleTo.SharePoint.CysaVik.Pages
                     //write out the view data to the response output stream as an attachment.
                     //this prompts the client to download this file instead of attempting to display it
                     //in their current browser
-                    byte[] data = Encoding.ASCII.GetBytes(exportedContent);
+                    byte[] data = Encoding.UTF8.GetBytes(exportedContent);
 
                     context.Response.Clear();
                     context.Response.ClearHeaders();
@@ -122,9 +122,9 @@ namespace BraleTo.SharePoint.CysaVik.Pages
                     context.Response.AddHeader("Content-Length", data.Length.ToString());
                     context.Response.OutputStream.Write(data, 0, data.Length);
                     context.Response.Flush();
-                    // Response.End throws ThreadAbortException. The outer catch receives it, so
-                    // this path can still log and write an alert after the file.
-                    context.Response.End();
+                    // Ends the request without the ThreadAbortException of Response.End, which
+                    // the catch below would take for a failure.
+                    HttpContext.Current.ApplicationInstance.CompleteRequest();
                 }
                 else
                 {
@@ -156,10 +156,9 @@ namespace BraleTo.SharePoint.CysaVik.Pages
             if (HttpContext.Current.Request.QueryString["wpid"] != null)
                 exportViewPageUrl = exportViewPageUrl + (exportViewPageUrl.Contains("?") ? "&" : "?") + "wpid=" + HttpUtility.UrlEncode(HttpContext.Current.Request.QueryString["wpid"].ToString());
 
-            // The message is inserted into a JavaScript string literal unescaped, so a double
-            // quote in the text would end the literal.
+            // The message is encoded for the JavaScript string literal it goes into.
             context.Response.Write("<script type=\"text/javascript\" language=\"javascript\" > alert(\""
-                + message + "\"); window.location = \"" + exportViewPageUrl + "\";</script>");
+                + SPHttpUtility.EcmaScriptStringLiteralEncode(message) + "\"); window.location = \"" + exportViewPageUrl + "\";</script>");
             context.Response.Flush();
             // Unlike Response.End, this skips the remaining pipeline without throwing.
             HttpContext.Current.ApplicationInstance.CompleteRequest();

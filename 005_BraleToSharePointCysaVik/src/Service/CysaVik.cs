@@ -41,7 +41,8 @@ namespace BraleTo.SharePoint.CysaVik.Service
                 // lookup and chart build, not as the calling user.
                 SPSecurity.RunWithElevatedPrivileges(delegate ()
                 {
-                    SPSite objSite = new SPSite("http://orgchart-host.example:2020");
+                    // The site comes from the CysaVikServiceSiteUrl setting.
+                    SPSite objSite = new SPSite(System.Configuration.ConfigurationManager.AppSettings["CysaVikServiceSiteUrl"] ?? "http://orgchart-host.example:2020");
                     SPWeb rootweb = objSite.OpenWeb();
                     if (System.Web.HttpContext.Current == null)
                     {
@@ -171,7 +172,6 @@ namespace BraleTo.SharePoint.CysaVik.Service
             {
                 HttpContext context = state as HttpContext;
                 Thread.Sleep(500);
-                context.Response.Write("Do work");
             }
             finally
             {

@@ -93,11 +93,11 @@ namespace BraleTo.SharePoint.CysaVik.Service
                 }
                 //webPartId may be empty string
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Utilities.LogException(ex, this.GetType());
             }
-            // Errors in this method are swallowed without logging, and null is returned.
+            // Errors in this method are logged, and null is returned.
             return null;
         }
     }

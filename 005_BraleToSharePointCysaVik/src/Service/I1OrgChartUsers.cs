@@ -26,5 +26,11 @@ namespace BraleTo.SharePoint.CysaVik.Service
         /// <returns>The children of the node.</returns>
         [OperationContract]
         string GetChildData(int viewId, string accountName, string webPartId);
+
+        /// <summary>
+        /// This service method returns the whole chart of the view.
+        /// </summary>
+        [OperationContract]
+        string GetAllData(int viewId, string webPartId);
     }
 }

@@ -253,6 +253,11 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
                 _litTrialMessage = new Literal();
 
                 ProductStatusInformation productStatus = LicensingHelper.GetProductStatus(StatusInformation.VerifiedTime, StatusInformation.LicenseLastVerifiedTime);
+                if (productStatus == null)
+                {
+                    // null means the stored status is still fresh: it stands.
+                    productStatus = StatusInformation;
+                }
                 if (productStatus != null)
                 {
                     StatusInformation = productStatus;
@@ -1233,11 +1238,11 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
             List<string> excludeArray;
             if (_currentView.DataSource == UserDataSource.UserProfile)
             {
-                excludeArray = new List<string> { _chartSettings.WarningMessageProfileUsers };
+                excludeArray = Utilities.ExcludeNameArray(_chartSettings.WarningMessageProfileUsers ?? string.Empty);
             }
             else
             {
-                excludeArray = new List<string> { _chartSettings.WarningMessageListUsers };
+                excludeArray = Utilities.ExcludeNameArray((_chartSettings.WarningMessageListUsers ?? string.Empty).Replace(';', ','));
             }
             Diagram diagram = new Diagram(_currentView,operationParser.AccountName,operationParser.ParentLevelUniqueId, (operationParser.Level + 1), 1,false, excludeArray, _qualifier, this._styleFinder.GetFieldCollection());
                 StringBuilder builder = new StringBuilder();
@@ -2183,7 +2188,7 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
                     view.ChartType = ChartType.Person;
                     view.OrgChartTypeValue =
                         view.GetAccountNameFromEmail(Page.Request.QueryString["email"],
-                                                     _currentView.UserInfoListUrl);
+                                                     view.UserInfoListUrl);
                 }
                 else if (viewId < 0)
                 {
@@ -2256,7 +2261,7 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
                 string returnUrloc =                    SPUtility.AlternateServerUrlFromHttpRequestUrl(Page.Request.Url).ToString();
                 
 
-                string createViewLink = returnUrl + (returnUrl.EndsWith("/") ? "" : "/") + "_layouts/CysaVik/Pages/CcExportCsv.aspx?wpid=" + ID + "&viewid=" + (_currentView != null && _currentView.IsViewExists ? _currentView.ViewId : ViewId) + "&SourceUrl=" + returnUrloc;
+                string createViewLink = returnUrl + (returnUrl.EndsWith("/") ? "" : "/") + "_layouts/CysaVik/Pages/CcExportCsv.aspx?wpid=" + ID + "&viewid=" + (_currentView != null && _currentView.IsViewExists ? _currentView.ViewId : ViewId) + "&SourceUrl=" + Utilities.UrlKeyValueEncode(returnUrloc);
                 menuActions.AddMenuItem("LeftMenuExportCsv_" + intMenuItemID++,
                                             Utilities.
                                                 GetLocalizedString(
@@ -2304,12 +2309,12 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
                 string returnUrl3 =                    SPUtility.AlternateServerUrlFromHttpRequestUrl(Page.Request.Url).ToString();
 
                 createViewLink = returnUrl + (returnUrl.EndsWith("/") ? "" : "/") +
-                                        "_layouts/CysaVik/Pages/CCExportViews.aspx?Source=" + returnUrl3 + "&wpid=" + ID;
+                                        "_layouts/CysaVik/Pages/CCExportViews.aspx?Source=" + Utilities.UrlKeyValueEncode(returnUrl3) + "&wpid=" + ID;
                 menuSettings.AddMenuItem("LeftMenuItemCreate_" + intMenuItemID++, Utilities.GetLocalizedString("OrgChart_LeftMenu_ExportViews_Title"),
                                          "/_layouts/Images/CysaVik/EXPTITEM.GIF", "", createViewLink, "");
 
                 createViewLink = returnUrl + (returnUrl.EndsWith("/") ? "" : "/") +
-                                        "_layouts/CysaVik/Pages/CCImportViews.aspx?Source=" + returnUrl3 + "&wpid=" + ID;
+                                        "_layouts/CysaVik/Pages/CCImportViews.aspx?Source=" + Utilities.UrlKeyValueEncode(returnUrl3) + "&wpid=" + ID;
                 menuSettings.AddMenuItem("LeftMenuItemCreate_" + intMenuItemID++, Utilities.GetLocalizedString("OrgChart_LeftMenu_ImportViews_Title"),
                                          "/_layouts/Images/CysaVik/IMPITEM.GIF", "", createViewLink, "");
 
@@ -2488,6 +2493,7 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
                 case WidthUnits.Pixels:
                     break;
                 case WidthUnits.Points:
+                    peopleCardWidth = peopleCardWidth * 4 / 3;
                     break;
             }
             return peopleCardWidth;
@@ -2566,7 +2572,7 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
                 {
                     strMesssage = Constants.UnknownErrorMessage;
                 }
-                GetMessageTable(strMesssage, true).RenderControl();
+                Controls.Add(GetMessageTable(strMesssage, true));
             }
             else
             {
@@ -2590,7 +2596,7 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
                 {
                     strMesssage = Constants.UnknownErrorMessage;
                 }
-                GetMessageTable(strMesssage, true).RenderControl();
+                Controls.Add(GetMessageTable(strMesssage, true));
             }
             else
             {

@@ -85,7 +85,7 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
             SPWeb site = SPContext.Current.Web;
             site.AllowUnsafeUpdates = true;
 
-            SPList dataList = site.Lists["CysaVikUserInfoList"];
+            SPList dataList = site.Lists[Constants.ChartUserInfoListName];
             SPListItem item = dataList.Items.Add();
 
 
@@ -98,7 +98,7 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
             item[Constants.PropertyNameOffice] = node.FieldValues[Constants.PropertyNameOffice];
             item["PublicUrl"] = node.FieldValues[Constants.PropertyNamePath];
             item[Constants.PropertyNamePictureUrl] = node.FieldValues[Constants.PropertyNamePictureUrl];
-            item[Constants.PropertyNamePreferredName] = "L - " + node.FieldValues[Constants.PropertyNamePreferredName];
+            item[Constants.PropertyNamePreferredName] = node.FieldValues[Constants.PropertyNamePreferredName];
             item[Constants.PropertyNameWorkEmail] = node.FieldValues[Constants.PropertyNameWorkEmail];
             item[Constants.PropertyNameWorkPhone] = node.FieldValues[Constants.PropertyNameWorkPhone];
 
