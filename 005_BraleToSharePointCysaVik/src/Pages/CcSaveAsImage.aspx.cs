@@ -50,7 +50,7 @@ namespace BraleTo.SharePoint.CysaVik.Pages
         /// Writes the chart into an HTML file (with the chart's style sheet) and runs the converter
         /// on it; returns the PNG's bytes.
         /// </summary>
-        internal static byte[] ConvertToImage(string chartHtml, string cssUrl)
+        public static byte[] ConvertToImage(string chartHtml, string cssUrl)
         {
             string folder = Path.Combine(Path.GetTempPath(), "CysaVikImage" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
