@@ -336,7 +336,7 @@ namespace BraleTo.SharePoint.CysaVik.Pages
             }
             else
             {
-                throw new UnauthorizedAccessException("CreateView_UnauthorizedAction");
+                throw new UnauthorizedAccessException(Utilities.GetLocalizedString("CreateView_UnauthorizedAction"));
             }
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for SharePoint's page-head controls (Microsoft.SharePoint.WebControls.ScriptLink, CssLink,
-// EncodedLiteral): a script tag for a file under /_layouts/<LCID>/ (or the given path), a style link,
+// EncodedLiteral): a script tag for a file under /_layouts/<LCID>/ (1033 for the invariant culture) or
+// the given path, a style link,
 // and a literal that HTML-encodes its text.
 namespace Microsoft.SharePoint.WebControls
 {
@@ -25,7 +26,8 @@ namespace Microsoft.SharePoint.WebControls
         public static string ScriptUrl(string name, bool localizable)
         {
             if (String.IsNullOrEmpty(name) || name.StartsWith("/", StringComparison.Ordinal) || name.Contains("://")) return name;
-            return "/_layouts/" + (localizable ? Thread.CurrentThread.CurrentUICulture.LCID + "/" : "") + name;
+            int lcid = Thread.CurrentThread.CurrentUICulture.LCID;
+            return "/_layouts/" + (localizable ? (lcid == 127 ? 1033 : lcid) + "/" : "") + name;
         }
 
         public static void Register(Page page, string name, bool localizable)
