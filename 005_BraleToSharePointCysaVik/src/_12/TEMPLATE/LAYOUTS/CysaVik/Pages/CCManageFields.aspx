@@ -38,6 +38,7 @@
 <p><asp:Literal ID="litGridDescription" runat="server" Text="<%$Resources:CysaVik,ManageFields_Grid_Description%>" /></p>
 <asp:Button ID="btnEdit" runat="server" Text="<%$Resources:CysaVik,CreateViewPage_ModifyMessage%>" OnClick="btnEdit_Click" />
 <asp:Button ID="btnDeleteFieldsTop" runat="server" Text="<%$Resources:CysaVik,ManageFields_ButtonText_Delete%>" OnClick="btnDelete_Click" />
+<SharePoint:SPDataSource ID="spdManageFields" runat="server" />
 <SharePoint:SPGridView ID="gvManageFields" runat="server" AutoGenerateColumns="false" DataKeyNames="ID" EmptyDataText="<%$Resources:CysaVik,ManageFields_Grid_EmptyText%>" CssClass="ms-listviewtable">
     <Columns>
         <asp:TemplateField>
