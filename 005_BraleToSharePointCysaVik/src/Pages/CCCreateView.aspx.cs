@@ -1227,7 +1227,7 @@ namespace BraleTo.SharePoint.CysaVik.Pages
                             this.rbPeopleCardNo.Checked = true;
                         }
                         this.chbOnlinePrsnChart.Checked = viewItem.ShowOnlinePrsnChart;
-                        this.rbPeopleExplorerYes.Checked = viewItem.ShowTree;
+                        this.rbPeopleExplorerYes.Checked = viewItem.ShowTree && !this.rbPeopleExplorerRootNode.Checked;
                         if (viewItem.ShowMySiteImage)
                         {
                             this.chbImage.Checked = true;
@@ -1497,9 +1497,9 @@ namespace BraleTo.SharePoint.CysaVik.Pages
                 personEditorId = null;
             }
             btnBottomSubmit.Attributes.Add("onclick", "return validateControls('" + txtViewName.ClientID + "','" + chbDefaultView.ClientID + "','','"
-                + personId + "','" + clientId + "','" + chbImage.ClientID + "','" + txtImageWidth.ClientID + "','" + this.listBoxDisplayDestination.ClientID + "','" + txtPeopleEditor.ClientID + "','','" + tbxPeopleCardWidth.ClientID + "','" + rbPeopleCardYes.ClientID + "');");
+                + personId + "','" + clientId + "','" + chbImage.ClientID + "','" + txtImageWidth.ClientID + "','" + this.listBoxDisplayDestination.ClientID + "','" + personEditorId + "','','" + tbxPeopleCardWidth.ClientID + "','" + rbPeopleCardYes.ClientID + "');");
 
-            btnTopSubmit.Attributes.Add("onclick", "return validateControls('" + txtViewName.ClientID + "','" + chbDefaultView.ClientID + "','','" + rbPerson.ClientID + "','" + rbOrganisation.ClientID + "','" + chbImage.ClientID + "','" + txtImageWidth.ClientID + "','" + this.listBoxDisplayDestination.ClientID + "','" + personEditorId + "','','" + tbxPeopleCardWidth.ClientID + "','" + rbPeopleCardYes.ClientID + "');");
+            btnTopSubmit.Attributes.Add("onclick", "return validateControls('" + txtViewName.ClientID + "','" + chbDefaultView.ClientID + "','','" + personId + "','" + clientId + "','" + chbImage.ClientID + "','" + txtImageWidth.ClientID + "','" + this.listBoxDisplayDestination.ClientID + "','" + personEditorId + "','','" + tbxPeopleCardWidth.ClientID + "','" + rbPeopleCardYes.ClientID + "');");
 
             btnTopDelete.Attributes.Add("onclick", "return ConfirmForDelete();");
 
