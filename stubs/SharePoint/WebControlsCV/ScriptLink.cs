@@ -1,6 +1,6 @@
 // Stand-in for SharePoint's page-head controls (Microsoft.SharePoint.WebControls.ScriptLink, CssLink,
-// EncodedLiteral): a script tag for a file under /_layouts/<LCID>/ (1033 for the invariant culture) or
-// the given path, a style link,
+// EncodedLiteral): a script tag for a file under the AppRelativeTemplateSourceDirectory the caller sets,
+// else /_layouts/<LCID>/ (1033 for the invariant culture) or the given path, a style link,
 // and a literal that HTML-encodes its text.
 namespace Microsoft.SharePoint.WebControls
 {
@@ -39,7 +39,8 @@ namespace Microsoft.SharePoint.WebControls
         {
             if (String.IsNullOrEmpty(Name)) return;
             writer.AddAttribute(HtmlTextWriterAttribute.Type, "text/javascript");
-            writer.AddAttribute(HtmlTextWriterAttribute.Src, ScriptUrl(Name, Localizable));
+            string folder = AppRelativeTemplateSourceDirectory;
+            writer.AddAttribute(HtmlTextWriterAttribute.Src, folder != null && folder.StartsWith("/") ? folder + Name : ScriptUrl(Name, Localizable));
             writer.RenderBeginTag(HtmlTextWriterTag.Script);
             writer.RenderEndTag();
         }
