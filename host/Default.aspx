@@ -3,6 +3,7 @@
      To add a part: add its Register directive here and the part inside the form (an ID is needed;
      ?ToolPaneView=2&WebPartID=<ID> shows its tool parts in the tool pane). --%>
 <%@ Register TagPrefix="WebPartPages" Namespace="Microsoft.SharePoint.WebPartPages" Assembly="Microsoft.SharePoint" %>
+<%@ Register TagPrefix="CysaVik" Namespace="BraleTo.SharePoint.CysaVik.WebParts" Assembly="BraleTo.SharePoint.CysaVik" %>
 <!DOCTYPE html>
 <html>
 <head runat="server">
@@ -14,6 +15,8 @@
     <p>Site <%= Microsoft.SharePoint.SPContext.Current.Site.Url %>, web <%= Microsoft.SharePoint.SPContext.Current.Web.Url %></p>
     <div id="webParts">
       <%-- web parts go here --%>
+      <CysaVik:CysaVik ID="CysaVikChart" runat="server" />
+      <CysaVik:SynchProfiles ID="CysaVikSynch" runat="server" />
     </div>
     <WebPartPages:ToolPane ID="ToolPane" runat="server" />
   </form>

@@ -110,6 +110,7 @@ namespace BraleTo.SharePoint.CysaVik.Service
         {
             try
             {
+                EnsureHttpContext();
                 string listname = Utilities.Get1OrgChartViewListName(webPartId);
                 ChartView view = new ChartView(viewId, listname);
 
@@ -135,6 +136,7 @@ namespace BraleTo.SharePoint.CysaVik.Service
         {
             try
             {
+                EnsureHttpContext();
                 string listname = Utilities.Get1OrgChartViewListName(webPartId);
                 ChartView view = new ChartView(viewId, listname);
                 // A depth of 100 is used to fetch the whole chart instead of the view's own depth.
@@ -151,11 +153,24 @@ namespace BraleTo.SharePoint.CysaVik.Service
             }
             catch(Exception ex)
             {
+                Utilities.LogException(ex, this.GetType());
             }
 
-            // Reached when the view does not exist or anything throws; exceptions here are not
-            // logged.
+            // Reached when the view does not exist or anything throws; exceptions are logged.
             return null;
+        }
+
+        /// <summary>
+        /// Without ASP.NET compatibility a WCF call has no HttpContext, so SPContext would be null:
+        /// the request's address gives it one, as GetInitialData does with its site.
+        /// </summary>
+        private static void EnsureHttpContext()
+        {
+            if (HttpContext.Current == null && OperationContext.Current != null)
+            {
+                string url = OperationContext.Current.IncomingMessageHeaders.To.ToString();
+                HttpContext.Current = new HttpContext(new HttpRequest("", url, ""), new HttpResponse(TextWriter.Null));
+            }
         }
     }
 

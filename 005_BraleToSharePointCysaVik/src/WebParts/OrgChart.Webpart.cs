@@ -597,9 +597,10 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
             try
             {
                 //When MOSS is installed, only people table is supported, not include user profile service
-                if (IsMossInstalled || _currentView.DataSource == UserDataSource.SharePointList)
+                // Nothing to fill when the licence or feature check stopped the part before its view and tree.
+                if (_currentView != null && (IsMossInstalled || _currentView.DataSource == UserDataSource.SharePointList))
                 {
-                    if (ShowTree && !ShowSearchResult)
+                    if (ShowTree && !ShowSearchResult && treeOrgchart != null)
                     {
                         if (Page.Request.QueryString["email"] == null)
                         {
