@@ -47,7 +47,7 @@ namespace BraleTo.SharePoint.CysaVik.Data
                             // because the collection shifts down after every delete.
                             while (spPageDelColl.Count > 0)
                             {
-                                spPageDelColl[0].Delete();
+                                spPageDelColl.Delete(0);
                              }
                         }
 

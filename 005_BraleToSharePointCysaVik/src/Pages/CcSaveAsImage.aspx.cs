@@ -31,7 +31,8 @@ namespace BraleTo.SharePoint.CysaVik.Pages
             }
             try
             {
-                byte[] image = ConvertToImage(hdnChartHtml.Value, Request.QueryString["cssurl"]);
+                // The page's script posts the HTML URL-encoded, so request validation lets it through.
+                byte[] image = ConvertToImage(Uri.UnescapeDataString(hdnChartHtml.Value), Request.QueryString["cssurl"]);
                 Response.Clear();
                 Response.ContentType = "image/png";
                 Response.AddHeader("Content-Disposition", "attachment; filename=OrgChart.png");

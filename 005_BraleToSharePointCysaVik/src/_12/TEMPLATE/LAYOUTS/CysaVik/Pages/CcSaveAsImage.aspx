@@ -14,7 +14,7 @@
     var match = /[?&]controlId=([^&]*)/.exec(window.location.search);
     var chart = match && window.opener ? window.opener.document.getElementById(decodeURIComponent(match[1])) : null;
     if (chart && !document.getElementById("hdnChartHtml").value) {
-        document.getElementById("hdnChartHtml").value = chart.outerHTML;
+        document.getElementById("hdnChartHtml").value = encodeURIComponent(chart.outerHTML);
         document.forms[0].submit();
     }
 })();
