@@ -1995,7 +1995,7 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
             textWriter.RenderEndTag();
             textWriter.RenderEndTag();
 
-            textWriter.RenderEndTag();
+            // The cell only: the row it sits in is the caller's to close.
             textWriter.RenderEndTag();
         }
 
