@@ -1,0 +1,30 @@
+using System.Linq;
+using OrgChart_BOL;
+using OrgChart_DAL.Enumeration;
+using Xunit;
+
+namespace OrgChart.Tests
+{
+    public class PeopleCardTests : FarmTest
+    {
+        [Fact]
+        public void CardOfAPersonFromTheListShowsNameAndFields()
+        {
+            View view = SaveView("IT", OrgChartType.Department, "IT", UserDataSource.List, fields: "PreferredName~Department~JobTitle");
+            Chart chart = Chart.GetChart(view, "none", WebPartId, new CacheConfiguration(), Url);
+
+            string html = new PeopleCard(chart.RootNodes[0], 1, view, WebPartId).GetPeopleCardHtml(true);
+
+            Assert.Contains("Tom Tech", html);
+            Assert.Contains("Job of Tom", html);
+            Assert.Contains("IT", html);
+        }
+
+        [Fact]
+        public void WidthUnitsConvertToTheirShortNames()
+        {
+            Assert.Equal("px", PeopleCard.GetShortWidthUnit(WidthUnits.Pixels).ToLowerInvariant());
+            Assert.Equal(System.Web.UI.WebControls.UnitType.Cm, PeopleCard.MakeWidthUnit(5, PeopleCard.GetShortWidthUnit(WidthUnits.CM)).Type);
+        }
+    }
+}
