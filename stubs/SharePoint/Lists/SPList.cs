@@ -251,8 +251,6 @@ namespace Microsoft.SharePoint
 
     public partial class SPSite
     {
-        public bool AllowUnsafeUpdates { get; set; }
-
         /// <summary>The site collection's list template gallery.</summary>
         public SPListTemplateCollection GetCustomListTemplates(SPWeb web)
         {
