@@ -1,11 +1,14 @@
 namespace OrgChart_DAL
 {
     using System;
+    using System.Collections.Specialized;
+    using System.Configuration;
     using System.IO;
 
     /// <summary>
-    /// The 1OrgChart log: one line per entry in 1OrgChart/1OrgChart.log under the temporary folder
-    /// (or the folder in the environment variable ORGCHART_LOG_FOLDER). Logging never throws.
+    /// The 1OrgChart log: one line per entry, in the file the web.config section OrgChart names
+    /// with its LogFilePath key (the feature adds the key), else in 1OrgChart/1OrgChart.log under
+    /// the temporary folder. Logging never throws.
     /// </summary>
     public class Logger
     {
@@ -25,12 +28,21 @@ namespace OrgChart_DAL
         {
             get
             {
-                string folder = Environment.GetEnvironmentVariable("ORGCHART_LOG_FOLDER");
-                if (string.IsNullOrEmpty(folder))
+                string path = null;
+                try
                 {
-                    folder = Path.Combine(Path.GetTempPath(), "1OrgChart");
+                    NameValueCollection section = ConfigurationManager.GetSection("OrgChart") as NameValueCollection;
+                    path = section == null ? null : section["LogFilePath"];
                 }
-                return Path.Combine(folder, "1OrgChart.log");
+                catch (ConfigurationException)
+                {
+                    path = null;
+                }
+                if (string.IsNullOrEmpty(path))
+                {
+                    path = Path.Combine(Path.Combine(Path.GetTempPath(), "1OrgChart"), "1OrgChart.log");
+                }
+                return path;
             }
         }
 

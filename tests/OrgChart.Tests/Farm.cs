@@ -60,7 +60,6 @@ namespace OrgChart.Tests
             File.WriteAllText(Path.Combine(Folder, "farm.xml"), xml);
             Environment.SetEnvironmentVariable(FarmData.Variable, Path.Combine(Folder, "farm.xml"));
             Environment.SetEnvironmentVariable("SHAREPOINT_CURRENT_USER", @"CONTOSO\ceo");
-            Environment.SetEnvironmentVariable("ORGCHART_LOG_FOLDER", Folder);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Folder, "registry"));
             FarmData.Reset();
             // what the ASP.NET host sets, so the web configuration (pages, cache) reads as in a site
