@@ -21,6 +21,17 @@ namespace OrgChart.Tests
         }
 
         [Fact]
+        public void CardOfAProfileShowsFieldsThatNobodyHasFilledIn()
+        {
+            View view = SaveView("Tom", OrgChartType.Employee, @"CONTOSO\cto", UserDataSource.UserProfile, fields: "JobTitle~WorkPhone");
+            Chart chart = Chart.GetChart(view, "none", WebPartId, new CacheConfiguration(), Url);
+
+            string html = new PeopleCard(chart.RootNodes[0], 1, view, WebPartId).GetPeopleCardHtml(false);
+
+            Assert.Contains("Job of Tom", html);
+        }
+
+        [Fact]
         public void WidthUnitsConvertToTheirShortNames()
         {
             Assert.Equal("px", PeopleCard.GetShortWidthUnit(WidthUnits.Pixels).ToLowerInvariant());
