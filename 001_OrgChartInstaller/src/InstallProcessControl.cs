@@ -1662,6 +1662,8 @@ namespace OrgChartInstaller {
 
             // A cancel request is only acted on between commands, at the start of a tick.
             if (this.requestCancel) {
+                // A canceled run did not complete, so the completion page must not report success.
+                this.errors++;
                 this.descriptionLabel.Text = "Operation canceled! Rolling back all operations.";
                 this.InitiateRollback();
                 return;
