@@ -12,7 +12,7 @@ namespace ElmeDex
     {
         internal override bool Execute()
         {
-            string solutionFile = AppDomain.CurrentDomain.BaseDirectory + Constants.SolutionFile;
+            string solutionFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Constants.SolutionFile);
             SPFarm.Local.Solutions.Add(solutionFile);
             return true;
         }

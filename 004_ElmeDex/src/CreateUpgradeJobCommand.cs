@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Microsoft.SharePoint.Administration;
 
 namespace ElmeDex
@@ -10,7 +11,7 @@ namespace ElmeDex
     {
         internal override bool Execute()
         {
-            string solutionFile = AppDomain.CurrentDomain.BaseDirectory + Constants.SolutionFile;
+            string solutionFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Constants.SolutionFile);
             SPSolution solution = SPFarm.Local.Solutions[Constants.SolutionId];
             if (solution.JobExists)
             {
