@@ -16,6 +16,13 @@
       <%-- web parts go here --%>
     </div>
     <WebPartPages:ToolPane ID="ToolPane" runat="server" />
+    <%-- what the products' features did on this site --%>
+    <div id="farmState">
+      <h2>Site collection</h2>
+      <p>Active features:<% foreach (Microsoft.SharePoint.SPFeature f in Microsoft.SharePoint.SPContext.Current.Site.Features) { %> <span class="feature"><%= f.Definition.DisplayName %></span><% } %></p>
+      <p>Lists:<% foreach (Microsoft.SharePoint.SPList l in Microsoft.SharePoint.SPContext.Current.Site.RootWeb.Lists) { %> <span class="list"><%= l.Title %></span><% } %></p>
+      <p>App_GlobalResources:<% string resources = Server.MapPath("~/App_GlobalResources"); if (System.IO.Directory.Exists(resources)) foreach (string r in System.IO.Directory.GetFiles(resources, "*", System.IO.SearchOption.AllDirectories)) { %> <span class="resource"><%= r.Substring(resources.Length + 1) %></span><% } %></p>
+    </div>
   </form>
 </body>
 </html>

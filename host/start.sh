@@ -3,15 +3,21 @@
 # Mono's ASP.NET (fastcgi-mono-server4) behind nginx on 127.0.0.1.
 #   host/start.sh          build, write the registry values SharePoint's setup writes, start, print the URL
 #   host/start.sh stop     stop both servers
-# Environment: SHAREPOINT_FARM_DATA (default host/farm.xml; its first content web application's
-# URL is the address served), MONO_REGISTRY_PATH (default host/.run/registry), NO_BUILD=1 to skip the build.
+# Environment: SHAREPOINT_FARM_DATA (default: a fresh copy of host/farm.xml in host/.run; its first
+# content web application's URL is the address served), MONO_REGISTRY_PATH (default
+# host/.run/registry), NO_BUILD=1 to skip the build. The stsadm stand-in works on the same farm:
+#   SHAREPOINT_FARM_DATA=host/.run/farm.xml mono host/bin/stsadm.exe -o deactivatefeature -name CysaVik -url http://127.0.0.1:8090/
+# HOST_FEATURES: the features start activates (default "1OrgChart 1OrgChartFarmInstaller CysaVik").
 set -e
 HOST_DIR=$(cd "$(dirname "$0")" && pwd)
-ROOT=$(dirname "$HOST_DIR")
 RUN="$HOST_DIR/.run"
-export SHAREPOINT_FARM_DATA="${SHAREPOINT_FARM_DATA:-$HOST_DIR/farm.xml}"
+mkdir -p "$RUN"
+if [ -z "$SHAREPOINT_FARM_DATA" ]; then
+  [ "$1" = "stop" ] || cp "$HOST_DIR/farm.xml" "$RUN/farm.xml"
+  export SHAREPOINT_FARM_DATA="$RUN/farm.xml"
+fi
 export MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$RUN/registry}"
-export MONO_IOMAP=all
+export SHAREPOINT_ASSEMBLY_PATH="${SHAREPOINT_ASSEMBLY_PATH:-$HOST_DIR/bin}"
 
 attr() { # attr <element text> <name>: an attribute's value
   printf '%s' "$1" | sed -n "s/.*[[:space:]]$2=\"\([^\"]*\)\".*/\1/p"
@@ -41,7 +47,7 @@ if [ "$1" = "stop" ]; then
   exit 0
 fi
 stop
-mkdir -p "$RUN/nginx"
+mkdir -p "$RUN/nginx" "$RUN/ca"
 
 # 1. build: the products' assemblies into bin/, their _12 files into 12/ and _layouts/
 if [ "$NO_BUILD" != "1" ]; then
@@ -59,13 +65,19 @@ regvalue "software/microsoft/shared tools/web server extensions/12.0" Location "
 [ -n "$CA" ] && regvalue "software/microsoft/shared tools/web server extensions/12.0/wss" CentralAdministrationURL "$(attr "$CA" Url)"
 regvalue "software/microsoft/office server/12.0" BuildVersion "12.0.0.6219"
 
-# 3. Mono's configuration without the System.Web.Entity line (that assembly is not in Debian's Mono)
+# 3. the products' site features, activated on the site collection through the stsadm stand-in
+#    as the installer does (their receivers and timer jobs run now, before the servers start)
+for feature in ${HOST_FEATURES-1OrgChart 1OrgChartFarmInstaller CysaVik}; do
+  mono "$HOST_DIR/bin/stsadm.exe" -o activatefeature -name "$feature" -url "$URL" -force
+done
+
+# 4. Mono's configuration without the System.Web.Entity line (that assembly is not in Debian's Mono)
 rm -rf "$RUN/mono-config" && mkdir -p "$RUN/mono-config"
 cp -r /etc/mono "$RUN/mono-config/"
 sed -i '/System.Web.Entity/d' "$RUN/mono-config/mono/4.5/web.config"
 export MONO_CFG_DIR="$RUN/mono-config"
 
-# 4. the servers
+# 5. the servers
 SITE=$(cd "$FARM_DIR/$(attr "$APP" Folder)" && pwd)
 nohup fastcgi-mono-server4 /applications=/:"$SITE/" /socket=tcp:127.0.0.1:$FCGI_PORT > "$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"
@@ -93,7 +105,7 @@ http {
 CONF
 nginx -e "$RUN/nginx-error.log" -c "$RUN/nginx.conf" -p "$RUN/nginx/"
 
-# 5. wait for the first page (ASP.NET compiles it on the first request)
+# 6. wait for the first page (ASP.NET compiles it on the first request)
 i=0
 until curl -s -o /dev/null -f "$URL"; do
   i=$((i + 1))
