@@ -7,14 +7,15 @@
 # content web application's URL is the address served), MONO_REGISTRY_PATH (default
 # host/.run/registry), NO_BUILD=1 to skip the build. The stsadm stand-in works on the same farm:
 #   SHAREPOINT_FARM_DATA=host/.run/farm.xml mono host/bin/stsadm.exe -o deactivatefeature -name CysaVik -url http://127.0.0.1:8090/
+# HOST_RUN: the folder for the servers' state, logs and pid files (default host/.run).
 # HOST_FEATURES: the features start activates (default "1OrgChart 1OrgChartFarmInstaller CysaVik").
 set -e
 HOST_DIR=$(cd "$(dirname "$0")" && pwd)
-RUN="$HOST_DIR/.run"
-mkdir -p "$RUN"
+RUN="${HOST_RUN:-$HOST_DIR/.run}"
+mkdir -p "$RUN" "$HOST_DIR/.run"
 if [ -z "$SHAREPOINT_FARM_DATA" ]; then
-  [ "$1" = "stop" ] || cp "$HOST_DIR/farm.xml" "$RUN/farm.xml"
-  export SHAREPOINT_FARM_DATA="$RUN/farm.xml"
+  [ "$1" = "stop" ] || cp "$HOST_DIR/farm.xml" "$HOST_DIR/.run/farm.xml"
+  export SHAREPOINT_FARM_DATA="$HOST_DIR/.run/farm.xml"
 fi
 export MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$RUN/registry}"
 export SHAREPOINT_ASSEMBLY_PATH="${SHAREPOINT_ASSEMBLY_PATH:-$HOST_DIR/bin}"

@@ -1,0 +1,63 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using Xunit;
+
+namespace Features.Tests
+{
+    /// <summary>The host started as a user starts it (host/start.sh), on a farm data file of its own.</summary>
+    public class HostTests
+    {
+        [Fact]
+        public void StartScript_ServesThePage_WithTheProductsFeaturesActivated()
+        {
+            string host = Path.Combine(TestFarm.RepoRoot, "host");
+            string folder = Path.Combine(Path.GetTempPath(), "host-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string farm = File.ReadAllText(Path.Combine(host, "farm.xml"))
+                .Replace("127.0.0.1:8090", "127.0.0.1:8190")
+                .Replace("SetupPath=\"../12\"", "SetupPath=\"" + Path.Combine(host, "12") + "\"")
+                .Replace("Folder=\"..\"", "Folder=\"" + host + "\"");
+            File.WriteAllText(Path.Combine(folder, "farm.xml"), farm);
+            try
+            {
+                string output = Run(host, folder, "");
+                Assert.Contains("http://127.0.0.1:8190/", output);
+
+                string page = new WebClient().DownloadString("http://127.0.0.1:8190/");
+
+                Assert.Contains("<h1 id=\"siteTitle\">Org Chart Host</h1>", page);
+                Assert.Contains("<span class=\"feature\">CysaVikFarmInstaller</span>", page);
+                Assert.Contains("<span class=\"list\">1OrgChartUserInfoList</span>", page);
+                Assert.Contains("<span class=\"resource\">CysaVik/CysaVik.resx</span>", page);
+            }
+            finally
+            {
+                Run(host, folder, "stop");
+            }
+        }
+
+        private static string Run(string host, string folder, string argument)
+        {
+            var start = new ProcessStartInfo("sh", "\"" + Path.Combine(host, "start.sh") + "\" " + argument)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            start.EnvironmentVariables["SHAREPOINT_FARM_DATA"] = Path.Combine(folder, "farm.xml");
+            start.EnvironmentVariables["HOST_RUN"] = Path.Combine(folder, "run");
+            using (Process process = Process.Start(start))
+            {
+                string error = null;
+                process.ErrorDataReceived += (s, e) => { if (e.Data != null) error += e.Data + "\n"; };
+                process.BeginErrorReadLine();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.True(process.ExitCode == 0, "start.sh " + argument + " failed: " + output + error);
+                return output;
+            }
+        }
+    }
+}
