@@ -164,7 +164,14 @@ namespace Microsoft.SharePoint
         public bool AllowUnsafeUpdates { get; set; }
         public bool CatchAccessDeniedException { get; set; }
         public SPUser SystemAccount { get { return null; } }
-        public SPWeb OpenWeb(Guid gWebId) { return null; }
+        public SPWeb OpenWeb(Guid gWebId)
+        {
+            foreach (System.Xml.Linq.XElement web in Xml.Descendants("Web"))
+            {
+                if (new SPWeb(this, web).ID == gWebId) return new SPWeb(this, web);
+            }
+            throw new System.IO.FileNotFoundException("No web with id " + gWebId + ".");
+        }
         public SPFeatureCollection Features { get { return null; } }
     }
 
@@ -300,8 +307,8 @@ namespace Microsoft.SharePoint.WebControls
     // ---- cvui / webpart: web controls ----
     public partial class SPControl
     {
-        public static SPSite GetContextSite(HttpContext context) { return null; }
-        public static SPWeb GetContextWeb(HttpContext context) { return null; }
+        public static SPSite GetContextSite(HttpContext context) { return SPContext.Current.Site; }
+        public static SPWeb GetContextWeb(HttpContext context) { return SPContext.Current.Web; }
     }
 
     public partial class PickerEntity
