@@ -1,28 +1,19 @@
-// TEMPORARY shims (helper cvcore): SharePoint stand-in members that 005 calls, that other
-// helpers own (lists, users: dal; security, property bag: host; administration: install) and that
-// main's stand-in does not hold yet. Each goes as soon as its owner's files land on main.
-#pragma warning disable 0067
+// Stand-in for the SharePoint members CysaVik (005) calls that no other part of the stand-in holds:
+// the system account and its token, user information records, a web's property bag, a list's
+// default view and root folder, the farm's feature definitions and the code-access permission attribute.
 namespace Microsoft.SharePoint
 {
     using System;
-    using System.Collections;
-    using System.Data;
-
-    // ---- dal: lists, fields, items, queries, users ----
-
-    public partial class SPView { }
-
-    public partial class SPList
-    {
-        public SPView DefaultView { get { return null; } }
-        public SPFolder RootFolder { get { return null; } }
-    }
+    using System.Collections.Generic;
+    using System.Linq;
+    using Microsoft.SharePoint.Administration;
+    using Microsoft.SharePoint.Utilities;
 
     public partial class SPUserToken { }
 
     public partial class SPUser
     {
-        public SPUserToken UserToken { get { return null; } }
+        public SPUserToken UserToken { get { return new SPUserToken(); } }
     }
 
     public struct SPUserInfo
@@ -33,37 +24,77 @@ namespace Microsoft.SharePoint
         public string Notes { get; set; }
     }
 
-    public partial class SPWeb
-    {
-        public Microsoft.SharePoint.Utilities.SPPropertyBag Properties { get { return null; } }
-    }
-
     public partial class SPSite
     {
         public SPSite(Guid id, SPUserToken userToken) : this(id) { }
+
         public bool CatchAccessDeniedException { get; set; }
-        public SPUser SystemAccount { get { return null; } }
+
+        public SPUser SystemAccount { get { return new SPUser(this, null, "SHAREPOINT\\system"); } }
+
         public SPWeb OpenWeb(Guid gWebId)
         {
-            foreach (System.Xml.Linq.XElement web in Xml.Descendants("Web"))
-            {
-                if (new SPWeb(this, web).ID == gWebId) return new SPWeb(this, web);
-            }
-            throw new System.IO.FileNotFoundException("No web with id " + gWebId + ".");
+            SPWeb web = AllWebs.FirstOrDefault(w => w.ID == gWebId);
+            if (web == null) throw new System.IO.FileNotFoundException("No web with id " + gWebId + " in " + Url + ".");
+            return web;
         }
     }
 
+    public partial class SPWeb
+    {
+        private static readonly Dictionary<Guid, SPPropertyBag> propertyBags = new Dictionary<Guid, SPPropertyBag>();
+
+        /// <summary>The web's property bag, kept in memory for the process.</summary>
+        public SPPropertyBag Properties
+        {
+            get
+            {
+                lock (propertyBags)
+                {
+                    SPPropertyBag bag;
+                    if (!propertyBags.TryGetValue(ID, out bag)) propertyBags[ID] = bag = new SPPropertyBag();
+                    return bag;
+                }
+            }
+        }
+    }
+
+    /// <summary>A list's view: the stand-in's lists have one, the default, which selects every item.</summary>
+    public partial class SPView { }
+
+    public partial class SPQuery
+    {
+        public SPQuery(SPView view) : this() { }
+    }
+
+    public partial class SPList
+    {
+        public SPView DefaultView { get { return new SPView(); } }
+
+        public SPFolder RootFolder { get { return new SPFolder(ParentWeb, "Lists/" + Title); } }
+    }
 }
 
 namespace Microsoft.SharePoint.Utilities
 {
-    using System;
-    using System.IO;
-
-    // ---- dal/install: web property bag ----
     public partial class SPPropertyBag : System.Collections.Specialized.StringDictionary
     {
         public void Update() { }
+    }
+}
+
+namespace Microsoft.SharePoint.Administration
+{
+    using System;
+
+    public partial class SPFeatureDefinitionCollection
+    {
+        public SPFeatureDefinition this[Guid featureId] { get { return SPFeatureDefinition.Find(featureId); } }
+    }
+
+    public partial class SPFarm
+    {
+        public SPFeatureDefinitionCollection FeatureDefinitions { get { return new SPFeatureDefinitionCollection(); } }
     }
 }
 
@@ -73,30 +104,13 @@ namespace Microsoft.SharePoint.Security
     using System.Security;
     using System.Security.Permissions;
 
-    // ---- host ----
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public sealed partial class SharePointPermissionAttribute : CodeAccessSecurityAttribute
     {
         public SharePointPermissionAttribute(SecurityAction action) : base(action) { }
         public bool ObjectModel { get; set; }
         public bool Impersonate { get; set; }
+        public bool Unrestricted { get; set; }
         public override IPermission CreatePermission() { return null; }
     }
 }
-
-namespace Microsoft.SharePoint.Administration
-{
-    using System;
-
-    // ---- install ----
-    public partial class SPFeatureDefinitionCollection
-    {
-        public SPFeatureDefinition this[Guid featureId] { get { return null; } }
-    }
-
-    public partial class SPFarm
-    {
-        public SPFeatureDefinitionCollection FeatureDefinitions { get { return null; } }
-    }
-}
-
