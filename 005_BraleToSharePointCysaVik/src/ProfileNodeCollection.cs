@@ -140,7 +140,8 @@ namespace BraleTo.SharePoint.CysaVik
             foreach (string fieldName in node.FieldValues)
             {
                 // if originally there are manager and path fields in field values, no need to write again.
-                if (fieldName.Equals(Constants.PropertyNameOrgChartManager, StringComparison.OrdinalIgnoreCase))
+                if (fieldName.Equals(Constants.PropertyNameOrgChartManager, StringComparison.OrdinalIgnoreCase) ||
+                    fieldName.Equals(Constants.PropertyNameManager, StringComparison.OrdinalIgnoreCase))
                 {
                     fieldValuesContainManager = true;
                 }
@@ -273,11 +274,8 @@ namespace BraleTo.SharePoint.CysaVik
                     isAppended = true;
                 }
             }
-            // remove the last ',' and append a new line.
-            if (isAppended)
-            {
-                textWriter.Remove(textWriter.Length - 1, 1);
-            }
+            // remove the last ',' (the row always has the account and manager) and append a new line.
+            textWriter.Remove(textWriter.Length - 1, 1);
 
             textWriter.Append(Environment.NewLine);
             if (node.Subordinates != null && node.Subordinates.Count > 0)

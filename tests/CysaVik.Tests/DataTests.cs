@@ -1,0 +1,85 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Xml.Linq;
+using BraleTo.SharePoint.CysaVik;
+using BraleTo.SharePoint.CysaVik.ListView;
+using Microsoft.SharePoint;
+using Xunit;
+
+namespace CysaVik.Tests
+{
+    /// <summary>Diagram data as XML and CSV, people search, field management and the qualifier's rules.</summary>
+    public class DataTests
+    {
+        public DataTests()
+        {
+            Farm.Load();
+        }
+
+        [Fact]
+        public void DiagramXmlListsEveryPersonOnceWithTheirManager()
+        {
+            ChartView view = HierarchyTests.ListView(ChartType.Person, "CONTOSO\\cto");
+            view.SelectFields.Add(new Field("Manager", "Manager", true, "Text"));
+            Diagram diagram = new Diagram(view, null, null);
+
+            XElement users = XElement.Parse(diagram.TreeCollection.ToXmlString());
+            Assert.Equal(new[] { "CONTOSO\\cto", "CONTOSO\\dev2", "CONTOSO\\dev1" }, users.Elements("user").Select(u => (string)u.Attribute("AccountName")));
+            Assert.Equal("CONTOSO\\cto", (string)users.Elements("user").Last().Attribute("Manager"));
+        }
+
+        [Fact]
+        public void DiagramCsvRowsMatchTheHeader()
+        {
+            ChartView view = HierarchyTests.ProfileView(ChartType.Person, "CONTOSO\\hr1");
+            view.SelectFields.Clear();
+            string csv = new Diagram(view, null, null).TreeCollection.ToCsv(view, 2);
+
+            string[] lines = csv.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal("AccountName,Manager", lines[0]);
+            Assert.Equal("CONTOSO\\hr2,CONTOSO\\hr1", lines[2]);
+        }
+
+        [Fact]
+        public void PeopleSearchFindsQualifiedPeopleInProfilesAndList()
+        {
+            DataTable profiles = new SearchProcessorFactory().GenerateListView(HierarchyTests.ProfileView(ChartType.Organization, ""), "dev", new DefaultQualifier(UserDataSource.UserProfile)).GetSearchData();
+            DataTable list = new SearchProcessorFactory().GenerateListView(HierarchyTests.ListView(ChartType.Organization, ""), "HR", new DefaultQualifier(UserDataSource.SharePointList)).GetSearchData();
+
+            // dev2 is hidden in profiles, hr2 (a Recruiter) in the list
+            Assert.Equal(new[] { "CONTOSO\\dev1" }, profiles.Rows.Cast<DataRow>().Select(r => (string)r["AccountName"]));
+            Assert.Equal(new[] { "CONTOSO\\hr1" }, list.Rows.Cast<DataRow>().Select(r => (string)r["AccountName"]));
+            Assert.Contains("PictureURL", list.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+        }
+
+        [Fact]
+        public void RestrictedFieldsAreReadBackForTheirGroupAndSource()
+        {
+            SPGroup members = SPContext.Current.Web.Groups["Home Members"];
+            FieldManager.AddFields("WorkPhone~Office", members, UserDataSource.UserProfile);
+            DefaultQualifier qualifier = new DefaultQualifier(UserDataSource.UserProfile);
+
+            Assert.Equal(new[] { "WorkPhone", "Office" }, FieldManager.ReadFields(UserDataSource.UserProfile, "Home Members", Farm.UserInfoListUrl));
+            Assert.Empty(FieldManager.ReadFields(UserDataSource.SharePointList, "Home Members", Farm.UserInfoListUrl));
+            Assert.True(qualifier.IsFieldRestricted("Home Members", new Field("workphone", "Work phone", true, "string")));
+            Assert.False(qualifier.IsFieldRestricted("Home Members", new Field("Department", "Department", true, "string")));
+        }
+
+        [Fact]
+        public void RuleThatCannotConvertAValueHidesNobody()
+        {
+            SPList rules = SPContext.Current.Site.RootWeb.Lists["CysaVik Manage People"];
+            SPListItem rule = rules.Items.Add();
+            rule["PolishCondition"] = "&gt;&nbsp;&var;&Number;department&nbsp;&Number;3";
+            rule["HideOption"] = 1;
+            rule["DataSource"] = 0;
+            rule.Update();
+            ProfileNode node = new ProfileNode();
+            node.FieldValues.Add("Department", "IT");
+            node.FieldValues.Add("AccountName", "CONTOSO\\dev1");
+
+            Assert.True(new DefaultQualifier(UserDataSource.UserProfile).IsNodeQualified(node));
+        }
+    }
+}
