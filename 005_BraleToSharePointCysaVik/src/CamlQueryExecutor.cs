@@ -621,7 +621,7 @@ namespace BraleTo.SharePoint.CysaVik
                     tempCamlWorkQuery1.Append("<Where><And><Eq><FieldRef Name=\"")
                         .Append(Common.Constants.PropertyNameDepartment)
                         .Append("\" /><Value Type=\"Text\">")
-                        .Append(System.Security.SecurityElement.Escape(_view.OrgChartTypeValue))
+                        .Append(System.Security.SecurityElement.Escape(_view.OrgChartTypeValue).Replace("{", "{{").Replace("}", "}}"))
                         .Append("</Value></Eq>").Append("{0}")
                         .Append("</And></Where>");
                 }

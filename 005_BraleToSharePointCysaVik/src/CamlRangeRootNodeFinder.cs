@@ -197,7 +197,7 @@ namespace BraleTo.SharePoint.CysaVik
             StringBuilder managersQuery = new StringBuilder();
             StringBuilder newFilter = new StringBuilder();
             // {0} is replaced by the Or-chained manager clauses through String.Format below.
-            managersQuery.Append("<Where><And><Neq><FieldRef Name=\"").Append(this._rangeFieldName).Append("\" /><Value Type=\"Text\">").Append(SecurityElement.Escape(this._rangeFieldValue)).Append("</Value></Neq>{0}</And></Where>");
+            managersQuery.Append("<Where><And><Neq><FieldRef Name=\"").Append(this._rangeFieldName).Append("\" /><Value Type=\"Text\">").Append(SecurityElement.Escape(this._rangeFieldValue).Replace("{", "{{").Replace("}", "}}")).Append("</Value></Neq>{0}</And></Where>");
             int maxCount = managers.Count();
             int len = managersQuery.Length;
             // start - 1 means no manager has been taken into this batch yet.
@@ -246,7 +246,7 @@ namespace BraleTo.SharePoint.CysaVik
             StringBuilder managersQuery = new StringBuilder();
             StringBuilder newFilter = new StringBuilder();
             //User Accounts in range
-            managersQuery.Append("<Where><And><Eq><FieldRef Name=\"").Append(this._rangeFieldName).Append("\" /><Value Type=\"Text\">").Append(SecurityElement.Escape(this._rangeFieldValue)).Append("</Value></Eq>{0}</And></Where>");
+            managersQuery.Append("<Where><And><Eq><FieldRef Name=\"").Append(this._rangeFieldName).Append("\" /><Value Type=\"Text\">").Append(SecurityElement.Escape(this._rangeFieldValue).Replace("{", "{{").Replace("}", "}}")).Append("</Value></Eq>{0}</And></Where>");
             int maxCount = managers.Count();
             int len = managersQuery.Length;
             processedManagerIndex = start - 1;

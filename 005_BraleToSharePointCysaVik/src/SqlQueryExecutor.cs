@@ -582,7 +582,7 @@ namespace BraleTo.SharePoint.CysaVik
 
                         ProfileNode profileNode = new ProfileNode();
                         profileNode.AccountName = nameValCollection["AccountName"];
-                        profileNode.Manager = nameValCollection[Constants.PropertyNameManager];
+                        profileNode.Manager = nameValCollection[Constants.PropertyNameOrgChartManager];
                         profileNode.FieldValues = nameValCollection;
 
                         if (_qualifier != null && !_qualifier.IsNodeQualified(profileNode))
