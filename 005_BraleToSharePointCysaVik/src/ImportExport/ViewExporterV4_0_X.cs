@@ -43,7 +43,7 @@ namespace BraleTo.SharePoint.CysaVik.ImportExport
                             xmlWriter.WriteProcessingInstruction("xml", "version=\"1.0\" encoding=\"UTF-8\"");
                             xmlWriter.WriteStartElement("ViewCollection");
                             xmlWriter.WriteAttributeString("ProductName", Constants.ProductName);
-                            xmlWriter.WriteAttributeString("Version", "4.3.0.1");
+                            xmlWriter.WriteAttributeString("Version", "4.0.1.9");
 
                             foreach (SPListItem viewItem in viewItems)
                             {
@@ -86,9 +86,9 @@ namespace BraleTo.SharePoint.CysaVik.ImportExport
             {
                 case Audience.Private:
                 case Audience.Public:
-                    return ChartView.GetAllViewCollection(_viewListName, _audienceType);
+                    return ChartView.GetAllViewCollection(WebPartId, _audienceType);
                 default:
-                    return ChartView.GetAllViewCollection(_viewListName);
+                    return ChartView.GetAllViewCollection(WebPartId);
             }
         }
 

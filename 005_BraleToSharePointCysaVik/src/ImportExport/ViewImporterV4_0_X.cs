@@ -137,7 +137,7 @@ namespace BraleTo.SharePoint.CysaVik.ImportExport
                     }
                     uniqueViewName = myViewName;
                     int i = 1;
-                    while (ChartView.CheckForDuplicateViewName(uniqueViewName, myViewCreator, _viewListName))
+                    while (ChartView.CheckForDuplicateViewName(uniqueViewName, _viewListName, string.Empty))
                     {
                         // The suffix is always added to the base name, never to the previous
                         // candidate, so the names go "Sales_1", "Sales_2" and never "Sales_1_2".
