@@ -64,6 +64,21 @@ namespace CysaVik.Tests
             Assert.Equal("ceo(hr1 cto(dev2 dev1)) orphan", Shape(diagram.TreeCollection));
         }
 
+        [Theory]
+        [InlineData(UserDataSource.UserProfile)]
+        [InlineData(UserDataSource.SharePointList)]
+        public void DiagramNamesRootsWithoutAManagerOrWithoutTheManagersRow(UserDataSource source)
+        {
+            ChartView view = source == UserDataSource.UserProfile ? ProfileView(ChartType.Organization, "") : ListView(ChartType.Organization, "");
+            Diagram diagram = new Diagram(view, new System.Collections.Generic.List<string>(), null);
+            Diagram excluding = new Diagram(view, new System.Collections.Generic.List<string> { "contoso\\orphan", "CONTOSO\\ceo" }, null);
+
+            Assert.True(diagram.HierarchyError.IsError);
+            Assert.Contains("Olive Orphan", diagram.HierarchyError.ErrorMessage);
+            Assert.Contains("Carol Chief", diagram.HierarchyError.ErrorMessage);
+            Assert.False(excluding.HierarchyError.IsError);
+        }
+
         [Fact]
         public void DiagramStopsAtItsDepth()
         {
