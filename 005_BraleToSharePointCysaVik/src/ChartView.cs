@@ -1415,7 +1415,7 @@ namespace BraleTo.SharePoint.CysaVik
                 UserProfileItems.Append(Constants.PropertyNamePreferredName).Append("~").Append(Constants.PropertyNameJobTitle).Append("~").Append(Constants.PropertyNameDepartment).Append("~").Append(Constants.PropertyNameOffice);
                 // Adds two shared views for the direct person chart type, value 3. The first reads
                 // from data source 0 and the second from data source 1. Both use Audience 2 and
-                // the Visual view type.
+                // the Person view type, which person-link mode reads.
                 SPListItem itemDP = spListViews.Items.Add();
                 itemDP["ViewName"] = Utilities.GetLocalizedString("ViewName_DirectPerson_Profile");
                 itemDP["DefaultView"] = false;

@@ -121,6 +121,30 @@ namespace CysaVik.Tests
             Assert.Equal(new[] { "Sales", "Sales_1", "Sales_2" }, ChartView.GetAllViews(Farm.WebPartId).Values.OrderBy(n => n));
         }
 
+        [Fact]
+        public void DirectPersonViewsAreFoundByDataSourceAndPersonViewType()
+        {
+            CreateDepartmentView("Normal", Audience.Public);
+            ChartView.AddDirectPersonViews(List1);
+
+            ChartView profile = new ChartView(UserDataSource.UserProfile, ViewType.Person, List1);
+            ChartView list = new ChartView(UserDataSource.SharePointList, ViewType.Person, List1);
+            Assert.True(profile.IsViewExists);
+            Assert.True(list.IsViewExists);
+            Assert.Equal(UserDataSource.SharePointList, list.DataSource);
+            Assert.Equal(new[] { "Normal" }, ChartView.GetAllViews(Farm.WebPartId, ViewType.Normal).Values);
+        }
+
+        [Fact]
+        public void AccountAndEmailAreLookedUpInTheViewsDataSource()
+        {
+            ChartView profile = HierarchyTests.ProfileView(ChartType.Organization, "");
+            ChartView list = HierarchyTests.ListView(ChartType.Organization, "");
+
+            Assert.Equal("CONTOSO\\dev1", profile.GetAccountNameFromEmail("dev1@contoso.test", null));
+            Assert.Equal("hr1@contoso.test", list.GetEmailFromAccountName("CONTOSO\\hr1", Farm.UserInfoListUrl));
+        }
+
         [Theory]
         [InlineData("<ViewCollection ProductName=\"Other\" Version=\"4.3.0.1\"><View><ViewName>x</ViewName></View></ViewCollection>")]
         [InlineData("<ViewCollection ProductName=\"CysaVik\" Version=\"4.0.1.8\"><View><ViewName>x</ViewName></View></ViewCollection>")]
