@@ -3,6 +3,7 @@
      To add a part: add its Register directive here and the part inside the form (an ID is needed;
      ?ToolPaneView=2&WebPartID=<ID> shows its tool parts in the tool pane). --%>
 <%@ Register TagPrefix="WebPartPages" Namespace="Microsoft.SharePoint.WebPartPages" Assembly="Microsoft.SharePoint" %>
+<%@ Register TagPrefix="OrgChart" Namespace="OrgChart_Webpart" Assembly="OrgChart_Webpart" %>
 <!DOCTYPE html>
 <html>
 <head runat="server">
@@ -14,6 +15,7 @@
     <p>Site <%= Microsoft.SharePoint.SPContext.Current.Site.Url %>, web <%= Microsoft.SharePoint.SPContext.Current.Web.Url %></p>
     <div id="webParts">
       <%-- web parts go here --%>
+      <OrgChart:OrgChart ID="g_orgchart" runat="server" />
     </div>
     <WebPartPages:ToolPane ID="ToolPane" runat="server" />
   </form>

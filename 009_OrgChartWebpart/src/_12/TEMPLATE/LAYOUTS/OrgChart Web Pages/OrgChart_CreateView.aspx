@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" EnableSessionState="True" Inherits="OrgChart_Webpart.OrgChart_CreateView, OrgChart_Webpart" %>
+<%@ Page Language="C#" AutoEventWireup="true" EnableSessionState="True" ValidateRequest="false" Inherits="OrgChart_Webpart.OrgChart_CreateView, OrgChart_Webpart" %>
 <html>
 <head>
     <title>1OrgChart: Create or Modify View</title>
