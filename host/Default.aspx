@@ -4,6 +4,7 @@
      ?ToolPaneView=2&WebPartID=<ID> shows its tool parts in the tool pane). --%>
 <%@ Register TagPrefix="WebPartPages" Namespace="Microsoft.SharePoint.WebPartPages" Assembly="Microsoft.SharePoint" %>
 <%@ Register TagPrefix="OrgChart" Namespace="OrgChart_Webpart" Assembly="OrgChart_Webpart" %>
+<%@ Register TagPrefix="CysaVik" Namespace="BraleTo.SharePoint.CysaVik.WebParts" Assembly="BraleTo.SharePoint.CysaVik" %>
 <!DOCTYPE html>
 <html>
 <head runat="server">
@@ -16,6 +17,8 @@
     <div id="webParts">
       <%-- web parts go here --%>
       <OrgChart:OrgChart ID="g_orgchart" runat="server" />
+      <CysaVik:CysaVik ID="CysaVikChart" runat="server" />
+      <CysaVik:SynchProfiles ID="CysaVikSynch" runat="server" />
     </div>
     <WebPartPages:ToolPane ID="ToolPane" runat="server" />
     <%-- what the products' features did on this site --%>
