@@ -56,6 +56,7 @@ namespace CysaVikUI.Tests
         {
             Page page = new Page();
             typeof(Page).GetMethod("SetContext", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { HttpContext.Current });
+            page.EnableEventValidation = false;
             return page;
         }
     }

@@ -108,6 +108,11 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
         private int FindCount(ProfileNode node)
         {
             int count = 1;
+            // A node without reports has no subordinate collection.
+            if (node.Subordinates == null)
+            {
+                return count;
+            }
             foreach (ProfileNode child in node.Subordinates)
             {
                 count += FindCount(child);
