@@ -7,7 +7,6 @@ using Microsoft.SharePoint;
 using Microsoft.Office.Server;
 using Microsoft.Office.Server.UserProfiles;
 using Microsoft.Office.Server.Search.Administration;
-using Microsoft.Office.Server.Administration;
 using Microsoft.Office.Server.Search.Query;
 using Microsoft.Office.Server.Search;
 using System.Web;
@@ -126,7 +125,7 @@ namespace BraleTo.SharePoint.CysaVik
                             case UserDataSource.UserProfile:
                                 // A set RootAccountName takes precedence over searching the whole
                                 // organisation.
-                                if (view.RootAccountName != null)
+                                if (!string.IsNullOrEmpty(view.RootAccountName))
                                 {
                                     return new SingleRootNodeFinder
                                     {
@@ -140,7 +139,7 @@ namespace BraleTo.SharePoint.CysaVik
                             case UserDataSource.SharePointList:
                                 // Same precedence as the profile source: an explicit root account
                                 // wins over scanning the user list.
-                                if (view.RootAccountName != null)
+                                if (!string.IsNullOrEmpty(view.RootAccountName))
                                 {
                                     return new SingleRootNodeFinder
                                     {

@@ -41,7 +41,8 @@ namespace BraleTo.SharePoint.CysaVik.Service
                 // lookup and chart build, not as the calling user.
                 SPSecurity.RunWithElevatedPrivileges(delegate ()
                 {
-                    SPSite objSite = new SPSite("http://orgchart-host.example:2020");
+                    // The site comes from the CysaVikServiceSiteUrl setting.
+                    SPSite objSite = new SPSite(System.Configuration.ConfigurationManager.AppSettings["CysaVikServiceSiteUrl"] ?? "http://orgchart-host.example:2020");
                     SPWeb rootweb = objSite.OpenWeb();
                     if (System.Web.HttpContext.Current == null)
                     {
@@ -109,6 +110,7 @@ namespace BraleTo.SharePoint.CysaVik.Service
         {
             try
             {
+                EnsureHttpContext();
                 string listname = Utilities.Get1OrgChartViewListName(webPartId);
                 ChartView view = new ChartView(viewId, listname);
 
@@ -134,6 +136,7 @@ namespace BraleTo.SharePoint.CysaVik.Service
         {
             try
             {
+                EnsureHttpContext();
                 string listname = Utilities.Get1OrgChartViewListName(webPartId);
                 ChartView view = new ChartView(viewId, listname);
                 // A depth of 100 is used to fetch the whole chart instead of the view's own depth.
@@ -150,11 +153,24 @@ namespace BraleTo.SharePoint.CysaVik.Service
             }
             catch(Exception ex)
             {
+                Utilities.LogException(ex, this.GetType());
             }
 
-            // Reached when the view does not exist or anything throws; exceptions here are not
-            // logged.
+            // Reached when the view does not exist or anything throws; exceptions are logged.
             return null;
+        }
+
+        /// <summary>
+        /// Without ASP.NET compatibility a WCF call has no HttpContext, so SPContext would be null:
+        /// the request's address gives it one, as GetInitialData does with its site.
+        /// </summary>
+        private static void EnsureHttpContext()
+        {
+            if (HttpContext.Current == null && OperationContext.Current != null)
+            {
+                string url = OperationContext.Current.IncomingMessageHeaders.To.ToString();
+                HttpContext.Current = new HttpContext(new HttpRequest("", url, ""), new HttpResponse(TextWriter.Null));
+            }
         }
     }
 
@@ -171,7 +187,6 @@ namespace BraleTo.SharePoint.CysaVik.Service
             {
                 HttpContext context = state as HttpContext;
                 Thread.Sleep(500);
-                context.Response.Write("Do work");
             }
             finally
             {
