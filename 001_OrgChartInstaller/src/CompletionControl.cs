@@ -24,6 +24,8 @@ namespace OrgChartInstaller {
         }
 
         protected internal override void Open(InstallOptions options) {
+            // the run is over: there is no going back to it
+            this.Form.PrevButton.Enabled = false;
             Console.WriteLine(this.Title);
             Console.WriteLine(this.Details);
             if (this.Form.Presets.Auto) {
