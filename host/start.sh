@@ -24,6 +24,9 @@ attr() { # attr <element text> <name>: an attribute's value
   printf '%s' "$1" | sed -n "s/.*[[:space:]]$2=\"\([^\"]*\)\".*/\1/p"
 }
 FARM_DIR=$(cd "$(dirname "$SHAREPOINT_FARM_DATA")" && pwd)
+folder() { # folder <path from the data file>: the absolute folder (paths are relative to the data file)
+  case "$1" in /*) printf '%s' "$1" ;; *) printf '%s/%s' "$FARM_DIR" "$1" ;; esac
+}
 APP=$(grep -o '<WebApplication [^>]*>' "$SHAREPOINT_FARM_DATA" | grep -v 'CentralAdministration="true"' | head -n 1)
 CA=$(grep -o '<WebApplication [^>]*>' "$SHAREPOINT_FARM_DATA" | grep 'CentralAdministration="true"' | head -n 1 || true)
 URL=$(attr "$APP" Url)
@@ -62,7 +65,7 @@ regvalue() { # regvalue <key path under HKLM, lower case, / separated> <name> <v
 }
 SETUP=$(grep -o '<Farm [^>]*>' "$SHAREPOINT_FARM_DATA" | head -n 1)
 SETUP=$(attr "$SETUP" SetupPath)
-regvalue "software/microsoft/shared tools/web server extensions/12.0" Location "$FARM_DIR/${SETUP:-12}"
+regvalue "software/microsoft/shared tools/web server extensions/12.0" Location "$(folder "${SETUP:-12}")"
 [ -n "$CA" ] && regvalue "software/microsoft/shared tools/web server extensions/12.0/wss" CentralAdministrationURL "$(attr "$CA" Url)"
 regvalue "software/microsoft/office server/12.0" BuildVersion "12.0.0.6219"
 
@@ -79,7 +82,7 @@ sed -i '/System.Web.Entity/d' "$RUN/mono-config/mono/4.5/web.config"
 export MONO_CFG_DIR="$RUN/mono-config"
 
 # 5. the servers
-SITE=$(cd "$FARM_DIR/$(attr "$APP" Folder)" && pwd)
+SITE=$(cd "$(folder "$(attr "$APP" Folder)")" && pwd)
 nohup fastcgi-mono-server4 /applications=/:"$SITE/" /socket=tcp:127.0.0.1:$FCGI_PORT > "$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"
 cat > "$RUN/nginx.conf" <<CONF

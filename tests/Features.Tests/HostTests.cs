@@ -13,19 +13,20 @@ namespace Features.Tests
         public void StartScript_ServesThePage_WithTheProductsFeaturesActivated()
         {
             string host = Path.Combine(TestFarm.RepoRoot, "host");
+            string url = "http://127.0.0.1:" + FreePort() + "/";
             string folder = Path.Combine(Path.GetTempPath(), "host-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             string farm = File.ReadAllText(Path.Combine(host, "farm.xml"))
-                .Replace("127.0.0.1:8090", "127.0.0.1:8190")
+                .Replace("http://127.0.0.1:8090/", url)
                 .Replace("SetupPath=\"../12\"", "SetupPath=\"" + Path.Combine(host, "12") + "\"")
                 .Replace("Folder=\"..\"", "Folder=\"" + host + "\"");
             File.WriteAllText(Path.Combine(folder, "farm.xml"), farm);
             try
             {
                 string output = Run(host, folder, "");
-                Assert.Contains("http://127.0.0.1:8190/", output);
+                Assert.Contains(url, output);
 
-                string page = new WebClient().DownloadString("http://127.0.0.1:8190/");
+                string page = new WebClient().DownloadString(url);
 
                 Assert.Contains("<h1 id=\"siteTitle\">Org Chart Host</h1>", page);
                 Assert.Contains("<span class=\"feature\">CysaVikFarmInstaller</span>", page);
@@ -35,6 +36,30 @@ namespace Features.Tests
             finally
             {
                 Run(host, folder, "stop");
+            }
+        }
+
+        /// <summary>A port free on 127.0.0.1 with the one 1000 above it (the FastCGI port start.sh uses).</summary>
+        private static int FreePort()
+        {
+            for (int port = 18000 + new Random().Next(20000); ; port++)
+            {
+                if (Free(port) && Free(port + 1000)) return port;
+            }
+        }
+
+        private static bool Free(int port)
+        {
+            try
+            {
+                var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, port);
+                listener.Start();
+                listener.Stop();
+                return true;
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return false;
             }
         }
 
