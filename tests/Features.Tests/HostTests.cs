@@ -73,6 +73,7 @@ namespace Features.Tests
             };
             start.EnvironmentVariables["SHAREPOINT_FARM_DATA"] = Path.Combine(folder, "farm.xml");
             start.EnvironmentVariables["HOST_RUN"] = Path.Combine(folder, "run");
+            start.EnvironmentVariables["NO_BUILD"] = "1";
             using (Process process = Process.Start(start))
             {
                 string error = null;
