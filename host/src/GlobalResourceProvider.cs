@@ -1,7 +1,6 @@
-// The host's part of ASP.NET on Windows that Mono's lacks: ASP.NET compiles the .resx files of
-// App_GlobalResources and of its subfolders into global resource classes, Mono's only those
-// directly in the folder. The products' timer jobs copy their resources into subfolders
-// (App_GlobalResources\CysaVik, \1OrgChart), so the host's web.config names this factory
+// The products' timer jobs copy their resources into subfolders of App_GlobalResources
+// (App_GlobalResources\CysaVik, \1OrgChart), and Mono's ASP.NET compiles only the .resx files
+// directly in that folder into global resource classes. So the host's web.config names this factory
 // (<globalization resourceProviderFactoryType>): a global resource class is read from the
 // <classKey>[.<culture>].resx found anywhere under App_GlobalResources.
 namespace OrgChart.Host
