@@ -67,6 +67,23 @@ namespace CysaVik.Tests
         }
 
         [Fact]
+        public void RestrictedFieldsAreUpdatedAndDeletedByItem()
+        {
+            SPGroup members = SPContext.Current.Web.Groups["Home Members"];
+            FieldManager.AddFields("WorkPhone", members, UserDataSource.UserProfile);
+            FieldManager.AddFields("Office", members, UserDataSource.SharePointList);
+            DataTable items = FieldManager.ReadFields(Farm.UserInfoListUrl);
+            string first = items.Rows[0]["ID"].ToString(), second = items.Rows[1]["ID"].ToString();
+
+            FieldManager.UpdateFields(int.Parse(first), "WorkPhone~Department", members, UserDataSource.UserProfile, Farm.UserInfoListUrl);
+            FieldManager.DeleteFields(new System.Collections.Generic.List<string> { second });
+
+            Assert.Equal(new[] { "WorkPhone", "Department" }, FieldManager.ReadFields(UserDataSource.UserProfile, "Home Members", Farm.UserInfoListUrl));
+            Assert.Empty(FieldManager.ReadFields(UserDataSource.SharePointList, "Home Members", Farm.UserInfoListUrl));
+            Assert.True(FieldManager.CheckRestrictedItemExists("Home Members", UserDataSource.UserProfile, Farm.UserInfoListUrl));
+        }
+
+        [Fact]
         public void RuleThatCannotConvertAValueHidesNobody()
         {
             SPList rules = SPContext.Current.Site.RootWeb.Lists["CysaVik Manage People"];

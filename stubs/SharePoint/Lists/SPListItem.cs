@@ -17,6 +17,7 @@ namespace Microsoft.SharePoint
     {
         private readonly SPList list;
         private XElement xml;   // null until a new item is first saved
+        internal List<SPListItem> Owner;   // the collection the item was read from
         private readonly Dictionary<string, object> pending = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
         internal SPListItem(SPList list, XElement xml)
@@ -101,6 +102,8 @@ namespace Microsoft.SharePoint
         {
             if (xml == null || xml.Parent == null) throw new ArgumentException("Item does not exist. It may have been deleted by another user.");
             xml.Remove();
+            // as in SharePoint, the item also leaves the collection it was read from
+            if (Owner != null) Owner.Remove(this);
         }
     }
 
@@ -138,6 +141,7 @@ namespace Microsoft.SharePoint
         {
             this.list = list;
             this.items = items;
+            foreach (SPListItem item in items) item.Owner = items;
             this.viewFields = viewFields;
             this.ListItemCollectionPosition = next;
         }
@@ -170,14 +174,12 @@ namespace Microsoft.SharePoint
         public void Delete(int iIndex)
         {
             items[iIndex].Delete();
-            items.RemoveAt(iIndex);
         }
 
         public void DeleteItemById(int id)
         {
             SPListItem item = GetItemById(id);
             item.Delete();
-            items.Remove(item);
         }
 
         /// <summary>
