@@ -116,6 +116,21 @@ namespace CysaVik.Tests
             Assert.True(nodes[0].ChildNodes[1].ChildNodes[0].PopulateOnDemand);
         }
 
+        [Theory]
+        [InlineData(UserDataSource.UserProfile)]
+        [InlineData(UserDataSource.SharePointList)]
+        public void TreeNodeExpandedOnDemandGetsItsReports(UserDataSource source)
+        {
+            ChartView view = source == UserDataSource.UserProfile ? ProfileView(ChartType.Organization, "") : ListView(ChartType.Organization, "");
+            QueryExecutor<TreeNodeCollection> executor = QueryExecutorFactory<TreeNodeCollection>.CreateQueryExecutor(view, "cb('{{{{{{1}}}}}}')", 1, "hdn", null, "CONTOSO\\cto");
+            executor.IncludeRootNodes = false;
+            TreeNodeCollection nodes = executor.Execute();
+
+            Assert.Equal(new[] { "CONTOSO\\dev2", "CONTOSO\\dev1" }, nodes.Cast<TreeNode>().Select(n => n.Value));
+            Assert.All(nodes.Cast<TreeNode>(), n => Assert.True(n.PopulateOnDemand));
+            Assert.Contains("selectNode('tree_CONTOSO_dev1_node_", nodes[1].Text);
+        }
+
         [Fact]
         public void BottomUpTreeFromProfilesLeadsFromTheRootToThePerson()
         {
