@@ -2,6 +2,7 @@ namespace BraleTo.SharePoint.CysaVik
 {
     using System;
     using System.Collections.Generic;
+    using BraleTo.SharePoint.CysaVik.Common;
     using BraleTo.SharePoint.CysaVik.Expressions;
 
     /// <summary>
@@ -86,9 +87,19 @@ namespace BraleTo.SharePoint.CysaVik
                 Parser parser = new Parser(_context);
                 foreach (string polish in expressions)
                 {
-                    if (!string.IsNullOrEmpty(polish))
+                    if (string.IsNullOrEmpty(polish))
+                    {
+                        continue;
+                    }
+
+                    try
                     {
                         rules.Add(parser.Parse(polish));
+                    }
+                    catch (Exception ex)
+                    {
+                        // A stored rule that does not parse hides nobody; it is logged.
+                        Utilities.LogException(ex, typeof(DefaultQualifier));
                     }
                 }
             }

@@ -84,14 +84,17 @@ namespace CysaVik.Tests
         }
 
         [Fact]
-        public void RuleThatCannotConvertAValueHidesNobody()
+        public void RulesThatCannotConvertAValueHideNobody()
         {
             SPList rules = SPContext.Current.Site.RootWeb.Lists["CysaVik Manage People"];
-            SPListItem rule = rules.Items.Add();
-            rule["PolishCondition"] = "&gt;&nbsp;&var;&Number;department&nbsp;&Number;3";
-            rule["HideOption"] = 1;
-            rule["DataSource"] = 0;
-            rule.Update();
+            foreach (string polish in new[] { "&gt;&nbsp;&var;&Number;department&nbsp;&Number;3", "&gt;&nbsp;&var;&Number;level&nbsp;&Number;three" })
+            {
+                SPListItem rule = rules.Items.Add();
+                rule["PolishCondition"] = polish;
+                rule["HideOption"] = 1;
+                rule["DataSource"] = 0;
+                rule.Update();
+            }
             ProfileNode node = new ProfileNode();
             node.FieldValues.Add("Department", "IT");
             node.FieldValues.Add("AccountName", "CONTOSO\\dev1");
