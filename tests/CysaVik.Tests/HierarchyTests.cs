@@ -58,10 +58,13 @@ namespace CysaVik.Tests
         public void OrganisationDiagramFromListLeavesHiddenPeopleOut()
         {
             ChartView view = ListView(ChartType.Organization, "");
+            view.SelectFields = null;
             Diagram diagram = new Diagram(view, null, new DefaultQualifier(UserDataSource.SharePointList));
 
-            // hr2 (a Recruiter) is hidden by the list's rule
+            // hr2 (a Recruiter) is hidden by the list's rule, even when the view selects no fields
             Assert.Equal("ceo(hr1 cto(dev2 dev1)) orphan", Shape(diagram.TreeCollection));
+            // the people card link comes from the list's PublicUrl column
+            Assert.Equal("http://127.0.0.1:8090/my/ceo", diagram.TreeCollection[0].FieldValues["Path"]);
         }
 
         [Theory]
