@@ -86,7 +86,7 @@ namespace CysaVik.Tests
         [Fact]
         public void RulesThatCannotConvertAValueHideNobody()
         {
-            SPList rules = SPContext.Current.Site.RootWeb.Lists["CysaVik Manage People"];
+            SPList rules = SPContext.Current.Site.RootWeb.Lists["CysaVikManagePeopleList"];
             foreach (string polish in new[] { "&gt;&nbsp;&var;&Number;department&nbsp;&Number;3", "&gt;&nbsp;&var;&Number;level&nbsp;&Number;three" })
             {
                 SPListItem rule = rules.Items.Add();

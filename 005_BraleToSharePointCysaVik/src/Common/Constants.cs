@@ -4,7 +4,8 @@ namespace BraleTo.SharePoint.CysaVik.Common
 
     /// <summary>
     /// Names and limits shared across the product: profile property / managed property names,
-    /// list column names, list names, default field sets and query limits.
+    /// list column names, list names, default field sets and query limits. Where the CysaVik
+    /// resources hold a value (list names, titles, limits), it is the same here.
     /// </summary>
     public static class Constants
     {
@@ -40,12 +41,12 @@ namespace BraleTo.SharePoint.CysaVik.Common
         /// </summary>
         public static string ChartViewListName { get { return "CysaVikViewList"; } }
 
-        public static string ManagePeopleListName { get { return "CysaVik Manage People"; } }
+        public static string ManagePeopleListName { get { return "CysaVikManagePeopleList"; } }
 
         /// <summary>
         /// The manage-people list of version 4.2, migrated into <see cref="ManagePeopleListName"/>.
         /// </summary>
-        public static string ManagePeopleListName_V_4_2 { get { return "CysaVikManagePeople"; } }
+        public static string ManagePeopleListName_V_4_2 { get { return "CysaVik Manage People"; } }
 
         public static string FieldManagementListName { get { return "CysaVik Field Management"; } }
 
@@ -111,7 +112,7 @@ namespace BraleTo.SharePoint.CysaVik.Common
         /// </summary>
         public static int TreeDepth { get { return 10; } }
 
-        public static int ImageWidth { get { return 60; } }
+        public static int ImageWidth { get { return 70; } }
 
         public static UserDataSource DefaultDataSource { get { return UserDataSource.UserProfile; } }
 
