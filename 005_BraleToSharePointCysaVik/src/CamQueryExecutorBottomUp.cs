@@ -136,6 +136,9 @@ namespace BraleTo.SharePoint.CysaVik
                                    query.Query = ComposeQuery(_manager, _manager);
                                    query.ViewFields = ComposeSelectPredicate(null, Constants.DefaultSelectFieldsTreeViewListData);
                                    ColPeopleReporting = userList.GetItems(query);
+                                   // Stays the same manager when the manager has no row, which the
+                                   // walked-manager check then reports.
+                                   NextManager = _manager;
                                    NewChildNodes = GetChildNode(ColPeopleReporting, _manager, ref NextManager, ImmediateDirector);
                                    ManagerForCurrentIteration = _manager;
                                    _manager = NextManager; // now go twice up to find next up manager.

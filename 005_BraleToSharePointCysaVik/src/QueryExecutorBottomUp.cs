@@ -223,6 +223,9 @@ namespace BraleTo.SharePoint.CysaVik
                                     query.TrimDuplicates = true;
                                     query.ResultTypes = ResultType.RelevantResults;
                                     resultsTableColtn = query.Execute();
+                                    // Stays the same manager when the manager has no profile, which the
+                                    // walked-manager check then reports.
+                                    nextManager = immediateManager;
                                     childNodes = GetChildNode(resultsTableColtn, immediateManager, ref nextManager, sSelectedNode);
                                     BranchDownManager = immediateManager;
                                     immediateManager = nextManager;

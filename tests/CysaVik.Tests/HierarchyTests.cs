@@ -163,16 +163,18 @@ namespace CysaVik.Tests
         }
 
         [Theory]
-        [InlineData(UserDataSource.UserProfile)]
-        [InlineData(UserDataSource.SharePointList)]
-        public void ManagerCycleEndsWithItsError(UserDataSource source)
+        [InlineData(UserDataSource.UserProfile, "CONTOSO\\loop1", "CONTOSO\\loop")]
+        [InlineData(UserDataSource.SharePointList, "CONTOSO\\loop1", "CONTOSO\\loop")]
+        [InlineData(UserDataSource.UserProfile, "CONTOSO\\orphan", "CONTOSO\\ghost")]
+        [InlineData(UserDataSource.SharePointList, "CONTOSO\\orphan", "CONTOSO\\ghost")]
+        public void ManagerCycleOrManagerWithoutARowEndsWithAnError(UserDataSource source, string person, string named)
         {
-            ChartView view = source == UserDataSource.UserProfile ? ProfileView(ChartType.Person, "CONTOSO\\loop1") : ListView(ChartType.Person, "CONTOSO\\loop1");
+            ChartView view = source == UserDataSource.UserProfile ? ProfileView(ChartType.Person, person) : ListView(ChartType.Person, person);
             view.RootAccountName = "CONTOSO\\ceo";
             QueryExecutorBottomUp executor = QueryExecutorFactoryBottomUp.CreateQueryExecutor(view, "cb('{{{{{{1}}}}}}')", null);
 
             Microsoft.SharePoint.SPException error = Assert.Throws<Microsoft.SharePoint.SPException>(() => executor.Execute());
-            Assert.Contains("CONTOSO\\loop", error.Message);
+            Assert.Contains(named, error.Message);
         }
 
         [Fact]
