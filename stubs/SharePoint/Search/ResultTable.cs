@@ -14,6 +14,7 @@ namespace Microsoft.Office.Server.Search.Query
         private readonly List<string> columns;
         private readonly List<XElement> rows;
         private readonly int totalRows;
+        private readonly bool[] multiValued;
         private int current = -1;
 
         internal ResultTable(List<string> columns, List<XElement> rows, int totalRows)
@@ -21,6 +22,8 @@ namespace Microsoft.Office.Server.Search.Query
             this.columns = columns;
             this.rows = rows;
             this.totalRows = totalRows;
+            // a column is multi-valued when some row holds several values; it then always gives string[]
+            multiValued = columns.Select(c => rows.Any(r => PeopleIndex.Value(r, c) is string[])).ToArray();
         }
 
         /// <summary>Rows matching the query, all pages together.</summary>
@@ -50,7 +53,8 @@ namespace Microsoft.Office.Server.Search.Query
         public object GetValue(int i)
         {
             if (current < 0 || current >= rows.Count) throw new InvalidOperationException("No current row.");
-            return PeopleIndex.Value(rows[current], columns[i]);
+            object value = PeopleIndex.Value(rows[current], columns[i]);
+            return multiValued[i] && value is string ? new[] { (string)value } : value;
         }
 
         public string GetDataTypeName(int i)
@@ -59,6 +63,7 @@ namespace Microsoft.Office.Server.Search.Query
             return value is string[] ? "System.String[]" : "System.String";
         }
 
+        /// <summary>Object: a column may hold string[] values, which a typed column would not take back as text.</summary>
         public Type GetFieldType(int i) { return typeof(object); }
 
         public int GetValues(object[] values)
@@ -89,7 +94,7 @@ namespace Microsoft.Office.Server.Search.Query
             schema.Columns.Add("IsLong", typeof(bool));
             for (int i = 0; i < columns.Count; i++)
             {
-                schema.Rows.Add(columns[i], i, -1, typeof(object), true, false, false, true, false, false);
+                schema.Rows.Add(columns[i], i, -1, GetFieldType(i), true, false, false, false, false, false);
             }
             return schema;
         }
