@@ -1,6 +1,7 @@
 // Stand-in for the MOSS 2007 search index of the "People" scope: one row per <UserProfile> of
 // the farm data file, read when a query runs. Columns are managed properties; a managed property
-// reads the profile property of the same name, or the one it is mapped to in MOSS
+// reads the profile property of the same name, or the one mapped to it: by a
+// <ProfileProperty Name=".." ManagedPropertyName=".."/> element of the data file, else as in MOSS
 // (OrgChartManager <- Manager, JobTitle <- Title, ...). A property given several times is
 // multi-valued (string[]).
 namespace Microsoft.Office.Server.Search.Query
@@ -41,6 +42,7 @@ namespace Microsoft.Office.Server.Search.Query
             get
             {
                 return BuiltInProperties
+                    .Concat(FarmData.Farm.Xml.Elements("ProfileProperty").Select(p => FarmData.Attr(p, "ManagedPropertyName")).Where(n => !String.IsNullOrEmpty(n)))
                     .Concat(Profiles.Elements("Property").Select(p => FarmData.Attr(p, "Name")).Where(n => !String.IsNullOrEmpty(n)))
                     .Distinct(StringComparer.OrdinalIgnoreCase);
             }
@@ -52,7 +54,10 @@ namespace Microsoft.Office.Server.Search.Query
             if (managedProperty.Equals("AccountName", StringComparison.OrdinalIgnoreCase)) return FarmData.Attr(profile, "AccountName");
             if (managedProperty.Equals("Scope", StringComparison.OrdinalIgnoreCase)) return "People";
             string[] values = Values(profile, managedProperty);
-            string source;
+            string source = FarmData.Farm.Xml.Elements("ProfileProperty")
+                .Where(p => String.Equals(FarmData.Attr(p, "ManagedPropertyName"), managedProperty, StringComparison.OrdinalIgnoreCase))
+                .Select(p => FarmData.Attr(p, "Name")).FirstOrDefault();
+            if (values.Length == 0 && source != null) values = Values(profile, source);
             if (values.Length == 0 && mappedFrom.TryGetValue(managedProperty, out source)) values = Values(profile, source);
             if (values.Length == 0) return null;
             return values.Length == 1 ? (object)values[0] : values;
