@@ -4,6 +4,7 @@
      ?ToolPaneView=2&WebPartID=<ID> shows its tool parts in the tool pane). --%>
 <%@ Register TagPrefix="WebPartPages" Namespace="Microsoft.SharePoint.WebPartPages" Assembly="Microsoft.SharePoint" %>
 <%@ Register TagPrefix="OrgChart" Namespace="OrgChart_Webpart" Assembly="OrgChart_Webpart" %>
+<%@ Register TagPrefix="CysaVik" Namespace="BraleTo.SharePoint.CysaVik.WebParts" Assembly="BraleTo.SharePoint.CysaVik" %>
 <!DOCTYPE html>
 <html>
 <head runat="server">
@@ -16,8 +17,17 @@
     <div id="webParts">
       <%-- web parts go here --%>
       <OrgChart:OrgChart ID="g_orgchart" runat="server" />
+      <CysaVik:CysaVik ID="CysaVikChart" runat="server" />
+      <CysaVik:SynchProfiles ID="CysaVikSynch" runat="server" />
     </div>
     <WebPartPages:ToolPane ID="ToolPane" runat="server" />
+    <%-- what the products' features did on this site --%>
+    <div id="farmState">
+      <h2>Site collection</h2>
+      <p>Active features:<% foreach (Microsoft.SharePoint.SPFeature f in Microsoft.SharePoint.SPContext.Current.Site.Features) { %> <span class="feature"><%= f.Definition.DisplayName %></span><% } %></p>
+      <p>Lists:<% foreach (Microsoft.SharePoint.SPList l in Microsoft.SharePoint.SPContext.Current.Site.RootWeb.Lists) { %> <span class="list"><%= l.Title %></span><% } %></p>
+      <p>App_GlobalResources:<% string resources = Server.MapPath("~/App_GlobalResources"); if (System.IO.Directory.Exists(resources)) foreach (string r in System.IO.Directory.GetFiles(resources, "*", System.IO.SearchOption.AllDirectories)) { %> <span class="resource"><%= r.Substring(resources.Length + 1) %></span><% } %></p>
+    </div>
   </form>
 </body>
 </html>
