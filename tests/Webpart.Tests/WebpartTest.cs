@@ -73,9 +73,9 @@ namespace Webpart.Tests
         protected string Layouts { get { return Path.Combine(Folder, "12", "TEMPLATE", "LAYOUTS"); } }
 
         /// <summary>Runs the page for a GET (form null) or a POST of the form; returns the response.</summary>
-        protected Response Run(Page page, string path, string query, IDictionary<string, string> form)
+        protected Response Run(Page page, string path, string query, IDictionary<string, string> form, string fileField = null, string file = null)
         {
-            Request request = new Request(path, query, form);
+            Request request = new Request(path, query, form, fileField, file);
             HttpContext context = new HttpContext(request);
             SessionStateUtility.AddHttpSessionStateToContext(context, session);
             HttpContext.Current = context;
@@ -127,11 +127,26 @@ namespace Webpart.Tests
         private class Request : SimpleWorkerRequest
         {
             public readonly MemoryStream Body = new MemoryStream();
+            private const string Boundary = "----webpart-tests";
             private readonly byte[] form;
+            private readonly bool multipart;
 
-            public Request(string path, string query, IDictionary<string, string> fields) : base(path, query ?? "", TextWriter.Null)
+            public Request(string path, string query, IDictionary<string, string> fields, string fileField, string file) : base(path, query ?? "", TextWriter.Null)
             {
-                if (fields != null)
+                if (fileField != null)
+                {
+                    // a form with a file, as a browser uploads it
+                    StringBuilder text = new StringBuilder();
+                    foreach (KeyValuePair<string, string> field in fields)
+                    {
+                        text.Append("--" + Boundary + "\r\nContent-Disposition: form-data; name=\"" + field.Key + "\"\r\n\r\n" + field.Value + "\r\n");
+                    }
+                    text.Append("--" + Boundary + "\r\nContent-Disposition: form-data; name=\"" + fileField + "\"; filename=\"views.1vd\"\r\n"
+                        + "Content-Type: application/octet-stream\r\n\r\n" + file + "\r\n--" + Boundary + "--\r\n");
+                    form = Encoding.UTF8.GetBytes(text.ToString());
+                    multipart = true;
+                }
+                else if (fields != null)
                 {
                     StringBuilder text = new StringBuilder();
                     foreach (KeyValuePair<string, string> field in fields)
@@ -151,7 +166,7 @@ namespace Webpart.Tests
 
             public override string GetKnownRequestHeader(int index)
             {
-                if (form != null && index == HeaderContentType) return "application/x-www-form-urlencoded";
+                if (form != null && index == HeaderContentType) return multipart ? "multipart/form-data; boundary=" + Boundary : "application/x-www-form-urlencoded";
                 if (form != null && index == HeaderContentLength) return form.Length.ToString();
                 return base.GetKnownRequestHeader(index);
             }
