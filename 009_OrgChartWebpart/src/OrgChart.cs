@@ -570,7 +570,7 @@ namespace OrgChart_Webpart
                 String MyGuid = System.Guid.NewGuid().ToString();
                 String Capture_FileName = "Capture_" + MyGuid + ".htm";
 
-                String Capture_FilePath = _strLayouts + "\\OrgChart Web Pages\\OrgChartTempHTML\\" + Capture_FileName;
+                String Capture_FilePath = Path.Combine(_strLayouts, "OrgChart Web Pages", "OrgChartTempHTML", Capture_FileName);
                 String ImgName = "OrgChart_" + MyGuid + ".jpg";
 
                 if (hiddenImageID != null)

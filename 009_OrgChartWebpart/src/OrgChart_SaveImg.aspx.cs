@@ -35,14 +35,13 @@ namespace OrgChart_Webpart
                 return;
             }
 
-            // The web part saves the HTML under a path written with backslashes; the converter is
-            // another program, so it gets the path in this system's own form.
-            string folder = (PrintOperations.GetLayoutsPath(SPContext.Current.Site.WebApplication.Name) + "\\OrgChart Web Pages\\OrgChartTempHTML\\").Replace('\\', Path.DirectorySeparatorChar);
+            // where the web part saved the chart's HTML
+            string folder = Path.Combine(PrintOperations.GetLayoutsPath(SPContext.Current.Site.WebApplication.Name), "OrgChart Web Pages", "OrgChartTempHTML");
             string converter = WebConfigurationManager.AppSettings["OrgChartImageConverter"];
-            PrintOperations.ConvertToImage(string.IsNullOrEmpty(converter) ? DefaultImageConverter : converter, folder + fileName, folder + imgName);
+            PrintOperations.ConvertToImage(string.IsNullOrEmpty(converter) ? DefaultImageConverter : converter, Path.Combine(folder, fileName), Path.Combine(folder, imgName));
 
             byte[] image = null;
-            PrintOperations.GetImageBytes(folder + imgName, ref image);
+            PrintOperations.GetImageBytes(Path.Combine(folder, imgName), ref image);
             if (image == null || image.Length == 0)
             {
                 lblError.Text = "The chart could not be converted into an image.";
