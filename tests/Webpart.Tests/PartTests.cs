@@ -121,6 +121,35 @@ namespace Webpart.Tests
         }
 
         [Fact]
+        public void ToolPaneAppliesTheCustomProperties()
+        {
+            Response edit = Run(new PartPage(), "default.aspx", "ToolPaneView=2", null);
+            Assert.Contains(Localization.GetValue("Orgchart_FriendlyName_ToolBarType_Heading"), edit.Html);
+            PartPage page = new PartPage();
+
+            Run(page, "default.aspx", "ToolPaneView=2", PostBack(edit, "ToolPane$apply", "Apply", PartId + "_Custom_EnablePrintwebpart", "true",
+                PartId + "_Custom_ToolbarType", "NoToolbar", PartId + "_Custom_GroupName", "Chart Editors", PartId + "_Cache_DdlUnits", "Hourly"));
+
+            Assert.Equal(OrgChart.eToolbarType.NoToolbar, page.Part.ToolbarType);
+            Assert.Equal("Chart Editors", page.Part.GroupName);
+            Assert.False(page.Part.EnableSearchWebpart);
+            Assert.True(page.Part.EnablePrintwebpart);
+        }
+
+        [Fact]
+        public void ToolPaneRefusesPrintingWithoutTheBrowserItNeeds()
+        {
+            Response edit = Run(new PartPage(), "default.aspx", "ToolPaneView=2", null);
+            PartPage page = new PartPage();
+            page.Part.EnablePrintwebpart = false;
+
+            string html = Run(page, "default.aspx", "ToolPaneView=2", PostBack(edit, "ToolPane$apply", "Apply", PartId + "_Custom_EnablePrintwebpart", "true",
+                PartId + "_Custom_ToolbarType", "FullToolbar", PartId + "_Cache_DdlUnits", "Hourly")).Html;
+
+            Assert.Contains(Localization.GetValue(LocalizationKeys.Orgchart_FriendlyName_EnablePrint_ErrorMessage), html);
+        }
+
+        [Fact]
         public void ToolPaneRefusesALimitAbove1000AndShowsWhatWasPosted()
         {
             Response edit = Run(new PartPage(), "default.aspx", "ToolPaneView=2", null);
