@@ -19,7 +19,7 @@ namespace BraleTo.SharePoint.CysaVik.Pages
     public class CcSaveAsImage : Page
     {
         /// <summary>Name of the appSettings entry with the converter's path.</summary>
-        public const string ConverterSetting = "HtmlToImageConverter";
+        public const string ConverterSetting = "OrgChartImageConverter";
 
         protected HtmlInputHidden hdnChartHtml;
 
