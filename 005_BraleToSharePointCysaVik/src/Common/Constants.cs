@@ -23,11 +23,6 @@ namespace BraleTo.SharePoint.CysaVik.Common
         /// </summary>
         public static string PropertyBagLicenseInfoKey { get { return "CysaVikLicenseInfo"; } }
 
-        /// <summary>
-        /// Password of the Cryptography class (licence status in the property bag).
-        /// </summary>
-        public static string CryptoGraphyPwd { get { return "PASSWORD_PLACEHOLDER"; } }
-
         public static string UnknownErrorMessage { get { return "An unknown error occurred. Please contact your administrator."; } }
 
         #endregion
