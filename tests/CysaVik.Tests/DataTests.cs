@@ -67,14 +67,34 @@ namespace CysaVik.Tests
         }
 
         [Fact]
-        public void RuleThatCannotConvertAValueHidesNobody()
+        public void RestrictedFieldsAreUpdatedAndDeletedByItem()
         {
-            SPList rules = SPContext.Current.Site.RootWeb.Lists["CysaVik Manage People"];
-            SPListItem rule = rules.Items.Add();
-            rule["PolishCondition"] = "&gt;&nbsp;&var;&Number;department&nbsp;&Number;3";
-            rule["HideOption"] = 1;
-            rule["DataSource"] = 0;
-            rule.Update();
+            SPGroup members = SPContext.Current.Web.Groups["Home Members"];
+            FieldManager.AddFields("WorkPhone", members, UserDataSource.UserProfile);
+            FieldManager.AddFields("Office", members, UserDataSource.SharePointList);
+            DataTable items = FieldManager.ReadFields(Farm.UserInfoListUrl);
+            string first = items.Rows[0]["ID"].ToString(), second = items.Rows[1]["ID"].ToString();
+
+            FieldManager.UpdateFields(int.Parse(first), "WorkPhone~Department", members, UserDataSource.UserProfile, Farm.UserInfoListUrl);
+            FieldManager.DeleteFields(new System.Collections.Generic.List<string> { second });
+
+            Assert.Equal(new[] { "WorkPhone", "Department" }, FieldManager.ReadFields(UserDataSource.UserProfile, "Home Members", Farm.UserInfoListUrl));
+            Assert.Empty(FieldManager.ReadFields(UserDataSource.SharePointList, "Home Members", Farm.UserInfoListUrl));
+            Assert.True(FieldManager.CheckRestrictedItemExists("Home Members", UserDataSource.UserProfile, Farm.UserInfoListUrl));
+        }
+
+        [Fact]
+        public void RulesThatCannotConvertAValueHideNobody()
+        {
+            SPList rules = SPContext.Current.Site.RootWeb.Lists["CysaVikManagePeopleList"];
+            foreach (string polish in new[] { "&gt;&nbsp;&var;&Number;department&nbsp;&Number;3", "&gt;&nbsp;&var;&Number;level&nbsp;&Number;three" })
+            {
+                SPListItem rule = rules.Items.Add();
+                rule["PolishCondition"] = polish;
+                rule["HideOption"] = 1;
+                rule["DataSource"] = 0;
+                rule.Update();
+            }
             ProfileNode node = new ProfileNode();
             node.FieldValues.Add("Department", "IT");
             node.FieldValues.Add("AccountName", "CONTOSO\\dev1");

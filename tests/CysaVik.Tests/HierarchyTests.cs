@@ -58,10 +58,13 @@ namespace CysaVik.Tests
         public void OrganisationDiagramFromListLeavesHiddenPeopleOut()
         {
             ChartView view = ListView(ChartType.Organization, "");
+            view.SelectFields = null;
             Diagram diagram = new Diagram(view, null, new DefaultQualifier(UserDataSource.SharePointList));
 
-            // hr2 (a Recruiter) is hidden by the list's rule
+            // hr2 (a Recruiter) is hidden by the list's rule, even when the view selects no fields
             Assert.Equal("ceo(hr1 cto(dev2 dev1)) orphan", Shape(diagram.TreeCollection));
+            // the people card link comes from the list's PublicUrl column
+            Assert.Equal("http://127.0.0.1:8090/my/ceo", diagram.TreeCollection[0].FieldValues["Path"]);
         }
 
         [Theory]
@@ -116,6 +119,21 @@ namespace CysaVik.Tests
             Assert.True(nodes[0].ChildNodes[1].ChildNodes[0].PopulateOnDemand);
         }
 
+        [Theory]
+        [InlineData(UserDataSource.UserProfile)]
+        [InlineData(UserDataSource.SharePointList)]
+        public void TreeNodeExpandedOnDemandGetsItsReports(UserDataSource source)
+        {
+            ChartView view = source == UserDataSource.UserProfile ? ProfileView(ChartType.Organization, "") : ListView(ChartType.Organization, "");
+            QueryExecutor<TreeNodeCollection> executor = QueryExecutorFactory<TreeNodeCollection>.CreateQueryExecutor(view, "cb('{{{{{{1}}}}}}')", 1, "hdn", null, "CONTOSO\\cto");
+            executor.IncludeRootNodes = false;
+            TreeNodeCollection nodes = executor.Execute();
+
+            Assert.Equal(new[] { "CONTOSO\\dev2", "CONTOSO\\dev1" }, nodes.Cast<TreeNode>().Select(n => n.Value));
+            Assert.All(nodes.Cast<TreeNode>(), n => Assert.True(n.PopulateOnDemand));
+            Assert.Contains("selectNode('tree_CONTOSO_dev1_node_", nodes[1].Text);
+        }
+
         [Fact]
         public void BottomUpTreeFromProfilesLeadsFromTheRootToThePerson()
         {
@@ -145,16 +163,18 @@ namespace CysaVik.Tests
         }
 
         [Theory]
-        [InlineData(UserDataSource.UserProfile)]
-        [InlineData(UserDataSource.SharePointList)]
-        public void ManagerCycleEndsWithItsError(UserDataSource source)
+        [InlineData(UserDataSource.UserProfile, "CONTOSO\\loop1", "CONTOSO\\loop")]
+        [InlineData(UserDataSource.SharePointList, "CONTOSO\\loop1", "CONTOSO\\loop")]
+        [InlineData(UserDataSource.UserProfile, "CONTOSO\\orphan", "CONTOSO\\ghost")]
+        [InlineData(UserDataSource.SharePointList, "CONTOSO\\orphan", "CONTOSO\\ghost")]
+        public void ManagerCycleOrManagerWithoutARowEndsWithAnError(UserDataSource source, string person, string named)
         {
-            ChartView view = source == UserDataSource.UserProfile ? ProfileView(ChartType.Person, "CONTOSO\\loop1") : ListView(ChartType.Person, "CONTOSO\\loop1");
+            ChartView view = source == UserDataSource.UserProfile ? ProfileView(ChartType.Person, person) : ListView(ChartType.Person, person);
             view.RootAccountName = "CONTOSO\\ceo";
             QueryExecutorBottomUp executor = QueryExecutorFactoryBottomUp.CreateQueryExecutor(view, "cb('{{{{{{1}}}}}}')", null);
 
             Microsoft.SharePoint.SPException error = Assert.Throws<Microsoft.SharePoint.SPException>(() => executor.Execute());
-            Assert.Contains("CONTOSO\\loop", error.Message);
+            Assert.Contains(named, error.Message);
         }
 
         [Fact]
