@@ -273,7 +273,7 @@ namespace BraleTo.SharePoint.CysaVik
                     {
                         // The list is created and old data migrated, but spList stays null, so
                         // this call returns null and only a later call reads the new list.
-                        Utilities.EnsureList(Constants.ManagePeopleListName, "CysaVikManagePeopleList", () =>
+                        Utilities.EnsureList(Constants.ManagePeopleListName, "CysaVikManagePeopleList", SPContext.Current.Site.RootWeb, () =>
                         {
                             MigrateOldData(Constants.ManagePeopleListName_V_4_2, Constants.ManagePeopleListName, SPContext.Current.Site.RootWeb);
                         });

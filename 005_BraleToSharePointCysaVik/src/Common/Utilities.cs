@@ -279,8 +279,14 @@ namespace BraleTo.SharePoint.CysaVik.Common
         /// <param name="actionWhenCreate">Action to be executed after creating a new list.</param>
         internal static void EnsureList(string listName, string listTemplate, Action actionWhenCreate)
         {
-            SPWeb web = SPContext.Current.Web;
+            EnsureList(listName, listTemplate, SPContext.Current.Web, actionWhenCreate);
+        }
 
+        /// <summary>
+        /// As above, for the list on the given web (the manage-people list lives on the root web).
+        /// </summary>
+        internal static void EnsureList(string listName, string listTemplate, SPWeb web, Action actionWhenCreate)
+        {
             if (web.CurrentUser != null && !string.IsNullOrEmpty(web.CurrentUser.LoginName))
             {
                 if (ListOperations.IsListExists(web.Url, listName))

@@ -231,7 +231,7 @@ namespace BraleTo.SharePoint.CysaVik.Pages
                         ChartView.AddDirectPersonViews(this.ViewListName);
                     });
                     Utilities.EnsureList("CysaVik Colour Codes", "CysaVikColourCodes", SPContext.Current.Site.RootWeb);
-                    Utilities.EnsureList(Constants.ManagePeopleListName, "CysaVikManagePeopleList", delegate()
+                    Utilities.EnsureList(Constants.ManagePeopleListName, "CysaVikManagePeopleList", SPContext.Current.Site.RootWeb, delegate()
                         {
                             //Migrate old data
                             PeopleManager.MigrateOldData(Constants.ManagePeopleListName_V_4_2, Constants.ManagePeopleListName, SPContext.Current.Site.RootWeb);
