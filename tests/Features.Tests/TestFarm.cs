@@ -30,9 +30,6 @@ namespace Features.Tests
             {
                 CopyTree(Path.Combine(RepoRoot, part, "src", "_12", "TEMPLATE", "FEATURES"), features);
             }
-            string orgChartResources = Path.Combine(features, "1OrgChartFarmInstaller", "AppResources", "1OrgChart");
-            Directory.CreateDirectory(orgChartResources);
-            File.WriteAllText(Path.Combine(orgChartResources, "1OrgChart.resx"), "<root />");
             Directory.CreateDirectory(WebApplicationFolder);
             string deployment = deployed ? "<DeployedWebApplication Url=\"" + Url + "\" />" : "";
             File.WriteAllText(Path.Combine(Folder, "farm.xml"),
