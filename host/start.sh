@@ -13,8 +13,24 @@ set -e
 HOST_DIR=$(cd "$(dirname "$0")" && pwd)
 RUN="${HOST_RUN:-$HOST_DIR/.run}"
 mkdir -p "$RUN" "$HOST_DIR/.run"
+stop() {
+  if [ -f "$RUN/nginx.pid" ]; then
+    kill "$(cat "$RUN/nginx.pid")" 2>/dev/null || true
+    rm -f "$RUN/nginx.pid"
+  fi
+  if [ -f "$RUN/fastcgi.pid" ]; then
+    kill "$(cat "$RUN/fastcgi.pid")" 2>/dev/null || true
+    rm -f "$RUN/fastcgi.pid"
+  fi
+}
+
+if [ "$1" = "stop" ]; then
+  stop
+  echo "stopped"
+  exit 0
+fi
 if [ -z "$SHAREPOINT_FARM_DATA" ]; then
-  [ "$1" = "stop" ] || cp "$HOST_DIR/farm.xml" "$HOST_DIR/.run/farm.xml"
+  cp "$HOST_DIR/farm.xml" "$HOST_DIR/.run/farm.xml"
   export SHAREPOINT_FARM_DATA="$HOST_DIR/.run/farm.xml"
 fi
 export MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$RUN/registry}"
@@ -34,22 +50,6 @@ PORT=$(printf '%s' "$URL" | sed -n 's#^http://127\.0\.0\.1:\([0-9]*\).*#\1#p')
 [ -n "$PORT" ] || { echo "The content web application's Url must be http://127.0.0.1:<port>/ (is: $URL)" >&2; exit 1; }
 FCGI_PORT=$((PORT + 1000))
 
-stop() {
-  if [ -f "$RUN/nginx.pid" ]; then
-    kill "$(cat "$RUN/nginx.pid")" 2>/dev/null || true
-    rm -f "$RUN/nginx.pid"
-  fi
-  if [ -f "$RUN/fastcgi.pid" ]; then
-    kill "$(cat "$RUN/fastcgi.pid")" 2>/dev/null || true
-    rm -f "$RUN/fastcgi.pid"
-  fi
-}
-
-if [ "$1" = "stop" ]; then
-  stop
-  echo "stopped"
-  exit 0
-fi
 stop
 mkdir -p "$RUN/nginx" "$RUN/ca"
 
