@@ -65,7 +65,7 @@ regvalue() { # regvalue <key path under HKLM, lower case, / separated> <name> <v
 }
 SETUP=$(grep -o '<Farm [^>]*>' "$SHAREPOINT_FARM_DATA" | head -n 1)
 SETUP=$(attr "$SETUP" SetupPath)
-regvalue "software/microsoft/shared tools/web server extensions/12.0" Location "$(folder "${SETUP:-12}")"
+regvalue "software/microsoft/shared tools/web server extensions/12.0" Location "$(cd "$(folder "${SETUP:-12}")" && pwd)"
 [ -n "$CA" ] && regvalue "software/microsoft/shared tools/web server extensions/12.0/wss" CentralAdministrationURL "$(attr "$CA" Url)"
 regvalue "software/microsoft/office server/12.0" BuildVersion "12.0.0.6219"
 
