@@ -27,7 +27,9 @@ function expandNode(result, context) {
     var containerId = parts[1], buttonId = parts[2], connectorId = parts.length > 3 ? parts[3] : "";
     var container = ccById(containerId);
     if (container) {
-        container.innerHTML = result;
+        // the container is the row under the node; its cell takes the reports' table
+        var target = container.tagName === "TR" && container.cells.length > 0 ? container.cells[0] : container;
+        target.innerHTML = result;
         ccShow(container, true);
     }
     var button = ccById(buttonId);
