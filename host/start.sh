@@ -83,12 +83,6 @@ export MONO_CFG_DIR="$RUN/mono-config"
 
 # 5. the servers
 SITE=$(cd "$(folder "$(attr "$APP" Folder)")" && pwd)
-# Mono's ASP.NET compiles only the top level of App_GlobalResources, where SharePoint's resource
-# jobs make one folder per product: their files are copied up beside them (but for names that are
-# no class names, such as 1OrgChart's, which fail the whole folder's compilation on Mono).
-for f in "$SITE"/App_GlobalResources/*/*.resx; do
-  case "$(basename "$f")" in [0-9]*) ;; *) cp "$f" "$SITE/App_GlobalResources/" ;; esac
-done
 nohup fastcgi-mono-server4 /applications=/:"$SITE/" /socket=tcp:127.0.0.1:$FCGI_PORT > "$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"
 cat > "$RUN/nginx.conf" <<CONF
