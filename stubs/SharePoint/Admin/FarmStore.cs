@@ -81,7 +81,18 @@ namespace Microsoft.SharePoint.Administration
                 }
                 target.Elements(childName).Remove();
                 target.Add(live.Elements(childName).Select(c => new XElement(c)));
-                file.Save(FilePath);
+                // written beside it and moved over it, so a process stopped mid-write (an ASP.NET
+                // restart aborts its threads) leaves the file whole
+                string temp = FilePath + "." + Guid.NewGuid().ToString("N") + ".tmp";
+                try
+                {
+                    file.Save(temp);
+                    File.Replace(temp, FilePath, null);
+                }
+                finally
+                {
+                    File.Delete(temp);
+                }
             }
         }
     }
