@@ -9,6 +9,7 @@
 <html>
 <head runat="server">
   <title><%= Microsoft.SharePoint.SPContext.Current.Web.Title %></title>
+  <style>#farmState span { margin-right: 1em; }</style>
 </head>
 <body>
   <form id="aspnetForm" runat="server">
