@@ -1,6 +1,7 @@
 // Stand-in for the SharePoint 2007 farm: the core object graph (farm, web applications, site
 // collections, webs), loaded once per process from the XML data file that the environment
-// variable SHAREPOINT_FARM_DATA names (stubs/SharePoint/farm.sample.xml is a sample). Every
+// variable SHAREPOINT_FARM_DATA names (stubs/SharePoint/farm.sample.xml is a sample; the host
+// loads it again when another process has changed it). Every
 // object keeps its XML element, so the other parts of the stand-in read their own data from it;
 // what the code writes stays in memory for the process.
 namespace Microsoft.SharePoint.Administration
@@ -39,6 +40,7 @@ namespace Microsoft.SharePoint.Administration
                 {
                     if (farm == null)
                     {
+                        stamp = File.GetLastWriteTimeUtc(FilePath);
                         farm = new SPFarm(XDocument.Load(FilePath).Root);
                         farm.OnLoaded();
                     }
@@ -50,6 +52,18 @@ namespace Microsoft.SharePoint.Administration
         public static void Reset()
         {
             lock (sync) { farm = null; }
+        }
+
+        /// <summary>When the data file was read or last written by this process.</summary>
+        private static DateTime stamp;
+
+        /// <summary>Loads the data file again if another process (the stsadm stand-in) changed it since.</summary>
+        public static void ReloadIfChanged()
+        {
+            lock (sync)
+            {
+                if (farm != null && File.GetLastWriteTimeUtc(FilePath) != stamp) farm = null;
+            }
         }
 
         /// <summary>A folder attribute, relative to the data file's folder.</summary>

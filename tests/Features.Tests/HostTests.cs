@@ -32,6 +32,14 @@ namespace Features.Tests
                 Assert.Contains("<span class=\"feature\">CysaVikFarmInstaller</span>", page);
                 Assert.Contains("<span class=\"list\">1OrgChartUserInfoList</span>", page);
                 Assert.Contains("<span class=\"resource\">CysaVik/CysaVik.resx</span>", page);
+
+                // a feature deactivated through the stsadm stand-in shows on the running site: its list is gone
+                var stsadm = new ProcessStartInfo("mono", "\"" + Path.Combine(host, "bin", "stsadm.exe") + "\" -o deactivatefeature -name 1OrgChart -url " + url) { UseShellExecute = false };
+                stsadm.EnvironmentVariables["SHAREPOINT_FARM_DATA"] = Path.Combine(folder, "farm.xml");
+                using (Process process = Process.Start(stsadm)) { process.WaitForExit(); Assert.Equal(0, process.ExitCode); }
+                page = new WebClient().DownloadString(url);
+                Assert.DoesNotContain("<span class=\"feature\">1OrgChart</span>", page);
+                Assert.DoesNotContain("<span class=\"list\">1OrgChartUserInfoList</span>", page);
             }
             finally
             {

@@ -88,6 +88,7 @@ namespace Microsoft.SharePoint.Administration
                 {
                     file.Save(temp);
                     File.Replace(temp, FilePath, null);
+                    stamp = File.GetLastWriteTimeUtc(FilePath);
                 }
                 finally
                 {

@@ -40,6 +40,8 @@ namespace Microsoft.SharePoint
             SPContext found = context.Items[ItemKey] as SPContext;
             if (found == null)
             {
+                // the farm as the stsadm stand-in may have changed it (SharePoint reads its configuration database)
+                Microsoft.SharePoint.Administration.FarmData.ReloadIfChanged();
                 found = new SPContext(context.Request.Url);
                 context.Items[ItemKey] = found;
             }
