@@ -160,7 +160,7 @@ namespace BraleTo.SharePoint.CysaVik.ListView
 				{
 					// View fields already listed among the defaults are skipped to avoid duplicate
 					// columns.
-					if (selectFields == null || !defaultFields.Contains(selectFieldStr.Name))
+					if (defaultFields == null || !defaultFields.Contains(selectFieldStr.Name))
 					{
 						if (!first)
 						{

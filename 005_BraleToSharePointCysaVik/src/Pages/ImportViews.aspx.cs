@@ -122,9 +122,12 @@ namespace BraleTo.SharePoint.CysaVik.Pages
             {
                 var postedFile = fuViews.PostedFile;
                 var xmlBytes = new byte[postedFile.ContentLength];
-                // A single Read may return fewer bytes than asked for. The byte array is sized
-                // from ContentLength.
-                postedFile.InputStream.Read(xmlBytes, 0, postedFile.ContentLength);
+                // Read until the array, sized from ContentLength, is full: one Read may return less.
+                int read = 0, count;
+                while (read < xmlBytes.Length && (count = postedFile.InputStream.Read(xmlBytes, read, xmlBytes.Length - read)) > 0)
+                {
+                    read += count;
+                }
                 // The upload is decoded as UTF-8 whatever encoding the XML declares.
                 xml = Encoding.UTF8.GetString(xmlBytes);
             }

@@ -141,9 +141,9 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
                 if (mail != null && displayName != null)
                 {
                     string url = Utilities.GetUrlWithoutQS(_url.ToString());
-                    // The email is appended unencoded, so the link reopens the same page with only
-                    // Source and email as query values; any earlier query string is dropped first.
-                    link.NavigateUrl = string.Concat(url, "?Source=", _source, "&email=", mail);
+                    // The link reopens the same page with only Source and the encoded email as query
+                    // values; any earlier query string is dropped first.
+                    link.NavigateUrl = string.Concat(url, "?Source=", _source, "&email=", HttpUtility.UrlEncode(mail));
                     link.Text = HttpUtility.HtmlEncode(displayName);
                 }
             }
