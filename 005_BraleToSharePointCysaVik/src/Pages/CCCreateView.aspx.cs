@@ -727,7 +727,7 @@ namespace BraleTo.SharePoint.CysaVik.Pages
                 chartTypeForDatabase = ChartType.Organization;
                 valueFieldFordatabase = null;
             }
-            else if (this.rbPerson.Enabled || this.rbDepartment.Enabled || this.rbOrganisation.Enabled || _ViewItem != null)
+            else if ((this.rbPerson.Enabled || this.rbDepartment.Enabled || this.rbOrganisation.Enabled) && _ViewItem != null)
             {
                 chartTypeForDatabase = _ViewItem.ChartType;
                 valueFieldFordatabase = _ViewItem.OrgChartTypeValue;

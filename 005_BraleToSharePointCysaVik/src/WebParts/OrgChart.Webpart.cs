@@ -715,7 +715,7 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
                     }
                 }
 
-                if (nodes.Count == 0)
+                if (nodes == null || nodes.Count == 0)
                 {
                     e.Node.Expanded = true;
                 }
