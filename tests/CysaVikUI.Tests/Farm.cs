@@ -30,6 +30,10 @@ namespace CysaVikUI.Tests
             {
                 key.SetValue("BuildVersion", "12.0.0.6219");
             }
+            // the resource provider the host's web.config names (Mono reads no web.config outside a host): the
+            // parts' strings from 006's CysaVik.resx and CysaVikLicensing.resx, copied under App_GlobalResources
+            typeof(HttpContext).GetField("provider_factory", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new OrgChart.Host.GlobalResourceProviderFactory());
+            typeof(HttpContext).GetField("resource_providers", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
         public static void Load()
