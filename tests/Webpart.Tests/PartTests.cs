@@ -118,6 +118,12 @@ namespace Webpart.Tests
             Assert.Equal(OrgChart_DAL.Enumeration.CacheTimeUnit.Daily, page.Part.CacheTimeUnit);
             Assert.Contains(Localization.GetValue(LocalizationKeys.Orgchart_ApplyingSettings), html);
             Assert.Contains("RedirectToUrl(", html);
+
+            // saved with the page: the part of the next request has them
+            PartPage next = new PartPage();
+            Run(next, "default.aspx", "", null);
+            Assert.Equal("5", next.Part.LimitUserCount);
+            Assert.Equal(OrgChart_DAL.Enumeration.CacheTimeUnit.Daily, next.Part.CacheTimeUnit);
         }
 
         [Fact]

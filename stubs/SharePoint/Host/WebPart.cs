@@ -74,7 +74,7 @@ namespace Microsoft.SharePoint.WebPartPages
         public virtual string Description { get; set; }
 
         /// <summary>True once the part has asked for its properties to be saved.</summary>
-        public bool PersonalizationDirty { get; private set; }
+        public bool PersonalizationDirty { get; internal set; }
 
         protected void SetPersonalizationDirty()
         {
@@ -151,7 +151,8 @@ namespace Microsoft.SharePoint.WebPartPages
 
     /// <summary>
     /// The tool pane: in edit mode (ToolPaneView=2) it shows the tool parts of the web part whose
-    /// ID its WebPartID (or the request's WebPartID parameter) names, and on "Apply" calls their ApplyChanges.
+    /// ID its WebPartID (or the request's WebPartID parameter) names, and on "Apply" calls their ApplyChanges
+    /// and has the part's values saved.
     /// </summary>
     public partial class ToolPane : Panel, INamingContainer
     {
@@ -201,6 +202,8 @@ namespace Microsoft.SharePoint.WebPartPages
                     ErrorText = ex.Message;
                 }
             }
+            // the applied values are saved (WebPartStore.cs)
+            if (ErrorText == null && SelectedWebPart != null) SelectedWebPart.PersonalizationDirty = true;
         }
 
         protected override void RenderContents(HtmlTextWriter writer)
