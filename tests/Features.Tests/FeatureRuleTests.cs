@@ -62,6 +62,22 @@ namespace Features.Tests
         }
 
         [Fact]
+        public void ListedFeature_IsActivatedOnlyAtTheFirstLoad_SoADeactivatedDependencyStaysDeactivated()
+        {
+            var farm = new TestFarm();
+            string data = Path.Combine(farm.Folder, "farm.xml");
+            File.WriteAllText(data, File.ReadAllText(data).Replace("<Site Url=\"/\">", "<Site Url=\"/\"><Feature Id=\"" + TestFarm.CysaVik + "\" />"));
+            FarmData.Reset();
+            Assert.NotNull(Site.Features[TestFarm.CysaVikFarmInstaller]);
+
+            Site.Features.Remove(TestFarm.CysaVikFarmInstaller);
+            FarmData.Reset();
+
+            Assert.NotNull(Site.Features[TestFarm.CysaVik]);
+            Assert.Null(Site.Features[TestFarm.CysaVikFarmInstaller]);
+        }
+
+        [Fact]
         public void CysaVikFeature_Deactivation_DeactivatesTheDependenciesMarkedSo_AfterTheModuleFiles()
         {
             var farm = new TestFarm();

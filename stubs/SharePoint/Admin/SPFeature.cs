@@ -4,7 +4,8 @@
 // TEMPLATE/FEATURES in the setup folder); its DisplayName is the folder name, and its SolutionId that of the solution in
 // the store whose package lists the folder. Activating a feature (SPFeatureCollection.Add, the
 // stsadm stand-in, or a <Feature Id="..."/> listed under a <Site> or the <Farm> of the data file,
-// activated when the farm loads) records it and calls FeatureActivated on the receiver class,
+// activated the first time the farm loads it) records it as <Feature Id="..." Activated="true"/>
+// and calls FeatureActivated on the receiver class,
 // loaded by reflection from ReceiverAssembly (by its full name, else by its simple name from the
 // loaded assemblies, the folders listed in SHAREPOINT_ASSEMBLY_PATH or the stand-in's folder).
 namespace Microsoft.SharePoint
@@ -157,6 +158,13 @@ namespace Microsoft.SharePoint
         private readonly XElement xml;
         private readonly object parent;
 
+        /// <summary>
+        /// Set while a load calls again the receiver of a feature the data file records as Activated
+        /// (what receivers write stays in memory, so each load rebuilds it): that call activates no
+        /// feature, as SharePoint does not activate a feature again, so a deactivated dependency stays so.
+        /// </summary>
+        [ThreadStatic] private static bool reloading;
+
         internal SPFeatureCollection(XElement xml, object parent)
         {
             this.xml = xml;
@@ -185,7 +193,10 @@ namespace Microsoft.SharePoint
             return Add(featureId, false);
         }
 
-        /// <summary>Activates the feature: records it and calls its receiver; a receiver that throws leaves it inactive.</summary>
+        /// <summary>
+        /// Activates the feature: records it and calls its receiver; a receiver that throws leaves it inactive.
+        /// Returns null, activating nothing, for a feature not active when called from a reloaded receiver.
+        /// </summary>
         public SPFeature Add(Guid featureId, bool force)
         {
             SPFeatureDefinition definition = SPFeatureDefinition.Find(featureId);
@@ -194,6 +205,7 @@ namespace Microsoft.SharePoint
                 throw new SPException("Feature '" + featureId + "' is not installed in this farm, and can not be added to this scope.");
             }
             bool active = Entry(featureId) != null;
+            if (reloading && !active) return null;
             if (active && !force)
             {
                 throw new SPException("Feature '" + definition.DisplayName + "' (ID: " + featureId + ") is already activated at scope '" + ScopeUrl + "'.");
@@ -209,6 +221,7 @@ namespace Microsoft.SharePoint
                 if (!active) Entry(featureId).Remove();
                 throw;
             }
+            Entry(featureId).SetAttributeValue("Activated", "true");
             FarmData.Persist(xml, "Feature");
             return feature;
         }
@@ -253,7 +266,10 @@ namespace Microsoft.SharePoint
             }
         }
 
-        /// <summary>At load: calls FeatureActivated for each feature the data file lists as active on the farm and on each site.</summary>
+        /// <summary>
+        /// At load: calls FeatureActivated for each feature the data file lists as active on the farm and on each site,
+        /// and marks those not yet marked Activated (their first activation) in the data file.
+        /// </summary>
         internal static void ActivateListed(SPFarm farm)
         {
             var scopes = new List<KeyValuePair<XElement, Func<object>>>();
@@ -268,10 +284,14 @@ namespace Microsoft.SharePoint
             }
             foreach (var scope in scopes)
             {
+                bool marked = false;
                 foreach (XElement entry in scope.Key.Elements("Feature").ToList())
                 {
                     SPFeatureDefinition definition = SPFeatureDefinition.Find(new Guid(FarmData.Attr(entry, "Id")));
                     if (definition == null) continue;
+                    reloading = FarmData.Attr(entry, "Activated") != null;
+                    marked |= !reloading;
+                    entry.SetAttributeValue("Activated", "true");
                     try
                     {
                         Call(new SPFeature(definition, scope.Value()), r => r.FeatureActivated);
@@ -280,7 +300,12 @@ namespace Microsoft.SharePoint
                     {
                         Console.Error.WriteLine("Activating feature " + definition.DisplayName + " at load failed: " + ex.Message);
                     }
+                    finally
+                    {
+                        reloading = false;
+                    }
                 }
+                if (marked) FarmData.Persist(scope.Key, "Feature");
             }
         }
 
