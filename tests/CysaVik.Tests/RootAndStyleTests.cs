@@ -77,6 +77,20 @@ namespace CysaVik.Tests
         }
 
         [Fact]
+        public void ColourCodeOnAColumnOnlyTheViewsOwnListHasColoursTheNode()
+        {
+            ChartView view = new ChartView(Farm.SiteUrl + "/Lists/CustomStaff");
+            view.DataSource = UserDataSource.SharePointList;
+            view.ChartType = ChartType.Person;
+            view.OrgChartTypeValue = "CONTOSO\\rep";
+            IStyleFinder finder = StyleFinderFactory.GetStyleFinder(view.DataSource);
+            finder.Parameters["UserInfoListUrl"] = view.UserInfoListUrl;
+            Diagram diagram = new Diagram(view, null, null, finder.GetFieldCollection());
+
+            Assert.Equal("#123456", finder.Find(diagram.TreeCollection[0])[HtmlTextWriterStyle.Color]);
+        }
+
+        [Fact]
         public void ColourCodesApplyToTheirOwnDataSourceOnly()
         {
             ProfileNode hr = new ProfileNode();

@@ -84,7 +84,9 @@ namespace BraleTo.SharePoint.CysaVik.Style
                 IEnumerable<string> distictColExpressions = _colorCodes.Select(p => p.ColumnName).Distinct(StringComparer.OrdinalIgnoreCase);
                 string columnExpr = distictColExpressions.Concatenate(",");
 
-                fc = FieldCollection.CreateFieldCollectionFromPropertyNameList(columnExpr, ",", string.Empty, _dataSource);
+                string userInfoListUrl;
+                _parameters.TryGetValue("UserInfoListUrl", out userInfoListUrl);
+                fc = FieldCollection.CreateFieldCollectionFromPropertyNameList(columnExpr, ",", string.Empty, _dataSource, userInfoListUrl);
             }
             return fc;
         }

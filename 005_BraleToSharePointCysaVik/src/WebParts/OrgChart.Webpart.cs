@@ -563,6 +563,7 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
             if (_currentView != null && _currentView.IsViewExists)
             {
                 _styleFinder = StyleFinderFactory.GetStyleFinder(_currentView.DataSource);
+                _styleFinder.Parameters["UserInfoListUrl"] = _currentView.UserInfoListUrl;
             }
         }
 
