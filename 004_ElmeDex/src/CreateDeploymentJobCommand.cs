@@ -32,23 +32,7 @@ namespace ElmeDex
 
         internal override bool Rollback()
         {
-            SPSolution solution = SPFarm.Local.Solutions[Constants.SolutionId];
-            if (solution != null && solution.Deployed)
-            {
-                if (solution.JobExists)
-                {
-                    RemoveExistingJob(solution);
-                }
-                if (solution.ContainsWebApplicationResource)
-                {
-                    solution.Retract(GetImmediateJobTime(), solution.DeployedWebApplications);
-                }
-                else
-                {
-                    solution.Retract(GetImmediateJobTime());
-                }
-            }
-            return true;
+            return new CreateRetractionJobCommand().Execute();
         }
     }
 }
