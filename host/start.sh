@@ -52,6 +52,9 @@ FCGI_PORT=$((PORT + 1000))
 
 stop
 mkdir -p "$RUN/nginx" "$RUN/ca"
+# nginx's worker runs as another user and keeps large request bodies under $RUN/nginx: a HOST_RUN
+# made by mktemp -d (mode 0700) is opened to it
+chmod 755 "$RUN"
 
 # 1. build: the products' assemblies into bin/, their _12 files into 12/ and _layouts/
 if [ "$NO_BUILD" != "1" ]; then
@@ -68,6 +71,7 @@ SETUP=$(attr "$SETUP" SetupPath)
 regvalue "software/microsoft/shared tools/web server extensions/12.0" Location "$(cd "$(folder "${SETUP:-12}")" && pwd)"
 [ -n "$CA" ] && regvalue "software/microsoft/shared tools/web server extensions/12.0/wss" CentralAdministrationURL "$(attr "$CA" Url)"
 regvalue "software/microsoft/office server/12.0" BuildVersion "12.0.0.6219"
+regvalue "software/microsoft/internet explorer" Version "7.0.5730.13"
 
 # 3. the products' site features, activated on the site collection through the stsadm stand-in
 #    as the installer does (their receivers and timer jobs run now, before the servers start)
@@ -83,6 +87,8 @@ export MONO_CFG_DIR="$RUN/mono-config"
 
 # 5. the servers
 SITE=$(cd "$(folder "$(attr "$APP" Folder)")" && pwd)
+# the site's settings that name this site (the WCF service's site, 1OrgChart's licensing web service) point at the URL served
+sed -i "s#\(key=\"\(CysaVikServiceSiteUrl\|1OrgChartLicensingWebServiceUrl\)\" value=\"\)http://[^/]*/#\1$URL#" "$SITE/web.config"
 nohup fastcgi-mono-server4 /applications=/:"$SITE/" /socket=tcp:127.0.0.1:$FCGI_PORT > "$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"
 cat > "$RUN/nginx.conf" <<CONF
@@ -96,6 +102,8 @@ http {
   server {
     listen 127.0.0.1:$PORT;
     root $SITE;
+    # as SharePoint's IIS, /_layouts without regard to case (/_LAYOUTS/... links)
+    rewrite ^/(?!_layouts/)(?i)_layouts/(.*)\$ /_layouts/\$1;
     location / {
       index Default.aspx;
       fastcgi_index Default.aspx;

@@ -22,8 +22,8 @@ namespace BraleTo.SharePoint.CysaVik.Solution
         /// </summary>
         public static string FeatureLogFilePath
         {
-            // The log file sits inside the CysaVik feature folder on each server. If the LogFiles
-            // folder is missing, every write fails silently.
+            // The log file sits inside the CysaVik feature folder on each server, in the LogFiles
+            // folder that ships with the feature.
             get { return FeatureFolderPath + "/CysaVik/LogFiles/FeatureLog.txt"; }
         }
 

@@ -38,6 +38,7 @@ namespace Features.Tests
             Site.Features.Add(TestFarm.OrgChart);
 
             Site.Features.Remove(TestFarm.OrgChart);
+            FarmData.Reset(); // the next process's load of the farm sees them gone
 
             SPWeb root = Site.RootWeb;
             Assert.Equal(new[] { "Contacts", "1OrgChartHiddenUserListForSpList" }, ListTitles(root));
@@ -88,6 +89,7 @@ namespace Features.Tests
             Site.Features.Add(TestFarm.CysaVik);
 
             Site.Features.Remove(TestFarm.CysaVik);
+            FarmData.Reset();
 
             SPFolder gallery = Site.RootWeb.Folders["_catalogs"].SubFolders["wp"];
             Assert.False(gallery.Files["CysaVik.webpart"].Exists);

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using Xunit;
 
@@ -21,10 +22,15 @@ namespace Features.Tests
                 .Replace("SetupPath=\"../12\"", "SetupPath=\"" + Path.Combine(host, "12") + "\"")
                 .Replace("Folder=\"..\"", "Folder=\"" + host + "\"");
             File.WriteAllText(Path.Combine(folder, "farm.xml"), farm);
+            string[] logs = new[] { "1OrgChart", "CysaVik" }.Select(f => Path.Combine(host, "12", "TEMPLATE", "FEATURES", f, "LogFiles", "FeatureLog.txt")).ToArray();
+            foreach (string log in logs) File.Delete(log);
+            string webConfig = File.ReadAllText(Path.Combine(host, "web.config"));
             try
             {
                 string output = Run(host, folder, "");
                 Assert.Contains(url, output);
+                // the features' receivers log their activation into the LogFiles folder each feature ships
+                foreach (string log in logs) Assert.Contains("_FeatureActivated_", File.ReadAllText(log));
 
                 string page = new WebClient().DownloadString(url);
 
@@ -33,6 +39,16 @@ namespace Features.Tests
                 Assert.Contains("<span class=\"list\">1OrgChartUserInfoList</span>", page);
                 Assert.Contains("<span class=\"resource\">CysaVik/CysaVik.resx</span>", page);
 
+                // on this port: /_LAYOUTS/ in any case, and the WCF service reads the served site (the
+                // create-view page makes the user information list the view reads)
+                new WebClient().DownloadData(url + "_LAYOUTS/OrgChart%20Web%20Pages/Images/indicator.gif");
+                new WebClient().DownloadString(url + "_layouts/CysaVik/Pages/CCCreateView.aspx?wpid=CysaVikChart&Source=/");
+                var soap = new WebClient();
+                soap.Headers["Content-Type"] = "text/xml; charset=utf-8";
+                soap.Headers["SOAPAction"] = "\"http://tempuri.org/I1OrgChartUsers/GetInitialData\"";
+                Assert.Contains("AccountName=\"CONTOSO\\cto\"", soap.UploadString(url + "_layouts/CysaVik/Service/CysaVik.svc",
+                    "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><GetInitialData xmlns=\"http://tempuri.org/\"><viewId>1</viewId><webPartId>CysaVikChart</webPartId></GetInitialData></s:Body></s:Envelope>"));
+
                 // a feature deactivated through the stsadm stand-in shows on the running site: its list is gone
                 var stsadm = new ProcessStartInfo("mono", "\"" + Path.Combine(host, "bin", "stsadm.exe") + "\" -o deactivatefeature -name 1OrgChart -url " + url) { UseShellExecute = false };
                 stsadm.EnvironmentVariables["SHAREPOINT_FARM_DATA"] = Path.Combine(folder, "farm.xml");
@@ -40,10 +56,12 @@ namespace Features.Tests
                 page = new WebClient().DownloadString(url);
                 Assert.DoesNotContain("<span class=\"feature\">1OrgChart</span>", page);
                 Assert.DoesNotContain("<span class=\"list\">1OrgChartUserInfoList</span>", page);
+                Assert.Contains("<span class=\"list\">CysaVikChart_CysaVikViewList</span>", page);
             }
             finally
             {
                 Run(host, folder, "stop");
+                File.WriteAllText(Path.Combine(host, "web.config"), webConfig); // start pointed it at this port
             }
         }
 

@@ -29,6 +29,9 @@ namespace BraleTo.SharePoint.CysaVik.Service
             try
             {
                 ServiceHost serviceHost = new ServiceHost(serviceType, baseAddresses);
+                // a service instance per call, as WCF gives a binding without sessions (the basic
+                // HTTP one below) and Mono's does not: GetInitialData's event serves one call
+                serviceHost.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.PerCall;
                 ServiceMetadataBehavior smb = serviceHost.Description.Behaviors.Find<ServiceMetadataBehavior>();
                 // Adds a metadata behaviour only when configuration supplied none, so a configured
                 // behaviour keeps its own settings.

@@ -1,6 +1,6 @@
 // Stand-in for SharePoint's configuration database: what the administration object model
 // changes (solution store, farm and web-application property bags, web.config modifications,
-// activated features) is written back into the farm data file, so a later process (the stsadm
+// activated features, removed lists and files) is written back into the farm data file, so a later process (the stsadm
 // stand-in, a second installer run) sees it. Only those elements are rewritten; everything else
 // the code changes stays in memory for its process.
 namespace Microsoft.SharePoint.Administration
@@ -95,6 +95,35 @@ namespace Microsoft.SharePoint.Administration
                     File.Delete(temp);
                 }
             }
+        }
+
+        /// <summary>
+        /// Removes from the data file on disk the element that a live one about to be removed stands for:
+        /// the child of its parent's place there with its name and the same <paramref name="key"/> value
+        /// (a list by Title, a file by Url). What the process holds only in memory stays unsaved.
+        /// </summary>
+        internal static void PersistRemoval(XElement live, string key)
+        {
+            lock (sync)
+            {
+                XDocument file = XDocument.Load(FilePath);
+                XElement saved = InFile(file, live.Parent).Elements(live.Name)
+                    .FirstOrDefault(e => String.Equals(Attr(e, key), Attr(live, key), StringComparison.OrdinalIgnoreCase));
+                if (saved == null) return;
+                saved.Remove();
+                // beside it and moved over it, as Persist writes
+                string temp = FilePath + "." + Guid.NewGuid().ToString("N") + ".tmp";
+                file.Save(temp);
+                File.Replace(temp, FilePath, null);
+                stamp = File.GetLastWriteTimeUtc(FilePath);
+            }
+        }
+
+        /// <summary>The element of a loaded data file at a live element's place (by names and positions), if there is one.</summary>
+        private static IEnumerable<XElement> InFile(XDocument file, XElement live)
+        {
+            if (live.Parent == null) return new[] { file.Root };
+            return InFile(file, live.Parent).Elements(live.Name).Skip(live.ElementsBeforeSelf(live.Name).Count()).Take(1);
         }
     }
 }

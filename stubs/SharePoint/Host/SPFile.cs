@@ -2,7 +2,7 @@
 // SPFolderCollection) and for SPSite.AllWebs. A file is a <File Url="folder/name"/> element inside
 // its <Web> in the farm data file, its Url relative to the web (e.g. "_catalogs/wp/Part.webpart"
 // for a web part gallery file); folders are the paths of those files. Deleting a file removes its
-// element, in memory for the process.
+// element, in memory and in the data file.
 namespace Microsoft.SharePoint
 {
     using System;
@@ -39,6 +39,7 @@ namespace Microsoft.SharePoint
         {
             XElement element = Element;
             if (element == null) throw new FileNotFoundException("The file " + web.Url + "/" + Url + " does not exist.");
+            FarmData.PersistRemoval(element, "Url");
             element.Remove();
         }
     }

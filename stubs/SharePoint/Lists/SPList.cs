@@ -3,7 +3,8 @@
 // SPSite. A list is a <List Title=".." [Id=".."] [Description=".."] [Hidden="true"]> element
 // inside its <Web> in the farm data file, holding its <Field/> elements and its
 // <Item ID=".."><Field Name="..">value</Field></Item> elements; lists the code creates are added
-// to the same element tree, so they live in memory for the process. Custom list templates (the
+// to the same element tree, so they live in memory for the process; deleting one removes it from
+// the data file too. Custom list templates (the
 // list template gallery) are <ListTemplate Name=".." [InternalName=".."]> elements inside <Site>,
 // optionally holding the <Field/> elements a list made from them starts with.
 namespace Microsoft.SharePoint
@@ -103,7 +104,12 @@ namespace Microsoft.SharePoint
 
         public virtual void Update() { }
 
-        public void Delete() { Xml.Remove(); }
+        /// <summary>Deletes the list, from the data file too (SharePoint's content database), so later processes see it gone.</summary>
+        public void Delete()
+        {
+            FarmData.PersistRemoval(Xml, "Title");
+            Xml.Remove();
+        }
     }
 
     public partial class SPListCollection : IEnumerable
