@@ -995,9 +995,12 @@ namespace BraleTo.SharePoint.CysaVik
             _imageWidth = 60;
             _audience = Audience.Public;
             _imageAlignment = Alignment.Right;
-            // The UserInfo list URL is read here and may still be null at this point. Of the
-            // constructors, only the string constructors set it before calling this method.
-            _selectFields = FieldCollection.CreateFieldCollectionFromPropertyNameList(Constants.PropertyNamePreferredName + "," + Constants.PropertyNameDepartment + "," + Constants.PropertyNameJobTitle, ",", "@#$Escape$#@", DefaultDataSource, _userInfoListUrl);
+            // Only the string constructors set the UserInfo list URL before calling this method;
+            // without it the fields come from the default user information list.
+            string fieldNames = Constants.PropertyNamePreferredName + "," + Constants.PropertyNameDepartment + "," + Constants.PropertyNameJobTitle;
+            _selectFields = string.IsNullOrEmpty(_userInfoListUrl)
+                ? FieldCollection.CreateFieldCollectionFromPropertyNameList(fieldNames, ",", "@#$Escape$#@", DefaultDataSource)
+                : FieldCollection.CreateFieldCollectionFromPropertyNameList(fieldNames, ",", "@#$Escape$#@", DefaultDataSource, _userInfoListUrl);
             _viewCreator = "";
             _isPCWidthFixed = true;
             _peopleCardWidth = 200;

@@ -73,6 +73,21 @@ namespace CysaVik.Tests
             Assert.Equal(new[] { "PreferredName", "JobTitle" }, view.SelectFields.Select(f => f.Name));
         }
 
+        /// <summary>Without the profile server (no MOSS key here) the default view and a deleted view's id give the temporary list view.</summary>
+        [Fact]
+        public void WithoutMossMissingViewsGiveTheTemporaryListView()
+        {
+            int id = CreateDepartmentView("IT", Audience.Public);
+            ChartView.DeleteView(id, List1);
+
+            foreach (ChartView view in new[] { new ChartView(), new ChartView(id, List1) })
+            {
+                Assert.False(view.IsViewExists);
+                Assert.Equal(UserDataSource.SharePointList, view.DataSource);
+                Assert.Equal(new[] { "PreferredName", "Department", "JobTitle" }, view.SelectFields.Select(f => f.Name));
+            }
+        }
+
         [Fact]
         public void OnlyNormalViewsOfTheChosenAudienceAreExported()
         {
