@@ -7,6 +7,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using BraleTo.SharePoint.CysaVik.Common;
+using Microsoft.SharePoint;
 
 namespace BraleTo.SharePoint.CysaVik.Pages
 {
@@ -32,7 +33,7 @@ namespace BraleTo.SharePoint.CysaVik.Pages
             try
             {
                 // The page's script posts the HTML URL-encoded, so request validation lets it through.
-                byte[] image = ConvertToImage(Uri.UnescapeDataString(hdnChartHtml.Value), Request.QueryString["cssurl"]);
+                byte[] image = ConvertToImage(Uri.UnescapeDataString(hdnChartHtml.Value), Request.QueryString["cssurl"], SPContext.Current.Site.Url);
                 Response.Clear();
                 Response.ContentType = "image/png";
                 Response.AddHeader("Content-Disposition", "attachment; filename=OrgChart.png");
@@ -48,10 +49,11 @@ namespace BraleTo.SharePoint.CysaVik.Pages
         }
 
         /// <summary>
-        /// Writes the chart into an HTML file (with the chart's style sheet) and runs the converter
-        /// on it; returns the PNG's bytes.
+        /// Writes the chart into an HTML file (with the chart's style sheet, and the site as its base
+        /// address, so the chart's /_layouts/... pictures load) and runs the converter on it; returns
+        /// the PNG's bytes.
         /// </summary>
-        public static byte[] ConvertToImage(string chartHtml, string cssUrl)
+        public static byte[] ConvertToImage(string chartHtml, string cssUrl, string siteUrl)
         {
             string folder = Path.Combine(Path.GetTempPath(), "CysaVikImage" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -60,6 +62,10 @@ namespace BraleTo.SharePoint.CysaVik.Pages
                 string htmlPath = Path.Combine(folder, "chart.html");
                 string imagePath = Path.Combine(folder, "chart.png");
                 StringBuilder html = new StringBuilder("<html><head><meta charset=\"utf-8\" />");
+                if (!string.IsNullOrEmpty(siteUrl))
+                {
+                    html.Append("<base href=\"").Append(HttpUtility.HtmlAttributeEncode(siteUrl.TrimEnd('/') + "/")).Append("\" />");
+                }
                 if (!string.IsNullOrEmpty(cssUrl))
                 {
                     html.Append("<link rel=\"stylesheet\" type=\"text/css\" href=\"").Append(HttpUtility.HtmlAttributeEncode(cssUrl)).Append("\" />");
