@@ -28,30 +28,13 @@ namespace Webpart.Tests
         private static readonly string Query = "WpId=" + PartId + "&Source=" + System.Web.HttpUtility.UrlEncode(Source);
         private static readonly string ViewList = Utils.Get1OrgChartViewListName(PartId);
 
-        /// <summary>Makes every control field of the page with its field name as ID, inside a form.</summary>
-        private static void MakeControls(Page page)
-        {
-            HtmlForm form = new HtmlForm { ID = "form" };
-            page.Controls.Add(form);
-            foreach (FieldInfo field in page.GetType().BaseType.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if (typeof(Control).IsAssignableFrom(field.FieldType))
-                {
-                    Control control = (Control)System.Activator.CreateInstance(field.FieldType);
-                    control.ID = field.Name;
-                    field.SetValue(page, control);
-                    form.Controls.Add(control);
-                }
-            }
-        }
-
         private class CreateViewPage : OrgChart_CreateView
         {
             protected override void FrameworkInitialize()
             {
                 base.FrameworkInitialize();
                 EnableEventValidation = false;
-                MakeControls(this);
+                PageRequest.MakeControls(this);
                 rblDataSource.Items.Add("UserProfile");
                 rblDataSource.Items.Add("List");
                 rblChartType.Items.Add("ManagerHierarchy");
@@ -152,7 +135,7 @@ namespace Webpart.Tests
             {
                 base.FrameworkInitialize();
                 EnableEventValidation = false;
-                MakeControls(this);
+                PageRequest.MakeControls(this);
                 btnSubmit.Click += btnSubmit_Click;
             }
         }
@@ -192,7 +175,7 @@ namespace Webpart.Tests
             protected override void FrameworkInitialize()
             {
                 base.FrameworkInitialize();
-                MakeControls(this);
+                PageRequest.MakeControls(this);
             }
         }
 

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Web;
-using System.Web.Hosting;
 using System.Web.SessionState;
 using System.Web.UI;
 using Microsoft.SharePoint.Administration;
@@ -72,104 +70,21 @@ namespace Webpart.Tests
 
         protected string Layouts { get { return Path.Combine(Folder, "12", "TEMPLATE", "LAYOUTS"); } }
 
-        /// <summary>Runs the page for a GET (form null) or a POST of the form; returns the response.</summary>
+        /// <summary>Runs the page in this test's session (see PageRequest.Run).</summary>
         protected Response Run(Page page, string path, string query, IDictionary<string, string> form, string fileField = null, string file = null)
         {
-            Request request = new Request(path, query, form, fileField, file);
-            HttpContext context = new HttpContext(request);
-            SessionStateUtility.AddHttpSessionStateToContext(context, session);
-            HttpContext.Current = context;
-            try
-            {
-                ((IHttpHandler)page).ProcessRequest(context);
-            }
-            catch (System.Threading.ThreadAbortException)
-            {
-                System.Threading.Thread.ResetAbort();   // Response.Redirect / Response.End
-            }
-            context.Response.Flush();
-            return new Response { Body = request.Body.ToArray(), Context = context };
+            return PageRequest.Run(page, path, query, form, session, fileField, file);
         }
 
-        /// <summary>A postback of what a page sent: its hidden fields plus the given fields.</summary>
         protected static Dictionary<string, string> PostBack(Response previous, params string[] fields)
         {
-            Dictionary<string, string> form = new Dictionary<string, string>();
-            foreach (Match m in Regex.Matches(previous.Html, "<input[^>]*type=\"hidden\"[^>]*>"))
-            {
-                Match name = Regex.Match(m.Value, "name=\"([^\"]*)\"");
-                Match value = Regex.Match(m.Value, "value=\"([^\"]*)\"");
-                if (name.Success) form[name.Groups[1].Value] = value.Success ? HttpUtility.HtmlDecode(value.Groups[1].Value) : "";
-            }
-            for (int i = 0; i + 1 < fields.Length; i += 2)
-            {
-                form[fields[i]] = fields[i + 1];
-            }
-            return form;
+            return PageRequest.PostBack(previous, fields);
         }
 
         public void Dispose()
         {
             HttpContext.Current = null;
             try { Directory.Delete(Folder, true); } catch (IOException) { }
-        }
-
-        public class Response
-        {
-            public byte[] Body;
-            public HttpContext Context;
-
-            public string Html { get { return Encoding.UTF8.GetString(Body); } }
-
-            public string RedirectedTo { get { return Context.Response.RedirectLocation; } }
-        }
-
-        private class Request : SimpleWorkerRequest
-        {
-            public readonly MemoryStream Body = new MemoryStream();
-            private const string Boundary = "----webpart-tests";
-            private readonly byte[] form;
-            private readonly bool multipart;
-
-            public Request(string path, string query, IDictionary<string, string> fields, string fileField, string file) : base(path, query ?? "", TextWriter.Null)
-            {
-                if (fileField != null)
-                {
-                    // a form with a file, as a browser uploads it
-                    StringBuilder text = new StringBuilder();
-                    foreach (KeyValuePair<string, string> field in fields)
-                    {
-                        text.Append("--" + Boundary + "\r\nContent-Disposition: form-data; name=\"" + field.Key + "\"\r\n\r\n" + field.Value + "\r\n");
-                    }
-                    text.Append("--" + Boundary + "\r\nContent-Disposition: form-data; name=\"" + fileField + "\"; filename=\"views.1vd\"\r\n"
-                        + "Content-Type: application/octet-stream\r\n\r\n" + file + "\r\n--" + Boundary + "--\r\n");
-                    form = Encoding.UTF8.GetBytes(text.ToString());
-                    multipart = true;
-                }
-                else if (fields != null)
-                {
-                    StringBuilder text = new StringBuilder();
-                    foreach (KeyValuePair<string, string> field in fields)
-                    {
-                        text.Append(text.Length == 0 ? "" : "&").Append(HttpUtility.UrlEncode(field.Key)).Append('=').Append(HttpUtility.UrlEncode(field.Value));
-                    }
-                    form = Encoding.UTF8.GetBytes(text.ToString());
-                }
-            }
-
-            public override string GetServerName() { return "127.0.0.1"; }
-            public override int GetLocalPort() { return 8090; }
-            public override string GetHttpVerbName() { return form == null ? "GET" : "POST"; }
-            public override byte[] GetPreloadedEntityBody() { return form; }
-            public override bool IsEntireEntityBodyIsPreloaded() { return true; }
-            public override void SendResponseFromMemory(byte[] data, int length) { Body.Write(data, 0, length); }
-
-            public override string GetKnownRequestHeader(int index)
-            {
-                if (form != null && index == HeaderContentType) return multipart ? "multipart/form-data; boundary=" + Boundary : "application/x-www-form-urlencoded";
-                if (form != null && index == HeaderContentLength) return form.Length.ToString();
-                return base.GetKnownRequestHeader(index);
-            }
         }
     }
 }

@@ -69,11 +69,11 @@ namespace BraleTo.SharePoint.CysaVik.Pages
                         rblDataSource.SelectedIndex = 1;
                     }
                     FillFields(null);
+                    BindGrid();
                 }
                 btnAddDisplayColumn.Attributes.Add("onclick", "return AddItemToDisplayDestination('" + lstbxDisplaySource.ClientID + "','" + lstbxDisplayDestination.ClientID + "','','" + hdnSelectedColumns.ClientID + "','');");
                 btnRemoveRestrictedFields.Attributes.Add("onclick", "return RemoveItemFromDisplayDestination('" + lstbxDisplaySource.ClientID + "','" + lstbxDisplayDestination.ClientID + "','','" + hdnSelectedColumns.ClientID + "','');");
                 imgSelectAll.Attributes.Add("onclick", "selectAll1(this)");
-                BindGrid();
             }
             catch (Exception ex)
             {
