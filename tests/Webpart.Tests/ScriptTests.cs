@@ -90,6 +90,23 @@ namespace Webpart.Tests
             Assert.Equal(new[] { "43px" }, log);
         }
 
+        /// <summary>The root's card and vertical line (tables as the part nests them) move over the middle of its children's lines.</summary>
+        [Fact]
+        public void RootsLineMeetsItsCardOverItsChildren()
+        {
+            const string wrap = "<table id='{0}o' cellspacing='0' cellpadding='0' style='width:0px'><tr><td align='right'><table id='{0}i' cellspacing='0' cellpadding='0' style='width:0px'><tr><td align='center'>{1}</td></tr></table></td></tr></table>";
+            string[] log = RunScripts("<table style='width:400px'><tr><td colspan='2' align='left'>" + string.Format(wrap, "c", "<table id='card' style='width:100px'><tr><td>Carol</td></tr></table>")
+                + "</td></tr><tr><td colspan='2' align='right'>" + string.Format(wrap, "v", "<img id='line' style='display:block;width:2px;height:16px'/>")
+                + "</td></tr><tr><td align='center' style='width:300px'><img id='c1' style='display:block;width:2px;height:1px'/></td><td align='center'><img id='c2' style='display:block;width:2px;height:1px'/></td></tr></table>"
+                + "<input id='tables' value='c1:c2?co:ci:card:::vo:vi'/><input id='empty' value=''/>",
+                "OC_AdjustLines('empty', 'empty', 'empty', 'empty', 'tables'); var line = document.getElementById('line'), card = document.getElementById('card');"
+                + "console.log(Math.round(OC_Left(line) + 1) + '|' + Math.round(OC_Left(card) + 50) + '|' + Math.round((OC_Left(document.getElementById('c1')) + OC_Left(document.getElementById('c2'))) / 2 + 1));");
+
+            string[] centres = log.Single().Split('|');
+            Assert.Equal(centres[2], centres[0]);
+            Assert.Equal(centres[2], centres[1]);
+        }
+
         public void Dispose()
         {
             try { Directory.Delete(folder, true); } catch (IOException) { }

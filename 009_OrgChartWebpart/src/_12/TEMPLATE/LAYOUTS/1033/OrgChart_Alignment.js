@@ -50,6 +50,28 @@ function OC_AdjustLines(childTxtId, rootTxtId, pcChildTxtId, pcRootTxtId, rootTa
             }
         }
     }
+    // A root's card, +/- button and vertical line stand over the middle of its first and last
+    // child's lines (of its card when no child is shown): each sits in an inner table, centred in
+    // it, inside an outer one aligning it right, which is put at its cell's left (whatever the
+    // cell's alignment) and given the width that brings it there. An entry of the root tables is
+    // "firstLine:lastLine?outer:inner:card:plusOuter:plusInner:lineOuter:lineInner".
+    var rootTables = OC_Value(rootTablesTxtId).split(",");
+    for (i = 0; i < rootTables.length; i++) {
+        var lines = rootTables[i].split("?")[0].split(":"), tables = (rootTables[i].split("?")[1] || "").split(":");
+        var first = OC_Get(lines[0]), last = OC_Get(lines[1]), rootCard = OC_Get(tables[2]);
+        if (rootCard == null) {
+            continue;
+        }
+        var middle = first != null && last != null ? (OC_Left(first) + OC_Left(last) + (first.offsetWidth + last.offsetWidth) / 2) / 2
+            : OC_Left(rootCard) + rootCard.offsetWidth / 2;
+        for (var t = 0; t < tables.length; t += (t == 0 ? 3 : 2)) {
+            var outer = OC_Get(tables[t]), inner = OC_Get(tables[t + 1]);
+            if (outer != null && inner != null) {
+                outer.style.marginRight = "auto";
+                outer.style.width = Math.max(Math.round(middle - OC_Left(outer) + inner.offsetWidth / 2), inner.offsetWidth) + "px";
+            }
+        }
+    }
     // Under a root, the two half lines join the root's vertical line to its first and last child.
     var rootSets = OC_Value(rootTxtId).split(",");
     for (i = 0; i < rootSets.length; i++) {
