@@ -20,6 +20,11 @@ namespace OrgChartInstaller {
             return true;
         }
 
+        /// <summary>Why Close last refused the page's choices.</summary>
+        protected internal virtual string Message {
+            get { return null; }
+        }
+
         /// <summary>Called when the page is shown.</summary>
         protected internal virtual void Open(InstallOptions options) {
         }

@@ -8,7 +8,8 @@ namespace OrgChartInstaller {
     /// The wizard: a title and subtitle, the current page, and Prev, Next and Abort. Next takes the
     /// page's choices and opens the next page that applies to the chosen operation; Abort asks the
     /// current page to cancel. With Presets.Auto it presses Next by itself wherever Next is enabled
-    /// (for runs without a user, e.g. under xvfb-run).
+    /// (for runs without a user, e.g. under xvfb-run), and a page that refuses its preset choices
+    /// ends the run with its message and exit code 1.
     /// </summary>
     public class InstallerForm : Form {
         private readonly Label titleLabel = new Label();
@@ -109,8 +110,15 @@ namespace OrgChartInstaller {
         }
 
         private void Next() {
-            if (this.contentControls[this.current].Close(this.options)) {
+            InstallerControl page = this.contentControls[this.current];
+            if (page.Close(this.options)) {
                 this.ShowPage(this.FindPage(this.current, 1));
+            }
+            else if (this.Presets.Auto) {
+                // no one is there to choose again: the page's message is printed and the run ends
+                Console.WriteLine(page.Message);
+                Environment.ExitCode = 1;
+                this.Close();
             }
         }
 

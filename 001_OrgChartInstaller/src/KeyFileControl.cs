@@ -31,6 +31,10 @@ namespace OrgChartInstaller {
             this.Controls.Add(this.errorLabel);
         }
 
+        protected internal override string Message {
+            get { return this.errorLabel.Text; }
+        }
+
         protected internal override bool AppliesTo(InstallOperation operation) {
             return operation == InstallOperation.Upgrade;
         }

@@ -8,6 +8,8 @@ namespace OrgChartInstaller {
     /// </summary>
     public class OperationControl : InstallerControl {
         private readonly Dictionary<InstallOperation, RadioButton> buttons = new Dictionary<InstallOperation, RadioButton>();
+        private readonly Label errorLabel = new Label();
+        private bool installed;
 
         public OperationControl() {
             this.Title = "Choose an operation";
@@ -27,16 +29,35 @@ namespace OrgChartInstaller {
                 this.buttons[operation] = button;
                 this.Controls.Add(button);
             }
+            this.errorLabel.SetBounds(8, top, 580, 40);
+            this.errorLabel.ForeColor = System.Drawing.Color.Red;
+            this.Controls.Add(this.errorLabel);
         }
 
+        protected internal override string Message {
+            get { return this.errorLabel.Text; }
+        }
+
+        /// <summary>Offers Install when the product's solution is not in the store, the other operations when it is.</summary>
         protected internal override void Open(InstallOptions options) {
+            this.errorLabel.Text = "";
+            this.installed = SPFarm.Local.Solutions[InstallConfiguration.ProductSolutionId] != null;
+            foreach (KeyValuePair<InstallOperation, RadioButton> pair in this.buttons) {
+                pair.Value.Enabled = (pair.Key == InstallOperation.Install) != this.installed;
+            }
             InstallOperation chosen = this.Form.Presets.Operation
-                ?? (SPFarm.Local.Solutions[InstallConfiguration.ProductSolutionId] == null ? InstallOperation.Install : InstallOperation.Repair);
+                ?? (this.installed ? InstallOperation.Repair : InstallOperation.Install);
             this.buttons[chosen].Checked = true;
         }
 
         protected internal override bool Close(InstallOptions options) {
             foreach (KeyValuePair<InstallOperation, RadioButton> pair in this.buttons) {
+                if (pair.Value.Checked && !pair.Value.Enabled) {
+                    this.errorLabel.Text = InstallConfiguration.FormatString(this.installed
+                        ? "{SolutionTitle} is installed on this farm: choose Update, Upgrade, Repair, Remove or Uninstall."
+                        : "{SolutionTitle} is not installed on this farm: choose Install.");
+                    return false;
+                }
                 if (pair.Value.Checked) {
                     InstallProcessControl.Operation = pair.Key;
                 }

@@ -22,6 +22,10 @@ namespace OrgChartInstaller {
             this.Controls.Add(this.errorLabel);
         }
 
+        protected internal override string Message {
+            get { return this.errorLabel.Text; }
+        }
+
         protected internal override bool AppliesTo(InstallOperation operation) {
             // Upgrade redeploys to where the solution is deployed now.
             return operation != InstallOperation.Upgrade;
