@@ -60,6 +60,31 @@ namespace Microsoft.SharePoint.Administration
         }
 
         /// <summary>
+        /// Writes one child of a live element (the one <paramref name="match"/> picks, or its absence)
+        /// into the data file, leaving the file's other children as they are there: another process
+        /// (the stsadm stand-in) may have changed those since this one read them.
+        /// </summary>
+        internal static void PersistChild(XElement live, string childName, Func<XElement, bool> match)
+        {
+            lock (sync)
+            {
+                XElement own = InFile(XDocument.Load(FilePath).Root, live);
+                if (own == null) return;
+                own.Elements(childName).Where(match).Remove();
+                own.Add(live.Elements(childName).Where(match).Select(c => new XElement(c)));
+                Persist(own, childName);
+            }
+        }
+
+        /// <summary>The element of a loaded data file that stands where a live element stands in its own.</summary>
+        private static XElement InFile(XElement root, XElement live)
+        {
+            if (live.Parent == null) return root;
+            XElement parent = InFile(root, live.Parent);
+            return parent == null ? null : parent.Elements(live.Name).ElementAtOrDefault(live.ElementsBeforeSelf(live.Name).Count());
+        }
+
+        /// <summary>
         /// Writes the children named <paramref name="childName"/> of a live element into the data
         /// file on disk, in place of the file's own, leaving the rest of the file as it is there.
         /// </summary>

@@ -222,7 +222,7 @@ namespace Microsoft.SharePoint
                 throw;
             }
             Entry(featureId).SetAttributeValue("Activated", "true");
-            FarmData.Persist(xml, "Feature");
+            Persist(featureId);
             return feature;
         }
 
@@ -252,7 +252,13 @@ namespace Microsoft.SharePoint
                 }
             }
             if (entry != null) entry.Remove();
-            FarmData.Persist(xml, "Feature");
+            Persist(featureId);
+        }
+
+        /// <summary>Writes back this feature only: another process may have changed the scope's others.</summary>
+        private void Persist(Guid featureId)
+        {
+            FarmData.PersistChild(xml, "Feature", f => new Guid(FarmData.Attr(f, "Id")) == featureId);
         }
 
         private string ScopeUrl { get { return parent is SPSite ? ((SPSite)parent).Url : "Farm"; } }
