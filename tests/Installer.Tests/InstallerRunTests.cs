@@ -18,6 +18,11 @@ namespace Installer.Tests
 
         private static string Run(Farm farm, params string[] args)
         {
+            return Run(0, farm, args);
+        }
+
+        private static string Run(int exitCode, Farm farm, params string[] args)
+        {
             Assert.False(String.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")), "The installer needs an X display: run the tests under xvfb-run.");
             var start = new ProcessStartInfo("sh")
             {
@@ -32,10 +37,10 @@ namespace Installer.Tests
             using (Process process = Process.Start(start))
             {
                 var error = process.StandardError.ReadToEndAsync();
-                string output = process.StandardOutput.ReadToEnd();
+                var output = process.StandardOutput.ReadToEndAsync();
                 Assert.True(process.WaitForExit(300000), "The installer did not finish.");
-                Assert.True(process.ExitCode == 0, output + error.Result);
-                return output;
+                Assert.True(process.ExitCode == exitCode, output.Result + error.Result);
+                return output.Result;
             }
         }
 
@@ -72,6 +77,15 @@ namespace Installer.Tests
             Assert.Contains("trust level=\"Full\"", farm.WebConfig("wss80"));
             // the licence manager was installed, then uninstalled by the rollback
             Assert.DoesNotContain("ccActUrl", farm.WebConfig("ca"));
+        }
+
+        [Fact]
+        public void TheOperationPageRefusesAnOperationThatDoesNotFitTheFarm()
+        {
+            var farm = new Farm("farm.xml");
+            string output = Run(1, farm, "--operation=Uninstall");
+
+            Assert.Contains("1OrgChart is not installed on this farm: choose Install.", output);
         }
 
         [Fact]
