@@ -102,8 +102,9 @@ http {
   server {
     listen 127.0.0.1:$PORT;
     root $SITE;
-    # as SharePoint's IIS, /_layouts without regard to case (/_LAYOUTS/... links)
+    # as SharePoint's IIS, /_layouts and its images without regard to case (/_LAYOUTS/..., /_layouts/Images/... links)
     rewrite ^/(?!_layouts/)(?i)_layouts/(.*)\$ /_layouts/\$1;
+    rewrite ^/_layouts/(?!images/)(?i)images/(.*)\$ /_layouts/images/\$1;
     location / {
       index Default.aspx;
       fastcgi_index Default.aspx;

@@ -39,9 +39,10 @@ namespace Features.Tests
                 Assert.Contains("<span class=\"list\">1OrgChartUserInfoList</span>", page);
                 Assert.Contains("<span class=\"resource\">CysaVik/CysaVik.resx</span>", page);
 
-                // on this port: /_LAYOUTS/ in any case, and the WCF service reads the served site (the
+                // on this port: /_LAYOUTS/ and /_layouts/Images/ in any case, and the WCF service reads the served site (the
                 // create-view page makes the user information list the view reads)
                 new WebClient().DownloadData(url + "_LAYOUTS/OrgChart%20Web%20Pages/Images/indicator.gif");
+                new WebClient().DownloadData(url + "_layouts/Images/CysaVik/Line.png");
                 new WebClient().DownloadString(url + "_layouts/CysaVik/Pages/CCCreateView.aspx?wpid=CysaVikChart&Source=/");
                 var soap = new WebClient();
                 soap.Headers["Content-Type"] = "text/xml; charset=utf-8";

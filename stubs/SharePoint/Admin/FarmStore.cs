@@ -123,32 +123,16 @@ namespace Microsoft.SharePoint.Administration
         }
 
         /// <summary>
-        /// Removes from the data file on disk the element that a live one about to be removed stands for:
-        /// the child of its parent's place there with its name and the same <paramref name="key"/> value
-        /// (a list by Title, a file by Url). What the process holds only in memory stays unsaved.
+        /// Removes a live element, and from the data file the one it stands for: its parent's child
+        /// there with its name and the same <paramref name="key"/> value (a list by Title, a file by
+        /// Url). What the process holds only in memory stays unsaved.
         /// </summary>
         internal static void PersistRemoval(XElement live, string key)
         {
-            lock (sync)
-            {
-                XDocument file = XDocument.Load(FilePath);
-                XElement saved = InFile(file, live.Parent).Elements(live.Name)
-                    .FirstOrDefault(e => String.Equals(Attr(e, key), Attr(live, key), StringComparison.OrdinalIgnoreCase));
-                if (saved == null) return;
-                saved.Remove();
-                // beside it and moved over it, as Persist writes
-                string temp = FilePath + "." + Guid.NewGuid().ToString("N") + ".tmp";
-                file.Save(temp);
-                File.Replace(temp, FilePath, null);
-                stamp = File.GetLastWriteTimeUtc(FilePath);
-            }
-        }
-
-        /// <summary>The element of a loaded data file at a live element's place (by names and positions), if there is one.</summary>
-        private static IEnumerable<XElement> InFile(XDocument file, XElement live)
-        {
-            if (live.Parent == null) return new[] { file.Root };
-            return InFile(file, live.Parent).Elements(live.Name).Skip(live.ElementsBeforeSelf(live.Name).Count()).Take(1);
+            XElement parent = live.Parent;
+            string value = Attr(live, key);
+            live.Remove();
+            PersistChild(parent, live.Name.LocalName, e => String.Equals(Attr(e, key), value, StringComparison.OrdinalIgnoreCase));
         }
     }
 }

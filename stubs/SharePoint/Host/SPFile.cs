@@ -40,7 +40,6 @@ namespace Microsoft.SharePoint
             XElement element = Element;
             if (element == null) throw new FileNotFoundException("The file " + web.Url + "/" + Url + " does not exist.");
             FarmData.PersistRemoval(element, "Url");
-            element.Remove();
         }
     }
 

@@ -105,11 +105,7 @@ namespace Microsoft.SharePoint
         public virtual void Update() { }
 
         /// <summary>Deletes the list, from the data file too (SharePoint's content database), so later processes see it gone.</summary>
-        public void Delete()
-        {
-            FarmData.PersistRemoval(Xml, "Title");
-            Xml.Remove();
-        }
+        public void Delete() { FarmData.PersistRemoval(Xml, "Title"); }
     }
 
     public partial class SPListCollection : IEnumerable
