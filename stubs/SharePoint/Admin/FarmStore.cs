@@ -60,7 +60,16 @@ namespace Microsoft.SharePoint.Administration
         }
 
         /// <summary>
-        /// Writes one child of a live element (the one <paramref name="match"/> picks, or its absence)
+        /// Writes the children named <paramref name="childName"/> of a live element into the data
+        /// file on disk, in place of the file's own, leaving the rest of the file as it is there.
+        /// </summary>
+        internal static void Persist(XElement live, string childName)
+        {
+            PersistChild(live, childName, c => true);
+        }
+
+        /// <summary>
+        /// Writes the children of a live element that <paramref name="match"/> picks (or their absence)
         /// into the data file, leaving the file's other children as they are there: another process
         /// (the stsadm stand-in) may have changed those since this one read them.
         /// </summary>
@@ -68,44 +77,11 @@ namespace Microsoft.SharePoint.Administration
         {
             lock (sync)
             {
-                XElement own = InFile(XDocument.Load(FilePath).Root, live);
-                if (own == null) return;
-                own.Elements(childName).Where(match).Remove();
-                own.Add(live.Elements(childName).Where(match).Select(c => new XElement(c)));
-                Persist(own, childName);
-            }
-        }
-
-        /// <summary>The element of a loaded data file that stands where a live element stands in its own.</summary>
-        private static XElement InFile(XElement root, XElement live)
-        {
-            if (live.Parent == null) return root;
-            XElement parent = InFile(root, live.Parent);
-            return parent == null ? null : parent.Elements(live.Name).ElementAtOrDefault(live.ElementsBeforeSelf(live.Name).Count());
-        }
-
-        /// <summary>
-        /// Writes the children named <paramref name="childName"/> of a live element into the data
-        /// file on disk, in place of the file's own, leaving the rest of the file as it is there.
-        /// </summary>
-        internal static void Persist(XElement live, string childName)
-        {
-            lock (sync)
-            {
-                var steps = new List<KeyValuePair<XName, int>>();
-                for (XElement e = live; e.Parent != null; e = e.Parent)
-                {
-                    steps.Insert(0, new KeyValuePair<XName, int>(e.Name, e.ElementsBeforeSelf(e.Name).Count()));
-                }
                 XDocument file = XDocument.Load(FilePath);
-                XElement target = file.Root;
-                foreach (var step in steps)
-                {
-                    target = target.Elements(step.Key).ElementAtOrDefault(step.Value);
-                    if (target == null) return;
-                }
-                target.Elements(childName).Remove();
-                target.Add(live.Elements(childName).Select(c => new XElement(c)));
+                XElement target = InFile(file.Root, live);
+                if (target == null) return;
+                target.Elements(childName).Where(match).Remove();
+                target.Add(live.Elements(childName).Where(match).Select(c => new XElement(c)));
                 // written beside it and moved over it, so a process stopped mid-write (an ASP.NET
                 // restart aborts its threads) leaves the file whole
                 string temp = FilePath + "." + Guid.NewGuid().ToString("N") + ".tmp";
@@ -120,6 +96,14 @@ namespace Microsoft.SharePoint.Administration
                     File.Delete(temp);
                 }
             }
+        }
+
+        /// <summary>The element of a loaded data file that stands where a live element stands in its own.</summary>
+        private static XElement InFile(XElement root, XElement live)
+        {
+            if (live.Parent == null) return root;
+            XElement parent = InFile(root, live.Parent);
+            return parent == null ? null : parent.Elements(live.Name).ElementAtOrDefault(live.ElementsBeforeSelf(live.Name).Count());
         }
 
         /// <summary>
