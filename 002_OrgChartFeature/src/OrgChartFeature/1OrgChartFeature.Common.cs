@@ -598,7 +598,7 @@ namespace OrgChartFeature
             // The nsmgr is needed here too, because the check path reuses the prefixed parent
             // path.
             XmlNode RootCheckNode = XmlDoc.SelectSingleNode(strXPath, nsmgr);
-            if (parent != null && newSection != null && RootCheckNode == null)
+            if (parent != null && newSection != null && (RootCheckNode == null || !isfirstattribute))
                 parent.AppendChild(newSection);
 
             return newSection;
