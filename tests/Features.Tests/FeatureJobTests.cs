@@ -32,6 +32,18 @@ namespace Features.Tests
         }
 
         [Fact]
+        public void OrgChartFeature_ActivationWithoutTheListTemplate_Fails()
+        {
+            var farm = new TestFarm();
+            string data = Path.Combine(farm.Folder, "farm.xml");
+            File.WriteAllText(data, File.ReadAllText(data).Replace("<ListTemplate Name=\"1OrgChartUserInfoListTemplate\">", "<ListTemplate Name=\"Other\">"));
+            FarmData.Reset();
+
+            Assert.ThrowsAny<Exception>(() => Site.Features.Add(TestFarm.OrgChart));
+            Assert.Null(Site.Features[TestFarm.OrgChart]);
+        }
+
+        [Fact]
         public void OrgChartFeature_Deactivation_RemovesTheProductsGalleryFilesAndLists()
         {
             new TestFarm();

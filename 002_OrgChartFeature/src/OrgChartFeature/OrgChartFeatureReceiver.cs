@@ -744,6 +744,10 @@ namespace OrgChartFeature
                         //Method to create the list
                         string StrListID = CreateList(ref CurrentContextSite, GeneralConstants.StrChartUserInfoListName, GeneralConstants.StrChartUserInfoListDescription, GeneralConstants.StrChartUserInfoListTemplateTitle);
                         LogException.WriteLog("LIST ID = " + StrListID, "FeatureActivated");
+                        if (StrListID == string.Empty)
+                        {
+                            throw new Exception("The list " + GeneralConstants.StrChartUserInfoListName + " could not be created.");
+                        }
 
                     }
                     else
@@ -780,6 +784,8 @@ namespace OrgChartFeature
                     // add-on's lists may live in any of them.
                     foreach (SPWeb web in CurrentContextSite.AllWebs)
                     {
+                        try
+                        {
                         TopLevelSite = CurrentContextSite.OpenWeb(web.ServerRelativeUrl);
                         if (TopLevelSite != null)
                         {
@@ -800,6 +806,16 @@ namespace OrgChartFeature
                             DeleteList(ref TopLevelSite, GeneralConstants.StrChartViewListTitleSuffix, GeneralConstants.StrChartHiddenUserListTitleSuffix,
                                         GeneralConstants.StrChartHiddenUserListTitleSuffixForSpList, GeneralConstants.StrChartUserInfoListName);
                             LogException.WriteLog("Out DeleteList", "FeatureDeactivating");
+                        }
+                        }
+                        finally
+                        {
+                            if (TopLevelSite != null)
+                            {
+                                TopLevelSite.Dispose();
+                                TopLevelSite = null;
+                            }
+                            web.Dispose();
                         }
                     }
                 }
