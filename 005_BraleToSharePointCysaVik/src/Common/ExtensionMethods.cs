@@ -55,7 +55,7 @@ namespace BraleTo.SharePoint.CysaVik.Common
             List<string> values = new List<string>();
             foreach (SPListItem item in items)
             {
-                values.Add(item[colName].ToString());
+                values.Add(Convert.ToString(item[colName]));
             }
             return values;
         }
