@@ -347,7 +347,9 @@ namespace BraleTo.SharePoint.CysaVik.Common
                         {
                             Query = new SPQuery();
                             Query.Query = camlQuery;
-                            allViews = userInfoList.GetItems(Query);
+                            allViews = spWeb.Lists[userInfoList.ID].GetItems(Query);
+                            // Reading Count loads the items while the web is still open.
+                            int loadedCount = allViews.Count;
                         }
                     }
                 });
@@ -381,12 +383,18 @@ namespace BraleTo.SharePoint.CysaVik.Common
                 string siteUrl = web.Url;
                 SPSecurity.RunWithElevatedPrivileges(delegate()
                 {
-                    allViews = userInfoList.GetItems(query);
+                    using (SPSite site = new SPSite(siteUrl))
+                    {
+                        using (SPWeb spWeb = site.OpenWeb())
+                        {
+                            allViews = spWeb.Lists[userInfoList.ID].GetItems(query);
 
-                    // The position of the next page is written back into the caller's query.
-                    // Calling again with the same query object fetches the following page, and the
-                    // position is null after the last page.
-                    query.ListItemCollectionPosition = allViews.ListItemCollectionPosition;
+                            // The position of the next page is written back into the caller's query.
+                            // Calling again with the same query object fetches the following page, and the
+                            // position is null after the last page.
+                            query.ListItemCollectionPosition = allViews.ListItemCollectionPosition;
+                        }
+                    }
                 });
             }
             else
@@ -424,6 +432,8 @@ namespace BraleTo.SharePoint.CysaVik.Common
                             Query = new SPQuery();
                             Query.Query = camlQuery;
                             allViews = spWeb.Lists[listName].GetItems(Query);
+                            // Reading Count loads the items while the web is still open.
+                            int loadedCount = allViews.Count;
                         }
                     }
                 });
@@ -495,7 +505,7 @@ namespace BraleTo.SharePoint.CysaVik.Common
             SPQuery Query = null;
             string fieldsToSelect = null;
             if (selectFields != null)
-                GetSelectFieldsCamlQuery(selectFields);
+                fieldsToSelect = GetSelectFieldsCamlQuery(selectFields);
             if (isRunWithElevatedPrivileges)
             {
                 String siteUrl = web.Url;
@@ -510,7 +520,9 @@ namespace BraleTo.SharePoint.CysaVik.Common
                                 Query.Query = camlQuery;
                             if (!string.IsNullOrEmpty(fieldsToSelect))
                                 Query.ViewFields = fieldsToSelect;
-                            allViews = userInfoList.GetItems(Query);
+                            allViews = spWeb.Lists[userInfoList.ID].GetItems(Query);
+                            // Reading Count loads the items while the web is still open.
+                            int loadedCount = allViews.Count;
                         }
                     }
                 });
@@ -542,7 +554,7 @@ namespace BraleTo.SharePoint.CysaVik.Common
             SPQuery Query = null;
             string fieldsToSelect = null;
             if (selectFields != null)
-                GetSelectFieldsCamlQuery(selectFields);
+                fieldsToSelect = GetSelectFieldsCamlQuery(selectFields);
             if (isRunWithElevatedPrivileges)
             {
                 string siteUrl = web.Url;
@@ -558,6 +570,8 @@ namespace BraleTo.SharePoint.CysaVik.Common
                             if (!string.IsNullOrEmpty(fieldsToSelect))
                                 Query.ViewFields = fieldsToSelect;
                             allViews = spWeb.Lists[listName].GetItems(Query);
+                            // Reading Count loads the items while the web is still open.
+                            int loadedCount = allViews.Count;
                         }
                     }
                 });
