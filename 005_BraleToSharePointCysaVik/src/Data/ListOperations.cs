@@ -149,7 +149,10 @@ namespace BraleTo.SharePoint.CysaVik.Data
                             //If a view id is given, it's updating the existing view; otherwise a new view is created
                             if (!string.IsNullOrEmpty(strViewId))
                             {
-                                viewItem = GetViewInfo(Convert.ToInt32(strViewId), StrViewListName);
+                                SPQuery spViewQuery = new SPQuery();
+                                spViewQuery.Query = GetQueryForViewItem(Convert.ToInt32(strViewId));
+                                SPListItemCollection spViewColl = webforCreateView.Lists[StrViewListName].GetItems(spViewQuery);
+                                viewItem = (spViewColl != null && spViewColl.Count > 0) ? spViewColl[0] : null;
                             }
                             else
                             {
