@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Web;
 using BraleTo.SharePoint.CysaVik.Common;
 using BraleTo.SharePoint.CysaVik.Data;
 
@@ -206,7 +207,7 @@ namespace BraleTo.SharePoint.CysaVik
             {
                 // The preferred name is what appears in the message; account names are used only
                 // for matching.
-                ppName = node.FieldValues[Constants.PropertyNamePreferredName];
+                ppName = HttpUtility.HtmlEncode(node.FieldValues[Constants.PropertyNamePreferredName]);
 
                 // The configured root account is reported only when its manager is set but has no
                 // profile; it is never excluded by the list and never reported for an empty
