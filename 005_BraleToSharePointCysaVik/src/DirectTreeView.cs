@@ -135,6 +135,7 @@ namespace BraleTo.SharePoint.CysaVik
                                 tableCollectionObject = sqlQuery.Execute();
 
                                 treeNodeCollectionObject = GetParentNodeWithChildNode(tableCollectionObject, parentManager, treeNodeCollectionObject, ref currentManager, ref tempManager);
+                                treeDepth++;
                             }
 
                         }
@@ -300,7 +301,7 @@ namespace BraleTo.SharePoint.CysaVik
                 {
                     while (table.Read())
                     {
-                        manager = table.GetValue(1).ToString();
+                        if (table.GetValue(1) != null) manager = table.GetValue(1).ToString();
                         break;
                     }
                 }
