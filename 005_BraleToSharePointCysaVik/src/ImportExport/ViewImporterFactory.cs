@@ -61,6 +61,7 @@ namespace BraleTo.SharePoint.CysaVik.ImportExport
         private static bool VerifyXml(string xml)
         {
             XmlDocument xDoc = new XmlDocument();
+            xDoc.XmlResolver = null;
             Version xmlVersion = null;
             try
             {
