@@ -68,7 +68,7 @@ namespace BraleTo.SharePoint.CysaVik.Pages
             try
             {
                 String currentPageUrl = SPUtility.AlternateServerUrlFromHttpRequestUrl(this.Page.Request.Url).ToString();
-                string strQueryString = "?";
+                string strQueryString = string.Empty;
                 if (Request.QueryString.Count > 0)
                 {
                     strQueryString = "&";
@@ -77,7 +77,9 @@ namespace BraleTo.SharePoint.CysaVik.Pages
                 string currentPageEnUrl = System.Web.HttpUtility.UrlEncode(currentPageUrl);
                 if (System.Web.HttpContext.Current.Request.QueryString["ViewType"] != null)
                 {
-                    sURLScript = "window.location = \"" + contextUrl + "/_layouts/CysaVik/Pages/ExportViewsHandler.ashx?" + Request.QueryString.ToString() + strQueryString + "ViewType=" + rblViewTypes.SelectedValue + "&ExportPageUrl=" + currentPageEnUrl + "\";";
+                    System.Collections.Specialized.NameValueCollection otherParams = System.Web.HttpUtility.ParseQueryString(Request.QueryString.ToString());
+                    otherParams.Remove("ViewType");
+                    sURLScript = "window.location = \"" + contextUrl + "/_layouts/CysaVik/Pages/ExportViewsHandler.ashx?" + otherParams.ToString() + (otherParams.Count > 0 ? "&" : string.Empty) + "ViewType=" + rblViewTypes.SelectedValue + "&ExportPageUrl=" + currentPageEnUrl + "\";";
                 }
                 else
                 {
@@ -130,7 +132,7 @@ namespace BraleTo.SharePoint.CysaVik.Pages
         /// </summary>
         private void RedirectToCallingPage()
         {
-            if (Request.QueryString["Source"] != null && Request.QueryString["Source"] != string.Empty)
+            if (Request.QueryString["Source"] != null && Request.QueryString["Source"] != string.Empty && IsLocalUrl(Request.QueryString["Source"]))
             {
                 Response.Redirect(Request.QueryString["Source"]);
             }
@@ -138,6 +140,21 @@ namespace BraleTo.SharePoint.CysaVik.Pages
             {
                 Response.Redirect(contextUrl);
             }
+        }
+
+        private bool IsLocalUrl(string url)
+        {
+            Uri target;
+            if (!Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out target))
+            {
+                return false;
+            }
+            if (!target.IsAbsoluteUri)
+            {
+                return !url.StartsWith("//") && !url.StartsWith("/\\") && !url.StartsWith("\\");
+            }
+            return (target.Scheme == Uri.UriSchemeHttp || target.Scheme == Uri.UriSchemeHttps)
+                && string.Equals(target.Host, new Uri(contextUrl).Host, StringComparison.OrdinalIgnoreCase);
         }
 
         //During general Exceptions, error messages will be displayed on the UI.
