@@ -338,7 +338,7 @@ namespace BraleTo.SharePoint.CysaVik.Pages
                     string sourceText = ((DataRowView)e.Row.DataItem).Row["AccountDisplayName"] == null ? null : ((DataRowView)e.Row.DataItem).Row["AccountDisplayName"].ToString();
                     if (!string.IsNullOrEmpty(sourceText))
                     {
-                        e.Row.Cells[1].Text = "(" + Constants.PropertyNameAccountNameTitle + " " + Utilities.GetLocalizedString("Expression_Text_IsEqualTo") + " \"" + sourceText + "\")";
+                        e.Row.Cells[1].Text = "(" + Constants.PropertyNameAccountNameTitle + " " + Utilities.GetLocalizedString("Expression_Text_IsEqualTo") + " \"" + HttpUtility.HtmlEncode(sourceText) + "\")";
                     }
                     else
                     {
