@@ -161,8 +161,8 @@ namespace BraleTo.SharePoint.CysaVik
 
                                 // An empty manager means the top of the chain was reached without
                                 // meeting the configured root, so it is handled like reaching the
-                                // root.
-                                if (String.Compare(immediateManager, sRootNodeAccountName, true) == 0 || string.IsNullOrEmpty(immediateManager))
+                                // root, as is the pass after the root's staff were loaded.
+                                if (String.Compare(immediateManager, sRootNodeAccountName, true) == 0 || string.IsNullOrEmpty(immediateManager) || bIncludeThisChild)
                                 {
                                     // Stop here only if the chosen person is the root, or at least
                                     // one level was already walked, or the chain ended. Otherwise

@@ -163,6 +163,20 @@ namespace CysaVik.Tests
         }
 
         [Theory]
+        [InlineData(UserDataSource.UserProfile)]
+        [InlineData(UserDataSource.SharePointList)]
+        public void BottomUpTreeStopsAtARootThatIsThePersonsManager(UserDataSource source)
+        {
+            ChartView view = source == UserDataSource.UserProfile ? ProfileView(ChartType.Person, "CONTOSO\\dev1") : ListView(ChartType.Person, "CONTOSO\\dev1");
+            view.RootAccountName = "CONTOSO\\cto";
+            QueryExecutorBottomUp executor = QueryExecutorFactoryBottomUp.CreateQueryExecutor(view, "cb('{{{{{{1}}}}}}')", null);
+            TreeNodeCollection nodes = executor.Execute();
+
+            Assert.Equal("CONTOSO\\cto", nodes[0].Value);
+            Assert.Contains("CONTOSO\\dev1", nodes[0].ChildNodes.Cast<TreeNode>().Select(n => n.Value));
+        }
+
+        [Theory]
         [InlineData(UserDataSource.UserProfile, "CONTOSO\\loop1", "CONTOSO\\loop")]
         [InlineData(UserDataSource.SharePointList, "CONTOSO\\loop1", "CONTOSO\\loop")]
         [InlineData(UserDataSource.UserProfile, "CONTOSO\\orphan", "CONTOSO\\ghost")]
