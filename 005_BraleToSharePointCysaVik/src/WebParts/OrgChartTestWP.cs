@@ -34,10 +34,13 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
             // The level id is built from this control's ID with its special characters replaced by
             // "_".
             executor.BaseUniqueLevelId = Utilities.ReplaceSpecialCharacters(this.ID, "_");
-            testView.Nodes.Add(node);
+            if (node != null)
+            {
+                testView.Nodes.Add(node);
+            }
             // Nodes down to depth 2 are shown expanded on first render.
             testView.ExpandDepth = 2;
-            string[] selectedNodePathvalue = testView.SelectedNode.ValuePath.Split('/');
+            string[] selectedNodePathvalue = testView.SelectedNode != null ? testView.SelectedNode.ValuePath.Split('/') : new string[0];
             StringBuilder valuePath = new StringBuilder();
             // For a selected path "a/b/c" this expands "a" and then "a/b". The last segment is
             // skipped, so the selected node itself stays as it is and only its ancestors open.
