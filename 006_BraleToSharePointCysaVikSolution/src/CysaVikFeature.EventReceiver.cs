@@ -72,7 +72,8 @@ namespace BraleTo.SharePoint.CysaVik.Solution
             if (site != null)
             {
                 //Get the web and site where the feature has been activated.
-                SPWeb currentSite = site.OpenWeb();
+                using (SPWeb currentSite = site.OpenWeb())
+                {
                 
                 // Elements.xml is read from this feature's folder in the setup hive. The folder
                 // name is taken from the definition's DisplayName, so it must match the folder
@@ -83,6 +84,7 @@ namespace BraleTo.SharePoint.CysaVik.Solution
 
                 //Remove the files added in a feature.
                 DeleteFeatureFiles(currentSite, elementsPath);
+                }
             }
 
             //Create process feature elements file path.
