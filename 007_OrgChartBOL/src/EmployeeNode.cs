@@ -170,10 +170,9 @@ namespace OrgChart_BOL
             int iTreeDepth, FieldCollection userProfileItems)
         {
             DataTable dtblUser = GetUserProfile(_strUserGuid, ref dtblUserProfiles);
-            // Only the full table is checked for rows; if no row matches this GUID, Rows[0] below
-            // throws.
-            if (!(dtblUserProfiles == null ||
-                dtblUserProfiles.Rows == null || dtblUserProfiles.Rows.Count <= 0))
+            // Nothing is filled when no row matches this GUID.
+            if (!(dtblUser == null ||
+                dtblUser.Rows == null || dtblUser.Rows.Count <= 0))
             {
                 // Account Name is used later on, so store it in a global.
                 _strAccountName = dtblUser.Rows[0]["AccountName"].ToString();
