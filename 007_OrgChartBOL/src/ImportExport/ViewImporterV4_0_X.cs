@@ -23,6 +23,7 @@ namespace OrgChart_BOL.ImportExport
             if (!string.IsNullOrEmpty(_viewXml))
             {
                 var viewXmlProvider = new XmlDocument();
+                viewXmlProvider.XmlResolver = null;
 
                 // Malformed XML makes LoadXml throw. Nothing here catches it, so no view from this
                 // export is created.
