@@ -259,9 +259,9 @@ namespace OrgChart_BOL
             {
                 int indexCounter = 0;
                 int preferredNameIndex = -1;
-                // The preferred name goes on the first row, but only when it is both selected and
-                // present for this person. It is not added in the loop below.
-                if (_ChartView.UserProfileItems.Contains(ProfilePropertiesConstants.PreferredName) && _Node.PropertyValues.ContainsKey(ProfilePropertiesConstants.PreferredName) && !String.IsNullOrEmpty(_Node.PropertyValues[ProfilePropertiesConstants.PreferredName]))
+                // The preferred name goes on the first row whenever it is selected, falling back to
+                // other names when this person has none. It is not added in the loop below.
+                if (_ChartView.UserProfileItems.Contains(ProfilePropertiesConstants.PreferredName))
                 {
                     if (_ChartView.OnlinePresence)
                     {
@@ -281,8 +281,8 @@ namespace OrgChart_BOL
                 }
                 foreach (Field UPItemProperty in _ChartView.UserProfileItems)
                 {
-                    // This records that the preferred name was configured, even if it was not
-                    // rendered above. That stops the stand-alone presence row from being inserted.
+                    // This records that the preferred name was configured and rendered above,
+                    // which stops the stand-alone presence row from being inserted.
                     if (UPItemProperty.Name.Equals(ProfilePropertiesConstants.PreferredName, StringComparison.InvariantCultureIgnoreCase))
                     {
                         preferredNameIndex = indexCounter;

@@ -1,4 +1,5 @@
 using System.Linq;
+using Microsoft.SharePoint;
 using OrgChart_BOL;
 using OrgChart_DAL.Enumeration;
 using Xunit;
@@ -18,6 +19,20 @@ namespace OrgChart.Tests
             Assert.Contains("Tom Tech", html);
             Assert.Contains("Job of Tom", html);
             Assert.Contains("IT", html);
+        }
+
+        [Fact]
+        public void CardOfAPersonWithoutAPreferredNameShowsTheirFullName()
+        {
+            SPListItem tom = SPContext.Current.Web.Lists["1OrgChartUserInfoList"].Items.Cast<SPListItem>().Single(i => (string)i["AccountName"] == @"CONTOSO\cto");
+            tom["PreferredName"] = "";
+            tom.Update();
+            View view = SaveView("IT", OrgChartType.Department, "IT", UserDataSource.List, fields: "PreferredName~FirstName~LastName");
+            Chart chart = Chart.GetChart(view, "none", WebPartId, new CacheConfiguration(), Url);
+
+            string html = new PeopleCard(chart.RootNodes[0], 1, view, WebPartId).GetPeopleCardHtml(true);
+
+            Assert.Contains("Tom Tech", html);
         }
 
         [Fact]
