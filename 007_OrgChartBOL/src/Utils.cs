@@ -157,7 +157,7 @@ namespace OrgChart_BOL
 
             // Registered under a fixed key per type, so ASP.NET emits only the first alert
             // registered for that type in a request.
-            page.ClientScript.RegisterClientScriptBlock(objThis.GetType(), "AlertMessage", "alert('" + strMsg + "');", true);
+            page.ClientScript.RegisterClientScriptBlock(objThis.GetType(), "AlertMessage", "alert('" + Microsoft.SharePoint.Utilities.SPHttpUtility.EcmaScriptStringLiteralEncode(strMsg) + "');", true);
         }
 
         public static string Get1OrgChartSessionName(string strWepPartID)
@@ -275,6 +275,11 @@ namespace OrgChart_BOL
                         {
                             // preserve the Hidden user's manager info for his reportees
                             preserveManager = dview.ToTable().Rows[0]["Manager"].ToString();
+                            // A self-managed hidden user leaves the reportees without a manager.
+                            if (string.Compare(preserveManager.TrimEnd(), username.TrimEnd(), !dtblUserProfiles.CaseSensitive, dtblUserProfiles.Locale) == 0)
+                            {
+                                preserveManager = "";
+                            }
 
 
                             // set Hidden user's manager info to all his reportees to preserve the relationship

@@ -96,4 +96,33 @@ namespace OrgChart.Tests
             Assert.Throws<ProfilesIOException>(() => Chart.GetChart(everyone, "none", WebPartId, new CacheConfiguration(), Url));
         }
     }
+
+    public class SelfManagedTests : FarmTest
+    {
+        public SelfManagedTests() : base(new[]
+        {
+            new[] { @"CONTOSO\boss", "Bea", "Boss", "IT", @"CONTOSO\boss" },
+            new[] { @"CONTOSO\dev", "Dan", "Dev", "IT", @"CONTOSO\boss" },
+        })
+        {
+        }
+
+        [Fact]
+        public void HidingASelfManagedPersonPutsTheirReportsAtTheTop()
+        {
+            string hidden = GeneralConstants.Get1OrgChartHiddenUserListName(WebPartId, UserDataSource.UserProfile);
+            EmployeeNode.UpdateHiddenUsers(@"CONTOSO\boss", "", hidden);
+            View view = SaveView("Everyone", OrgChartType.ManagerHierarchy, "", UserDataSource.UserProfile, true);
+
+            System.Web.HttpContext request = System.Web.HttpContext.Current;
+            System.Threading.Tasks.Task<Chart> chart = System.Threading.Tasks.Task.Run(() =>
+            {
+                System.Web.HttpContext.Current = request;
+                return Chart.GetChart(view, hidden, WebPartId, new CacheConfiguration(), Url);
+            });
+
+            Assert.True(chart.Wait(10000), "the chart never finished");
+            Assert.Equal(@"CONTOSO\dev", Assert.Single(chart.Result.RootNodes).PropertyValues[ProfilePropertiesConstants.AccountName]);
+        }
+    }
 }
