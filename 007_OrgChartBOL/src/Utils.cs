@@ -152,6 +152,24 @@ namespace OrgChart_BOL
             return string.Format("{0:x}", i - DateTime.Now.Ticks);
         }
 
+        /// <summary>
+        /// A relative URL, or an http(s) one on the site's host: where a Source parameter may send the user.
+        /// </summary>
+        public static bool IsLocalUrl(string strUrl, string strSiteUrl)
+        {
+            Uri uri;
+            if (!Uri.TryCreate(strUrl, UriKind.RelativeOrAbsolute, out uri))
+            {
+                return false;
+            }
+            if (!uri.IsAbsoluteUri)
+            {
+                return !(strUrl.StartsWith("//") || strUrl.StartsWith("\\") || strUrl.StartsWith("/\\"));
+            }
+            return (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)
+                && string.Equals(uri.Host, new Uri(strSiteUrl).Host, StringComparison.OrdinalIgnoreCase);
+        }
+
         public static void Alert(string strMsg, Page page, object objThis)
         {
 

@@ -312,7 +312,7 @@ namespace OrgChart_WebPages
 
         protected void btnTopCancel_Click(object sender, System.EventArgs e)
         {
-            if ((Request.QueryString["Source"] != null) && (Request.QueryString["Source"] != string.Empty))
+            if ((Request.QueryString["Source"] != null) && (Request.QueryString["Source"] != string.Empty) && Utils.IsLocalUrl(Request.QueryString["Source"], CurrentContextUrl))
             {
                 Response.Redirect(Request.QueryString["Source"]);
             }
@@ -546,7 +546,7 @@ namespace OrgChart_WebPages
         #region Private Methods
         private void RedirectToCallingPage(string strSource)
         {
-            if (string.IsNullOrEmpty(strSource))
+            if (string.IsNullOrEmpty(strSource) || !Utils.IsLocalUrl(strSource, CurrentContextUrl))
             {
                 Response.Redirect(CurrentContextUrl);
             }
