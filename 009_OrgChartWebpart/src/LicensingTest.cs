@@ -41,20 +41,20 @@ namespace OrgChart_Webpart
         {
             sl1 = new ScriptLink();
             sl1.Language = "javascript";
-            // The path uses the UI culture's LCID as a folder name. sl2 and sl3 leave out the
-            // slash after "_layouts", so their folders differ from sl1's.
+            // The path uses the UI culture's LCID as a folder name. sl2 and sl3 use the same
+            // folder as sl1.
             sl1.AppRelativeTemplateSourceDirectory=("/_layouts/" + Thread.CurrentThread.CurrentUICulture.LCID + "/");
             sl1.Name = "owsbrows.js";
 
                 
                 sl2 = new ScriptLink();
-                sl2.AppRelativeTemplateSourceDirectory=("/_layouts" + Thread.CurrentThread.CurrentUICulture.LCID + "/");
+                sl2.AppRelativeTemplateSourceDirectory=("/_layouts/" + Thread.CurrentThread.CurrentUICulture.LCID + "/");
                 sl2.Language = "javascript";
                 sl2.Name = "ows.js";
 
 
                 sl3 = new ScriptLink();
-                sl3.AppRelativeTemplateSourceDirectory=("/_layouts" + Thread.CurrentThread.CurrentUICulture.LCID + "/");
+                sl3.AppRelativeTemplateSourceDirectory=("/_layouts/" + Thread.CurrentThread.CurrentUICulture.LCID + "/");
                 sl3.Language = "javascript";
                 sl3.Name = "test.js";
 
