@@ -96,7 +96,11 @@ namespace SilverlightOrg
 
             }            
             sb.Begin();
-            if (completed != null) sb.Completed += completed;
+            if (completed != null)
+            {
+                sb.Completed -= completed;
+                sb.Completed += completed;
+            }
         }
     }    
 }
