@@ -129,9 +129,10 @@ namespace SilverlightOrg
                 OrgChart.DetailPanel = LeftGrid;
                 OrgChart.Treeview = UsersTreeView;
                 OrgChart.AppSettings = AppSettings;
-                // Rendering starts at the first child of the first root. This needs UsersList[0]
-                // to have at least one child.
-                m_users.CurrentUser = m_users.UsersList[0].Children[0];
+                // Rendering starts at the first child of the first root. It is set only when
+                // UsersList[0] has at least one child.
+                if (m_users.UsersList.Count > 0 && m_users.UsersList[0].Children != null && m_users.UsersList[0].Children.Count > 0)
+                    m_users.CurrentUser = m_users.UsersList[0].Children[0];
                 
                 UsersTreeView.OrgChart = OrgChart;
                 UsersTreeView.DataSource = m_users.UsersList;
@@ -142,9 +143,9 @@ namespace SilverlightOrg
 
 
 
-                if (m_users.UsersList != null && m_users.UsersList.Count >= 0 && m_users.UsersList[0].Children != null)
+                if (m_users.UsersList != null && m_users.UsersList.Count > 0 && m_users.UsersList[0].Children != null)
                 {
-                    if (m_users.UsersList[0].Children.Count >= 0)
+                    if (m_users.UsersList[0].Children.Count > 0)
                     {
                         m_users.CurrentUser.Initialze();
 
