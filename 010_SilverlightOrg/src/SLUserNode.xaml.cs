@@ -175,7 +175,10 @@ namespace SilverlightOrg
                 {
                     pictureImage = new Image();
                     pictureImage.Name = "Picture";
-                    pictureImage.Source = new BitmapImage(new Uri(imageSource, UriKind.Absolute));
+                    if (!string.IsNullOrEmpty(imageSource))
+                    {
+                        pictureImage.Source = new BitmapImage(new Uri(imageSource, UriKind.Absolute));
+                    }
                     pictureImage.Width = this.PhotoWidth;
                     // The photo is taller than it is wide by the connector line length.
                     pictureImage.Height = this.PhotoWidth + this.LineLength;
