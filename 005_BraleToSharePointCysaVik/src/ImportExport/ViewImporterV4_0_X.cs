@@ -28,6 +28,7 @@ namespace BraleTo.SharePoint.CysaVik.ImportExport
                 //  Parse the imported view XML and pick out the
                 //  <View> element
                 XmlDocument doc = new XmlDocument();
+                doc.XmlResolver = null;
                 // Malformed XML throws XmlException here, before any view is processed.
                 doc.LoadXml(_viewXml);
 

@@ -17,6 +17,7 @@ namespace BraleTo.SharePoint.CysaVik.ImportExport
             if (!string.IsNullOrEmpty(_viewXml))
             {
                 XmlDocument xmlDoc = new XmlDocument();
+                xmlDoc.XmlResolver = null;
                 xmlDoc.LoadXml(_viewXml);
 
                 // GetElementsByTagName matches "View" elements at any depth in the document, not
