@@ -352,7 +352,7 @@ namespace BraleTo.SharePoint.CysaVik.Pages
                     {
                         Parser parser = new Parser(_expressionContext);
                         ExpressionBase nodes = parser.Parse(polishCondition);
-                        e.Row.Cells[1].Text = nodes.ToString();
+                        e.Row.Cells[1].Text = HttpUtility.HtmlEncode(nodes.ToString());
                     }
                     else
                     {
