@@ -101,7 +101,7 @@ namespace OrgChart_WebPages
 
         private void RedirectToCallingPage()
         {
-            if ((Request.QueryString["Source"] != null) && (Request.QueryString["Source"] != string.Empty))
+            if ((Request.QueryString["Source"] != null) && (Request.QueryString["Source"] != string.Empty) && Utils.IsLocalUrl(Request.QueryString["Source"], SPContext.Current.Web.Url))
             {
                 Response.Redirect(Request.QueryString["Source"]);
             }

@@ -16,7 +16,7 @@ namespace OrgChart_Webpart
 
         protected void RedirectToCallingPage()
         {
-            if (!string.IsNullOrEmpty(Request.QueryString["Source"]))
+            if (!string.IsNullOrEmpty(Request.QueryString["Source"]) && Utils.IsLocalUrl(Request.QueryString["Source"], SPContext.Current.Web.Url))
             {
                 Response.Redirect(Request.QueryString["Source"]);
             }
