@@ -204,6 +204,34 @@ namespace BraleTo.SharePoint.CysaVik.Common
         }
 
         /// <summary>
+        /// A relative URL, or an http(s) one on one of the given hosts: where a Source parameter may
+        /// send the user back to.
+        /// </summary>
+        internal static bool IsLocalRedirectUrl(string url, params string[] hosts)
+        {
+            string candidate = url.Trim();
+            Uri uri;
+            if (!Uri.TryCreate(candidate, UriKind.RelativeOrAbsolute, out uri))
+            {
+                return false;
+            }
+
+            if (!uri.IsAbsoluteUri)
+            {
+                // A relative URL is rejected if it starts with // or a backslash form, because
+                // browsers can read those as pointing to another host.
+                return !(candidate.StartsWith("//") || candidate.StartsWith("/\\") || candidate.StartsWith("\\"));
+            }
+
+            if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
+            {
+                return false;
+            }
+
+            return Array.Exists(hosts, host => string.Equals(uri.Host, host, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
         /// This function checks if the list exists, if not, create a new 1OrgChart list.
         /// </summary>
         /// <param name="listName">The name of the list to check</param>

@@ -132,7 +132,7 @@ namespace BraleTo.SharePoint.CysaVik.Pages
         /// </summary>
         private void RedirectToCallingPage()
         {
-            if (Request.QueryString["Source"] != null && Request.QueryString["Source"] != string.Empty && IsLocalUrl(Request.QueryString["Source"]))
+            if (Request.QueryString["Source"] != null && Request.QueryString["Source"] != string.Empty && Utilities.IsLocalRedirectUrl(Request.QueryString["Source"], new Uri(contextUrl).Host))
             {
                 Response.Redirect(Request.QueryString["Source"]);
             }
@@ -140,21 +140,6 @@ namespace BraleTo.SharePoint.CysaVik.Pages
             {
                 Response.Redirect(contextUrl);
             }
-        }
-
-        private bool IsLocalUrl(string url)
-        {
-            Uri target;
-            if (!Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out target))
-            {
-                return false;
-            }
-            if (!target.IsAbsoluteUri)
-            {
-                return !url.StartsWith("//") && !url.StartsWith("/\\") && !url.StartsWith("\\");
-            }
-            return (target.Scheme == Uri.UriSchemeHttp || target.Scheme == Uri.UriSchemeHttps)
-                && string.Equals(target.Host, new Uri(contextUrl).Host, StringComparison.OrdinalIgnoreCase);
         }
 
         //During general Exceptions, error messages will be displayed on the UI.

@@ -141,7 +141,9 @@ namespace BraleTo.SharePoint.CysaVik.Pages
             // to the web's own URL.
             if (Request.QueryString["Source"] != null
                && Request.QueryString["Source"] != string.Empty
-               && IsLocalRedirectUrl(Request.QueryString["Source"]))
+               // Both the request host and the alternate-access host are accepted, since either can
+               // appear in links for the same web.
+               && Utilities.IsLocalRedirectUrl(Request.QueryString["Source"], Request.Url.Host, new Uri(contextUrl).Host))
             {
                 this.Response.Redirect(Request.QueryString["Source"]);
              }
@@ -150,33 +152,6 @@ namespace BraleTo.SharePoint.CysaVik.Pages
                 Response.Redirect(contextUrl);
 
             }
-        }
-
-        private bool IsLocalRedirectUrl(string url)
-        {
-            string candidate = url.Trim();
-            Uri uri;
-            if (!Uri.TryCreate(candidate, UriKind.RelativeOrAbsolute, out uri))
-            {
-                return false;
-            }
-
-            if (!uri.IsAbsoluteUri)
-            {
-                // A relative URL is rejected if it starts with // or a backslash form, because
-                // browsers can read those as pointing to another host.
-                return !(candidate.StartsWith("//") || candidate.StartsWith("/\\") || candidate.StartsWith("\\"));
-            }
-
-            if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
-            {
-                return false;
-            }
-
-            // Both the request host and the alternate-access host are accepted, since either can
-            // appear in links for the same web.
-            return string.Equals(uri.Host, Request.Url.Host, StringComparison.OrdinalIgnoreCase)
-                || string.Equals(uri.Host, new Uri(contextUrl).Host, StringComparison.OrdinalIgnoreCase);
         }
 
         private void HandleException(Exception ex)
