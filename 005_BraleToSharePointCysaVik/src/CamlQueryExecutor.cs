@@ -264,9 +264,10 @@ namespace BraleTo.SharePoint.CysaVik
                                         if (selectFieldCollection.Contains(selectFieldName))
                                         {
                                             // Keeps only the text after the first '#', e.g.
-                                            // "12;#Jane Doe" becomes "Jane Doe". The unstripped
-                                            // value has already gone into profileNode.UserName.
-                                            if (selectFieldValue.Contains("#"))
+                                            // "12;#Jane Doe" becomes "Jane Doe"; an empty user name
+                                            // stays null. The unstripped value has already gone
+                                            // into profileNode.UserName.
+                                            if (selectFieldValue != null && selectFieldValue.Contains("#"))
                                             {
                                                 int tempIndex = selectFieldValue.IndexOf('#') + 1;
                                                 selectFieldValue = selectFieldValue.Substring(tempIndex, (selectFieldValue.Length - tempIndex));

@@ -110,7 +110,7 @@ namespace BraleTo.SharePoint.CysaVik
 
                                 if (treeNodeCollectionObject.Count == 0)
                                 {
-                                    sqlQuery.QueryText = "SELECT Preferred Name,Manager,Department,Title FROM portal..scope() WHERE  ( (\"SCOPE\" = 'People') ) and Manager ='" + EscapeQueryValue(currentManager) + "' or PreferredName='" + EscapeQueryValue(currentManager) + "'";
+                                    sqlQuery.QueryText = "SELECT PreferredName,Manager,Department,Title FROM portal..scope() WHERE  ( (\"SCOPE\" = 'People') ) and Manager ='" + EscapeQueryValue(currentManager) + "' or PreferredName='" + EscapeQueryValue(currentManager) + "'";
                                     sqlQuery.KeywordInclusion = KeywordInclusion.AllKeywords;
                                     sqlQuery.EnableStemming = true;
                                     sqlQuery.TrimDuplicates = true;
@@ -126,7 +126,7 @@ namespace BraleTo.SharePoint.CysaVik
                                     parentManager = currentManager;
                                 }
 
-                                sqlQuery.QueryText = "SELECT Preferred Name,Manager,Department,Title FROM portal..scope() WHERE  ( (\"SCOPE\" = 'People') ) and Manager ='" + EscapeQueryValue(tempManager) + "' or PreferredName='" + EscapeQueryValue(tempManager) + "'";
+                                sqlQuery.QueryText = "SELECT PreferredName,Manager,Department,Title FROM portal..scope() WHERE  ( (\"SCOPE\" = 'People') ) and Manager ='" + EscapeQueryValue(tempManager) + "' or PreferredName='" + EscapeQueryValue(tempManager) + "'";
                                 sqlQuery.KeywordInclusion = KeywordInclusion.AllKeywords;
                                 sqlQuery.EnableStemming = true;
                                 sqlQuery.TrimDuplicates = true;
@@ -341,7 +341,7 @@ namespace BraleTo.SharePoint.CysaVik
         string _startingNode = string.Empty;
 
 
-        string sqlManagerQuery = "SELECT Preferred Name,Manager FROM portal..scope() WHERE  ( (\"SCOPE\" = 'People') ) and PreferredName ='{0}' ORDER BY PreferredName";
+        string sqlManagerQuery = "SELECT PreferredName,Manager FROM portal..scope() WHERE  ( (\"SCOPE\" = 'People') ) and PreferredName ='{0}' ORDER BY PreferredName";
 
         #endregion
     }

@@ -181,8 +181,8 @@ namespace BraleTo.SharePoint.CysaVik
 
         internal static bool CheckRestrictedItemExists(string groupName, UserDataSource dataSource, string UserInfoListUrl)
         {
-            // The match is on the group name alone; the data source is compared afterwards on the
-            // single hit.
+            // The match is on the group name alone; the data source is compared afterwards on each
+            // hit.
             string queryFormat = string.Format(@"<Where>
                                   <Eq>
                                     <FieldRef Name='Group' />
@@ -200,8 +200,8 @@ namespace BraleTo.SharePoint.CysaVik
                 queryFormat,
                 false);
 
-            // More than one item for the same group is treated as no match, so the result is true
-            // only when the group has exactly one entry and its data source matches.
+            // A group has at most one entry for each data source, so the result is true when one of
+            // its entries has the data source.
             if (listItemCol.Count == 0)//if group name doesnt exit
             {
                 return false;
@@ -218,8 +218,15 @@ namespace BraleTo.SharePoint.CysaVik
                     return false;
                 }
             }
-            else //has more instances of the same group corrupt list
+            else //has more instances of the same group, one for each data source
             {
+                foreach (SPListItem item in listItemCol)
+                {
+                    if (String.Compare(dataSource.ToString(), item["DataSource"].ToString(), true) == 0)
+                    {
+                        return true;
+                    }
+                }
                 return false;
             }
         }

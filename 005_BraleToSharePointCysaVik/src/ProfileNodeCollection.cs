@@ -292,9 +292,9 @@ namespace BraleTo.SharePoint.CysaVik
         {
             if (!(string.IsNullOrEmpty(value)))
             {
-                if (value.Contains(","))
+                if (value.Contains(",") || value.Contains("\"") || value.Contains("\n") || value.Contains("\r"))
                 {
-                    textWriter.Append("\"").Append(value).Append("\",");
+                    textWriter.Append("\"").Append(value.Replace("\"", "\"\"")).Append("\",");
                 }
                 else
                 {

@@ -207,7 +207,9 @@ namespace OrgChart_WebPages
                     context.Response.AddHeader("Content-Length", fileBuffer.Length.ToString());
                     context.Response.OutputStream.Write(fileBuffer, 0, fileBuffer.Length);
                     context.Response.Flush();
-                    context.Response.End();
+                    // Ends the request without the ThreadAbortException of Response.End, which
+                    // the catch below would take for a failure.
+                    context.ApplicationInstance.CompleteRequest();
                 }
             }
             catch (Exception exp)

@@ -98,7 +98,7 @@ namespace OrgChart_Webpart
          }
          catch (Exception ex)
          {
-            output.WriteLine(ex.ToString());
+            output.WriteLine(Microsoft.SharePoint.Utilities.SPEncode.HtmlEncode(ex.Message));
          }
         }
       private void BuildMenuItems()

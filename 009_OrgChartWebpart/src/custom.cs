@@ -83,8 +83,8 @@ namespace OrgChart_Webpart
 
 
         /// <summary>
-        /// Exceptions are written into the page as text, so a failing child does not stop the rest
-        /// of the page.
+        /// An exception's message is written into the page as encoded text, so a failing child does
+        /// not stop the rest of the page.
         /// </summary>
         protected override void RenderWebPart(HtmlTextWriter output)
         {
@@ -101,7 +101,7 @@ namespace OrgChart_Webpart
             }
             catch (Exception ex)
             {
-                output.WriteLine(ex.ToString());
+                output.WriteLine(Microsoft.SharePoint.Utilities.SPEncode.HtmlEncode(ex.Message));
             }
         }
 

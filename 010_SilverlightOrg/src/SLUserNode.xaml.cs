@@ -209,8 +209,7 @@ namespace SilverlightOrg
                     break;
                 }
                 columnCount++;
-                // Holds the field's value. With OnlinePresence on, the first shown field's value
-                // also becomes the presence icon's URI, so it must be absolute.
+                // Holds the field's value.
                 imageSource = dataSource[key];
                 if (key == "Picture" || key == "imageurl")
                 {
@@ -237,7 +236,8 @@ namespace SilverlightOrg
                         // icon sits to the right of the photo.
                         presenceImage.Margin = new Thickness(this.ElementPadding * 2 + pictureImage.Width, this.ElementPadding, this.ElementPadding, this.ElementPadding);
                     }
-                    presenceImage.Source = new BitmapImage(new Uri(imageSource, UriKind.Absolute));
+                    // The product's presence icon, on the server of the page that hosts the chart.
+                    presenceImage.Source = new BitmapImage(new Uri(System.Windows.Browser.HtmlPage.Document.DocumentUri, "/_layouts/images/imnhdr.gif"));
                     this.GridNode.Children.Add(presenceImage);
                 }
                 TextBlock content = new TextBlock();

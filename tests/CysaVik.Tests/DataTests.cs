@@ -22,6 +22,9 @@ namespace CysaVik.Tests
         {
             ChartView view = HierarchyTests.ListView(ChartType.Person, "CONTOSO\\cto");
             view.SelectFields.Add(new Field("Manager", "Manager", true, "Text"));
+            // a user name column left empty
+            SPContext.Current.Web.Lists["CysaVikUserInfoList"].Fields.Add("UserName", SPFieldType.Text, false);
+            view.SelectFields.Add(new Field("UserName", "User name", true, "Text"));
             Diagram diagram = new Diagram(view, null, null);
 
             XElement users = XElement.Parse(diagram.TreeCollection.ToXmlString());
@@ -39,6 +42,14 @@ namespace CysaVik.Tests
             string[] lines = csv.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal("AccountName,Manager", lines[0]);
             Assert.Equal("CONTOSO\\hr2,CONTOSO\\hr1", lines[2]);
+
+            SPListItem hr1 = SPContext.Current.Web.Lists["CysaVikUserInfoList"].GetItemById(5);
+            hr1["JobTitle"] = "HR \"People\"\nManager";
+            hr1.Update();
+            view = HierarchyTests.ListView(ChartType.Person, "CONTOSO\\ceo");
+            view.SelectFields.Clear();
+            view.SelectFields.Add(new Field("JobTitle", "Title", true, "Text"));
+            Assert.Contains("CONTOSO\\hr1,CONTOSO\\ceo,\"HR \"\"People\"\"\nManager\"" + Environment.NewLine, new Diagram(view, null, null).TreeCollection.ToCsv(view, 2));
         }
 
         [Fact]
@@ -73,6 +84,7 @@ namespace CysaVik.Tests
             FieldManager.AddFields("WorkPhone", members, UserDataSource.UserProfile);
             FieldManager.AddFields("Office", members, UserDataSource.SharePointList);
             DataTable items = FieldManager.ReadFields(Farm.UserInfoListUrl);
+            Assert.True(FieldManager.CheckRestrictedItemExists("Home Members", UserDataSource.UserProfile, Farm.UserInfoListUrl));
             string first = items.Rows[0]["ID"].ToString(), second = items.Rows[1]["ID"].ToString();
 
             FieldManager.UpdateFields(int.Parse(first), "WorkPhone~Department", members, UserDataSource.UserProfile, Farm.UserInfoListUrl);

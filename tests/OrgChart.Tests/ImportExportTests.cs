@@ -77,6 +77,9 @@ namespace OrgChart.Tests
             SaveView("Zürich", OrgChartType.ManagerHierarchy, "", UserDataSource.List);
             Request request = new Request("_layouts/OrgChart Web Pages/ExportViewsHandler.ashx", "WpId=" + WebPartId + "&ViewType=INVALID_AUDIENCE_TYPE");
             HttpContext.Current = new HttpContext(request);
+            // as in ASP.NET's pipeline: an application instance, and Response.End aborting the thread
+            HttpContext.Current.ApplicationInstance = new HttpApplication();
+            typeof(HttpContext).GetMethod("BeginTimeoutPossible", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(HttpContext.Current, null);
 
             try
             {
@@ -88,7 +91,9 @@ namespace OrgChart.Tests
             }
 
             Assert.Contains("views.1vd", HttpContext.Current.Response.Headers["Content-Disposition"]);
-            Assert.Contains("<ViewName>Zürich</ViewName>", System.Text.Encoding.UTF8.GetString(request.Body.ToArray()));
+            string body = System.Text.Encoding.UTF8.GetString(request.Body.ToArray());
+            Assert.Contains("<ViewName>Zürich</ViewName>", body);
+            Assert.DoesNotContain("alert(", body);
         }
     }
 }

@@ -193,5 +193,25 @@ namespace Webpart.Tests
             Assert.Null(HttpRuntime.Cache[defaultView]);
             Assert.NotNull(HttpRuntime.Cache[otherPart]);
         }
+
+        private class FailingChild : Control
+        {
+            protected override void Render(HtmlTextWriter writer)
+            {
+                throw new InvalidOperationException("<b>broken</b>");
+            }
+        }
+
+        [Fact]
+        public void LoggerPartShowsAFailingChildsMessageEncodedWithoutTheStackTrace()
+        {
+            LoggerWP part = new LoggerWP();
+            part.Controls.Add(new FailingChild());
+            StringWriter html = new StringWriter();
+            part.RenderControl(new HtmlTextWriter(html));
+
+            Assert.Contains("&lt;b&gt;broken&lt;/b&gt;", html.ToString());
+            Assert.DoesNotContain("FailingChild", html.ToString());
+        }
     }
 }

@@ -176,7 +176,7 @@ namespace BraleTo.SharePoint.CysaVik.Data
         internal static bool CreateList()
         {
             SPWeb objApplicationWeb = SPControl.GetContextWeb(HttpContext.Current);
-            string strWebUrl = objApplicationWeb.Url;
+            string strWebUrl = objApplicationWeb.Site.Url;
             using (SPSite site = new SPSite(strWebUrl))
             {
                 using (SPWeb objWeb = site.OpenWeb())
@@ -204,12 +204,13 @@ namespace BraleTo.SharePoint.CysaVik.Data
         }
 
         /// <summary>
-        /// Compares titles case-insensitively across the lists of the current web.
+        /// Compares titles case-insensitively across the lists of the site's root web, where the
+        /// list is read and written.
         /// </summary>
         internal static bool IsListExists()
         {
             SPWeb objApplicationWeb = SPControl.GetContextWeb(HttpContext.Current);
-            string strWebUrl = objApplicationWeb.Url;
+            string strWebUrl = objApplicationWeb.Site.Url;
             using (SPSite site = new SPSite(strWebUrl))
             {
                 using (SPWeb objWeb = site.OpenWeb())

@@ -328,8 +328,11 @@ namespace BraleTo.SharePoint.CysaVik.WebParts
 
                 if (!CheckFeatureActivation())
                 {
-                    _imgSearch.Visible = false;
-                    _txtSearch.Visible = false;
+                    if (_imgSearch != null && _txtSearch != null)
+                    {
+                        _imgSearch.Visible = false;
+                        _txtSearch.Visible = false;
+                    }
                     tblRowMenu.Visible = false;
                     _litTrialMessage.Text += Utilities.GetLocalizedString("CysaVik", "msg_FeatureNotActivated");
                     return;
